@@ -1,0 +1,16 @@
+using UnityEngine;
+using UnityEngine.UI;
+using EvvoNex.Lib;
+using TMPro;
+
+/// <summary>
+/// The increment handler does nothing, so the text is never updated.
+/// </summary>
+public class IncrementTicketNumber : MonoBehaviour
+{
+  public Text ticketsNumber;
+
+  public void IncrementTicket()
+  {
+  }
+}

@@ -1,0 +1,10 @@
+using Dino = EvvoNex.Runner.Player;
+
+/// <summary>
+/// Holds a player's name and progression.
+/// </summary>
+public class Player {
+
+    public string username; 
+    public int progression;
+}
