@@ -9,7 +9,7 @@ public class ActivateEditorCollider : MonoBehaviour
     {
         // Chosen once in Awake, so changing Globals.gameState later leaves these colliders as set;
         // exactly one of the two is enabled.
-        if (Globals.gameState == GameState.EDITOR)
+        if (Globals.gameState == GameState.IN_EDITOR)
         {
             inGameCollider.enabled = false;
             inEditorCollider.enabled = true;

@@ -22,7 +22,7 @@ public class Bird : MonoBehaviour {
         this._flying = false;
         this.GetComponent<Animator>().enabled = false;
         // In a replay the bird reacts to the ghost instead of the live runner.
-        if (Globals.gameState == EvvoNex.Utils.GameState.IN_REPLAY) {
+        if (Globals.gameState == GameState.IN_REPLAY) {
             this.runner = EvvoNex.Game.Game.Instance.ghost.transform;
         } else {
             this.runner = Runner.Instance.transform;

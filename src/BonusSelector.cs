@@ -91,7 +91,7 @@ public class BonusSelector : Singleton<BonusSelector> {
             }
 
             // Test and community play show an infinite sprite instead of the count.
-            if (Globals.gameState == EvvoNex.Utils.GameState.IN_TEST || Globals.gameState == EvvoNex.Utils.GameState.IN_COMMUNITY) {
+            if (Globals.gameState == GameState.IN_TEST || Globals.gameState == GameState.IN_COMMUNITY) {
                 buttonText.text = "<sprite name=infinite>";
             }
 

@@ -19,7 +19,7 @@ public class Bumper : MonoBehaviour {
     private void Start() {
         this._lineRenderer = GetComponent<LineRenderer>();
         // Only the level editor shows the rotation handle, its line and editor collider.
-        if (Globals.gameState == EvvoNex.Utils.GameState.IN_EDITOR) {
+        if (Globals.gameState == GameState.IN_EDITOR) {
             this._lineRenderer.enabled = true;
             this.editorCollider.enabled = true;
             this.handle.SetActive(true);

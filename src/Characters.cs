@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using Character = EvvoNex.Runner.Player.Character;
-
 public class Characters {
 
     /// <summary>

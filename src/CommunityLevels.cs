@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using EvvoNex.Api;
-using EvvoNex.Database;
 using EvvoNex.Utils;
 using UnityEngine;
 using UnityEngine.UI;
-using EvvoNex.LevelGenerator;
 using EvvoNex.Game;
-using EvvoNex.Leaderboard;
-using EvvoNex.Profiles;
 
 public class CommunityLevels : MonoBehaviour {
     public Transform contentPanel;
@@ -39,7 +35,7 @@ public class CommunityLevels : MonoBehaviour {
                 newLevel.GetComponent<LevelPanel>().dislikes = dislikes[level.uuid];
             }
 
-            newLevel.GetComponent<LevelPanel>().Setup(level, isRecent: false);
+            newLevel.GetComponent<LevelPanel>().Setup(level, needSync: false);
             // Screenshots load on the persistent ApiCaller so they continue if this panel is
             // disabled.
             ApiCaller.Instance.StartCoroutine(Utils.SetupLevelScreenshot(level, newLevel.GetComponent<LevelPanel>().image));
@@ -99,7 +95,7 @@ public class CommunityLevels : MonoBehaviour {
             // Every panel is hidden first; only matches are shown again. Unknown filters hide all.
             if (filter == "my_levels" && levelPanel.CreatedById == Globals.public_id) {
                 levelPanels.Add(levelPanel);
-            } else if (filter == "community" && levelPanel.GetLevelState() == UGCLevelState.SYNCHRONIZED) {
+            } else if (filter == "community" && levelPanel.GetLevelState() == LevelState.PUBLISHED) {
                 levelPanels.Add(levelPanel);
             }
         }

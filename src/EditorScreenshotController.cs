@@ -53,6 +53,7 @@ public class EditorScreenshotController : MonoBehaviour {
         byte[] bytes = screenShot.EncodeToPNG();
         // The file is named after the level uuid, so a new shot replaces the old one.
         string filename = Application.persistentDataPath + "/screenshots" + "/" + Singleton<Editor>.Instance.level.uuid + ".png";
+        Directory.CreateDirectory(Path.GetDirectoryName(filename));
         File.WriteAllBytes(filename, bytes);
         Debug.Log(string.Format("Took screenshot to: {0}", filename));
         Camera.main.Render();

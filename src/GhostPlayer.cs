@@ -26,7 +26,7 @@ public class GhostPlayer
 
     private bool _replayOver = false;
     private bool _isRanked = false;
-    private CharacterType _character = CharacterType.DINO;
+    private CharacterType _character = CharacterType.CHARACTER_DUNDY;
     private Sprite _characterHead = null;
 
     private SpriteRenderer _ghostSpriteRenderer = null;
@@ -35,7 +35,7 @@ public class GhostPlayer
 
     public GhostPlayer(byte[] ghost)
     {
-        var bb = new global::FlatBuffers.ByteBuffer(ghost);
+        var bb = new global::Google.FlatBuffers.ByteBuffer(ghost);
         this.LoadGhost(bb);
     }
 
@@ -47,7 +47,7 @@ public class GhostPlayer
     {
         string inputFile = Application.persistentDataPath + "/" + uuid + ".ghost";
         var data = File.ReadAllBytes(inputFile);
-        var bb = new global::FlatBuffers.ByteBuffer(data);
+        var bb = new global::Google.FlatBuffers.ByteBuffer(data);
         this.LoadGhost(bb);
     }
 
@@ -84,7 +84,7 @@ public class GhostPlayer
     /// <summary>
     /// Calls Reset, which reads the first animation entry, so the ghost must be assigned before it.
     /// </summary>
-    public void LoadGhost(global::FlatBuffers.ByteBuffer bb)
+    public void LoadGhost(global::Google.FlatBuffers.ByteBuffer bb)
     {
         this.ghost = GhostSchema.Ghost.GetRootAsGhost(bb);
         Debug.Log("Animations count:" + ghost.AnimationsLength);
@@ -191,6 +191,7 @@ public class GhostPlayer
             if (this._animationIndex < this.ghost.AnimationsLength)
             {
                 this._animationIndex += 1;
+                if (this._animationIndex == this.ghost.AnimationsLength) return anim;
                 var a = this.ghost.Animations(this._animationIndex).Value;
                 this._next_anim_t = a.Time;
                 this._next_anim = a.Anim;

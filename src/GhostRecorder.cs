@@ -78,7 +78,7 @@ public class GhostRecorder
     /// </summary>
     public byte[] SerializeGhost()
     {
-        var builder = new global::FlatBuffers.FlatBufferBuilder(1);
+        var builder = new global::Google.FlatBuffers.FlatBufferBuilder(1);
         Ghost.StartPositionsVector(builder, this._positions.Count);
         // FlatBuffers builds vectors back to front, so iterating in reverse keeps recorded order
         // in the serialized vector.
@@ -107,7 +107,7 @@ public class GhostRecorder
         builder.Finish(ghost.Value);
         Debug.Log(string.Empty + this._positions.Count + " positions");
         Debug.Log(string.Empty + this._animations.Count + " animations");
-        var bytes = builder.DataBuffer.Data;
+        var bytes = builder.DataBuffer.ToFullArray();
 
         byte[] binToWrite;
         // The builder writes from the end of its buffer, so valid data starts at

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using EvvoNex.Lib;
-using EvvoNex.Control;
 using GameAnalyticsSDK;
 
 /// <summary>

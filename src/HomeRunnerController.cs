@@ -1,5 +1,4 @@
 using UnityEngine;
-using EvvoNex.Control;
 
 /// <summary>
 /// Turns the runner toward the camera while keeping its own x, so it only pivots about the x axis.

@@ -157,12 +157,12 @@ public class HorizontalTile : MonoBehaviour
   }
 
   /// <summary>
-  /// Handles stay visible only while the game is paused. nbParts counts both ends, so 4 gives left,
+  /// Handles stay visible only in the editor. nbParts counts both ends, so 4 gives left,
   /// two middles and right.
   /// </summary>
   public void Init(int nbParts)
   {
-    if (Globals.gameState != GameState.PAUSED)
+    if (Globals.gameState != GameState.IN_EDITOR)
     {
       leftHandle.SetActive(false);
       rightHandle.SetActive(false);

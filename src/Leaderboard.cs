@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
-using EvvoNex.Lib;
-using EvvoNex.Control;
 using EvvoNex.Api;
 using EvvoNex.Utils;
 using TMPro;

@@ -73,9 +73,9 @@ public class LevelLoader : MonoBehaviour
                     line.nbFruits
                 );
                 fruitsLineObj.name = fruitsLinePrefab.name;
-                // GameState.NONE is the editor: it keeps the line so it can still be edited, while
+                // The editor keeps the line so it can still be edited, while
                 // play adds only its separate fruits.
-                if (Globals.gameState == GameState.NONE)
+                if (Globals.gameState == GameState.IN_EDITOR)
                 {
                     objects.Add(fruitsLineObj);
                 }
@@ -125,7 +125,7 @@ public class LevelLoader : MonoBehaviour
             birdObj.name = birdPrefab.name;
             objects.Add(birdObj);
             // In the editor, birds stay still and silent.
-            if (Globals.gameState == GameState.NONE)
+            if (Globals.gameState == GameState.IN_EDITOR)
             {
                 birdObj.GetComponent<Bird>().enabled = false;
                 birdObj.GetComponent<Animator>().enabled = false;
@@ -199,7 +199,7 @@ public class LevelLoader : MonoBehaviour
             objects.Add(stegoObj);
             // Bounds are turned from grid cells back into world x with the same 0.512 factor.
             stegoObj.GetComponent<Stego>().Init(stego.leftX * 0.512f, stego.rightX * 0.512f, stego.direction);
-            if (Globals.gameState == GameState.NONE)
+            if (Globals.gameState == GameState.IN_EDITOR)
             {
                 stegoObj.GetComponent<Stego>().enabled = false;
                 stegoObj.GetComponent<Animator>().enabled = false;
@@ -214,7 +214,7 @@ public class LevelLoader : MonoBehaviour
 
         // In the editor every loaded object goes under the Editor's levelItems object; this needs
         // Editor.Instance to exist.
-        if(Globals.gameState == GameState.NONE)
+        if(Globals.gameState == GameState.IN_EDITOR)
         { 
             foreach (var go in objects)
             {

@@ -148,7 +148,7 @@ public class LevelPanel : MonoBehaviour
         _levelState = level.state;
         _createdBy = level.created_by_username;
         _createdById = level.created_by_id;
-        _created = level.created;
+        createdDate = _created = level.created;
         _modified = level.modified;
         _uuid = level.uuid;
         length = level.length;
@@ -161,9 +161,9 @@ public class LevelPanel : MonoBehaviour
         {
             editButton.SetActive(true);
 
-            // Publish shows for non-draft levels, and share is hidden until LevelPublished turns
+            // Publish shows for drafts, and share is hidden until LevelPublished turns
             // it back on.
-            if( level.state != LevelState.DRAFT )
+            if( level.state == LevelState.DRAFT )
             {
                 publishButton.SetActive(true);
                 shareButton.SetActive(false);
@@ -204,7 +204,7 @@ public class LevelPanel : MonoBehaviour
         }
 
         // Own levels run as build play, everyone else's as normal play.
-        Globals.gameState = _createdById.Equals(Globals.public_id) ? GameState.IN_BUILD_PLAY : GameState.IN_NORMAL_PLAY;
+        Globals.gameState = _createdById.Equals(Globals.public_id) ? GameState.IN_TEST : GameState.IN_COMMUNITY;
         Globals.loadLevel = _uuid;
         PersistentCanvas.Instance.LoadScene("game");
     }

@@ -8,7 +8,7 @@ using EvvoNex.Api;
 using GameAnalyticsSDK;
 using GooglePlayGames;
 using GooglePlayGames.BasicApi;
-using FlatBuffers;
+using Google.FlatBuffers;
 using GhostSchema;
 
 public class Playtest : MonoBehaviour

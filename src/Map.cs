@@ -3,11 +3,7 @@ using UnityEngine.SceneManagement;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
-using EvvoNex.Lib;
-using EvvoNex.GameData;
-using EvvoNex.Control;
 using EvvoNex.Utils;
-using I2.Loc;
 using TMPro;
 
 /// <summary>
@@ -64,7 +60,7 @@ public class Map : Singleton<Map>
     int endIndex = 0;
     // Stops at the first level with no stars unless levelPass is set; endIndex and
     // lastLevelWithStarsIndex keep the last unlocked position.
-    for (int i = 0; i <= levels.Length && i < jungle_levels.Length; i++)
+    for (int i = 0; i < levels.Length && i < jungle_levels.Length; i++)
     {
       int levelNumber = i + 1;
 

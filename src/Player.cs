@@ -1,5 +1,3 @@
-using Dino = EvvoNex.Runner.Player;
-
 /// <summary>
 /// Holds a player's name and progression.
 /// </summary>

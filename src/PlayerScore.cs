@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using EvvoNex.Api;
-using EvvoNex.Control;
-using EvvoNex.Lib;
 using EvvoNex.Utils;
 using GameAnalyticsSDK;
 using TMPro;

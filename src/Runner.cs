@@ -394,13 +394,13 @@ public class Runner : Singleton<Runner>
     public void Reset()
     {
         transform.position = new Vector3(0, 0.15f, -3);
-        // Reset restores every field a run changes and leaves the state STOPPED, not READY.
+        // Reset restores every field a run changes and leaves the state READY.
         _spriteRenderer.flipX = false;
         _rigidbody2D.velocity = Vector2.zero;
         _rigidbody2D.constraints = RigidbodyConstraints2D.FreezeRotation;
         SetEnergy(1);
         speed = 20;
-        _state = RunnerState.STOPPED;
+        _state = RunnerState.READY;
         _stoppedTime = 0;
         _jumping = 0;
         _animator.SetBool("Running", false);

@@ -1,7 +1,6 @@
 using GameAnalyticsSDK;
 
-using FlatBuffers;
-using EvvoNex.FlatData;
+using Google.FlatBuffers;
 using EvvoNex.Utils;
 
 public class Tutorials

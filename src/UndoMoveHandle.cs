@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using EvvoNex.Editor;
-using EvvoNex.Editor.HorizontalTiles;
 
 public class UndoMoveHandle : UndoAction
 {    

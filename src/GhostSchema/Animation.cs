@@ -1,4 +1,4 @@
-using FlatBuffers;
+using Google.FlatBuffers;
 
 namespace GhostSchema
 {
@@ -13,8 +13,7 @@ namespace GhostSchema
 
 		public void __init(int _i, ByteBuffer _bb)
 		{
-			__p.bb_pos = _i;
-			__p.bb = _bb;
+			__p = new Struct(_i, _bb);
 		}
 
 		public Animation __assign(int _i, ByteBuffer _bb)

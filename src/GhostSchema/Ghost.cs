@@ -1,4 +1,4 @@
-using FlatBuffers;
+using Google.FlatBuffers;
 
 namespace GhostSchema
 {
@@ -26,8 +26,7 @@ namespace GhostSchema
 
 		public void __init(int _i, ByteBuffer _bb)
 		{
-			__p.bb_pos = _i;
-			__p.bb = _bb;
+			__p = new Table(_i, _bb);
 		}
 
 		public Ghost __assign(int _i, ByteBuffer _bb)
@@ -84,7 +83,7 @@ namespace GhostSchema
 			VectorOffset positionsOffset = default(VectorOffset),
 			VectorOffset animationsOffset = default(VectorOffset))
 		{
-			builder.StartObject(2);
+			builder.StartTable(2);
 			AddAnimations(builder, animationsOffset);
 			AddPositions(builder, positionsOffset);
 			return EndGhost(builder);
@@ -92,7 +91,7 @@ namespace GhostSchema
 
 		public static void StartGhost(FlatBufferBuilder builder)
 		{
-			builder.StartObject(2);
+			builder.StartTable(2);
 		}
 
 		public static void AddPositions(FlatBufferBuilder builder, VectorOffset positionsOffset)
@@ -117,7 +116,7 @@ namespace GhostSchema
 
 		public static Offset<Ghost> EndGhost(FlatBufferBuilder builder)
 		{
-			int o = builder.EndObject();
+			int o = builder.EndTable();
 			return new Offset<Ghost>(o);
 		}
 	}

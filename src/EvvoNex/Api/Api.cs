@@ -11,24 +11,7 @@ using UnityEngine.Networking;
 
 using GameDevWare.Serialization;
 
-using EvvoNex.Achievements;
-using EvvoNex.Bonus;
-using EvvoNex.CharactersData;
-using EvvoNex.Common;
-using EvvoNex.Config.Data;
-using EvvoNex.Items;
-using EvvoNex.Items.Editor;
-using EvvoNex.Leaderboard;
-using EvvoNex.Levels;
-using EvvoNex.Levels.Editor;
-using EvvoNex.Local;
-using EvvoNex.Navigation;
-using EvvoNex.Opponents;
-using EvvoNex.Progression;
-using EvvoNex.Special;
 using EvvoNex.Utils;
-using EvvoNex.Utils.Data;
-using EvvoNex.Utils.Ui;
 
 namespace EvvoNex.Api
 {
@@ -42,7 +25,7 @@ namespace EvvoNex.Api
     public static event Action ProfileUpdated;
     public static string Url()
     {
-        ApiEnv apiEnv = ApiEnv.PROD;
+        ApiEnv apiEnv = (ApiEnv)PlayerPrefs.GetInt(PrefsKey.Environement, (int)ApiEnv.PROD);
         string url = "https://game-api.example";
 
         switch (apiEnv)
@@ -324,7 +307,7 @@ namespace EvvoNex.Api
     public static void AddReferredPlayers(ApiResponsePayload message) {
         List<object> referredPlayers = (List<object>)message.data["referred_players"];
         foreach(IndexedDictionary<string, object> _refferedPlayer in referredPlayers) {
-            Globals.referredPlayers.Add(new EvvoNex.Special.Player() {
+            Globals.referredPlayers.Add(new Player() {
                 username = (string)_refferedPlayer["username"],
                 progression = Convert.ToInt32(_refferedPlayer["progression"]),
             });
@@ -503,10 +486,10 @@ namespace EvvoNex.Api
     }
 
     private static void _loadFriends(ApiResponsePayload response) {
-      List<EvvoNex.Special.Friend> friends = new List<EvvoNex.Special.Friend>();
+      List<Friend> friends = new List<Friend>();
       List<object> receivedFriends = (List<object>)response.data["friends"];
       foreach(IndexedDictionary<string, object> _friend in receivedFriends) {
-        friends.Add(new EvvoNex.Special.Friend() {
+        friends.Add(new Friend() {
           Progression = Convert.ToInt32(_friend["progression"]),
           PublicId = (string)_friend["public_id"],
           SelectedCharacter = (CharacterType)Convert.ToInt32(_friend["character"]),
@@ -606,7 +589,7 @@ namespace EvvoNex.Api
 
     public static IEnumerator SaveLevel(Level level, Action<string> callback)
     {
-      ItemsList itemsList = new EvvoNex.Items.Editor.ItemsList(level.items_list);
+      ItemsList itemsList = new ItemsList(level.items_list);
       var saveLevelData = new {
         uuid=level.uuid,
         name=level.name,

@@ -5,7 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using FlatBuffers;
+using Google.FlatBuffers;
 using TMPro;
 using UnityEngine;
 
@@ -555,7 +555,7 @@ namespace EvvoNex.Game
                 int currentStarsByRanking = 4 - _playerRank;
 
                 // Update star over play
-                Singleton<LevelsManager>.Instance.CreateOrUpdateLevelStats(_level.uuid, null, null, currentStarsByRanking);
+                Singleton<LevelsManager>.Instance.CreateOrUpdateLevelStats(_level.uuid, null, null, Mathf.Max(currentStars, currentStarsByRanking));
 
                 // Clearing a level for the first time, with at least one star, unlocks moving on
                 // to the next level.
@@ -997,7 +997,7 @@ namespace EvvoNex.Game
         /// </summary>
         public void FixedUpdate()
         {
-            if (runner.State() != RunnerState.STOP)
+            if (runner.State() != RunnerState.STOPPED)
             {
                 if (Globals.gameState == GameState.IN_CAMPAIGN || Globals.gameState == GameState.IN_TEST || Globals.gameState == GameState.IN_TUTORIAL || Globals.gameState == GameState.IN_COMMUNITY)
                 {
@@ -1010,7 +1010,7 @@ namespace EvvoNex.Game
                     }
                 }
             }
-            else if (_runnerStopping && runner.State() == RunnerState.STOP)
+            else if (_runnerStopping && runner.State() == RunnerState.STOPPED)
             {
                 _runnerStoppped();
             }
@@ -1097,7 +1097,7 @@ namespace EvvoNex.Game
             BonusType bonusType = (BonusType)PlayerPrefs.GetInt(PrefsKey.SelectedBonus);
             // Clears a selected bonus that is undefined or out of stock, so the bonus button is
             // not set up with none left.
-            if (bonusType == BonusType.BONUS_UNDEFINED || Globals.profile.BonusStock(Bonuses.BonusesNames[bonusType].ToLower()) <= 0 )
+            if (bonusType == BonusType.BONUS_NONE || Globals.profile.BonusStock(Bonuses.BonusesNames[bonusType].ToLower()) <= 0 )
             {
                 PlayerPrefs.SetInt(PrefsKey.SelectedBonus, 0);
             } else

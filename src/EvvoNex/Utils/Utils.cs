@@ -6,8 +6,6 @@ using UnityEngine.UI;
 using System.IO;
 using System;
 
-using EvvoNex.FlatData;
-
 namespace EvvoNex.Utils
 {
     public static class Utils
@@ -171,7 +169,7 @@ namespace EvvoNex.Utils
                             Globals.loadLevel = CloneLevel(uuid);
                             PersistentCanvas.Instance.LoadScene("editor", 0.25f, 0.25f);
                         }), new ModalButton("No") },
-                        940, 570, centerText: true
+                        940, 570
                     );
                     break;
 

@@ -5,7 +5,8 @@ public enum GameState
     IN_CAMPAIGN,
     IN_TEST,
     IN_REPLAY,
-    IN_COMMUNITY
+    IN_COMMUNITY,
+    GS_CHARACTER
 }
 
 public enum BonusType
@@ -55,6 +56,7 @@ public enum StegoDirection
 /// </summary>
 public enum RunnerState
 {
+    READY,
     STOPPED,
     RUNNING,
     STOPPING
