@@ -146,6 +146,7 @@ public static partial class Host {
         var sb = new StringBuilder("scene: " + SceneManager.GetActiveScene().name + "\n");
         foreach (ModalWindow modal in Object.FindObjectsOfType<ModalWindow>())
             sb.Append("modal: " + modal.content.text + "\n");
+        foreach (string url in Application.openedUrls) sb.Append("opened: " + url + "\n");
         var seen = new HashSet<string>();
         foreach (GameObject g in Active()) {
             foreach (string text in g.GetComponents<TMP_Text>().Select(t => t.text).Concat(g.GetComponents<Text>().Select(t => t.text)))

@@ -8,6 +8,12 @@ public static partial class Host {
     static void RegisterScenes() {
         Engine.scenes["start"] = StartScene;
         Engine.scenes["persistent"] = PersistentScene;
+        Engine.scenes["home"] = HomeScene;
+        Engine.scenes["end_world"] = EndWorldScene;
+        Engine.scenes["game"] = GameScene;
+        Engine.scenes["playtest"] = PlaytestScene;
+        Engine.scenes["editor"] = EditorScene;
+        Engine.scenes["dev"] = DevScene;
         Resources.Register("prefabs/ModalWindow", _ => ModalWindowPrefab());
     }
 

@@ -73,6 +73,8 @@ public class GameServer
     public Dictionary<string, Dictionary<string, bool>> Likes = new Dictionary<string, Dictionary<string, bool>>();
     // Referred player id -> referrer id.
     public Dictionary<string, string> Referrals = new Dictionary<string, string>();
+    // Each request answered, as "action -> result".
+    public List<string> Actions = new List<string>();
     public Dictionary<string, byte[]> Screenshots = new Dictionary<string, byte[]>();
     // Held while a request is answered.
     public readonly object Lock = new object();
@@ -183,7 +185,8 @@ public class GameServer
                 return;
             }
             Obj reply = Answer(payload, request.Headers["x-api-token"], request.Headers["x-version"]);
-            Console.WriteLine(payload.GetValueOrDefault("action") + " -> " + reply["result"]);
+            Actions.Add(payload.GetValueOrDefault("action") + " -> " + reply["result"]);
+            Console.WriteLine(Actions[Actions.Count - 1]);
             body = MessagePackSerializer.Serialize<object>(reply, Pack);
             response.ContentType = "application/msgpack";
         }

@@ -197,7 +197,7 @@ namespace UnityEngine {
             }
             Type t = v.GetType();
             if (t.IsValueType || !t.IsSerializable || t.Assembly == typeof(object).Assembly) return v;
-            object copy = Activator.CreateInstance(t, true);
+            object copy = JsonFields.Create(t);
             CopyFields(v, copy, map);
             return copy;
         }

@@ -53,13 +53,17 @@ namespace UnityEngine {
                 w.WriteStartArray();
                 if (v != null) foreach (object item in (IList)v) WriteValue(w, item, e);
                 w.WriteEndArray();
-            } else WriteObject(w, v ?? Activator.CreateInstance(t, true));
+            } else WriteObject(w, v ?? Create(t));
         }
+
+        internal static object Create(Type t) =>
+            t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 
         public static object Read(string json, Type t, object target) {
             using JsonDocument doc = JsonDocument.Parse(json);
             if (doc.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("JSON must represent an object type.");
-            return ReadObject(doc.RootElement, t, target ?? Activator.CreateInstance(t, true));
+            return ReadObject(doc.RootElement, t, target ?? Create(t));
         }
         static object ReadObject(JsonElement e, Type t, object target) {
             foreach (FieldInfo f in Fields(t))
@@ -78,7 +82,7 @@ namespace UnityEngine {
                 for (int i = 0; i < items.Count; i++) if (t.IsArray) list[i] = items[i]; else list.Add(items[i]);
                 return list;
             }
-            return v.ValueKind == JsonValueKind.Object ? ReadObject(v, t, current ?? Activator.CreateInstance(t, true)) : current;
+            return v.ValueKind == JsonValueKind.Object ? ReadObject(v, t, current ?? Create(t)) : current;
         }
     }
 }

@@ -1,0 +1,7 @@
+// The "editor" scene.
+using UnityEngine;
+
+public static partial class Host {
+    static void EditorScene() {
+    }
+}
