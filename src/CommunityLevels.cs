@@ -35,7 +35,7 @@ public class CommunityLevels : MonoBehaviour {
                 newLevel.GetComponent<LevelPanel>().dislikes = dislikes[level.uuid];
             }
 
-            newLevel.GetComponent<LevelPanel>().Setup(level, needSync: false);
+            newLevel.GetComponent<LevelPanel>().Setup(level);
             // Screenshots load on the persistent ApiCaller so they continue if this panel is
             // disabled.
             ApiCaller.Instance.StartCoroutine(Utils.SetupLevelScreenshot(level, newLevel.GetComponent<LevelPanel>().image));

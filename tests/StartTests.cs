@@ -36,6 +36,12 @@ public class StartTests {
         Assert.Contains("button: Play", shown);
         Assert.Equal(new[] { "launch_app -> 0", "sync_levels -> 0" }, session.Server.Actions);
         Assert.Equal(token, session.Prefs.GetProperty("token").GetString());
+
+        // A token the server no longer knows falls back to get_or_create_user.
+        session.Server.Players.Values.Single(p => p.Token == token).Token = "revoked";
+        session.Server.Actions.Clear();
+        Assert.Contains("button: Play", session.Launch());
+        Assert.Equal(new[] { "launch_app -> 4", "get_or_create_user -> 0", "sync_levels -> 0" }, session.Server.Actions);
     }
 
     [Fact]
