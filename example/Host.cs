@@ -106,14 +106,29 @@ public static partial class Host {
             case "type":
                 string[] parts = rest.Split(' ', 2);
                 InputField field = Active().Select(g => g.GetComponent<InputField>()).LastOrDefault(f => f != null && (f.name == parts[0] || parts[0] == "-"));
+                GameObject named = Active().LastOrDefault(g => g.name == parts[0]);
+                if (field == null && named?.GetComponent<Dropdown>() is Dropdown dd) {
+                    dd.value = dd.options.FindIndex(o => o.text == (parts.Length > 1 ? parts[1] : ""));
+                    Engine.Frame();
+                    return "picked " + dd.captionText?.text;
+                }
+                if (field == null && named?.GetComponent<Slider>() is Slider slider) {
+                    slider.value = Num(parts[1]);
+                    Engine.Frame();
+                    return "slid";
+                }
                 if (field == null) return "no input field: " + parts[0];
                 field.text = parts.Length > 1 ? parts[1] : "";
                 field.onEndEdit.Invoke(field.text);
                 Engine.Frame();
                 return "typed";
             case "tap":
+                // "tap X Y" touches the screen off the UI; "tap NAME" touches that (non-button) UI object.
                 string[] tp = rest.Split(' ');
+                GameObject over = tp.Length == 1 ? Active().LastOrDefault(g => g.name == rest) : null;
+                if (tp.Length == 1) tp = new[] { "0", "0" };
                 Input.PointerDown(Point(tp, 0));
+                EventSystem.pointerOver = over;
                 Engine.Frame();
                 Input.PointerUp(Point(tp, 0));
                 Engine.Frame();
@@ -136,7 +151,7 @@ public static partial class Host {
             case "show":
                 return Show();
             default:
-                return "commands: click NAME|TEXT, type FIELD TEXT, tap X Y, drag X1 Y1 X2 Y2, wait SECONDS, show, quit";
+                return "commands: click NAME|TEXT, type FIELD|DROPDOWN|SLIDER TEXT, tap X Y, drag X1 Y1 X2 Y2, wait SECONDS, show, quit";
         }
     }
     static float Num(string s) => float.Parse(s, CultureInfo.InvariantCulture);
@@ -147,6 +162,8 @@ public static partial class Host {
         foreach (ModalWindow modal in Object.FindObjectsOfType<ModalWindow>())
             sb.Append("modal: " + modal.content.text + "\n");
         foreach (string url in Application.openedUrls) sb.Append("opened: " + url + "\n");
+        if (NativeShare.LastShared != null) sb.Append("shared: " + NativeShare.LastShared + "\n");
+        foreach (AudioSource music in Object.FindObjectsOfType<AudioSource>().Where(a => a.loop && a.isPlaying)) sb.Append("music: " + music.name + "\n");
         var seen = new HashSet<string>();
         foreach (GameObject g in Active()) {
             foreach (string text in g.GetComponents<TMP_Text>().Select(t => t.text).Concat(g.GetComponents<Text>().Select(t => t.text)))

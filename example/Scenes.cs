@@ -15,6 +15,7 @@ public static partial class Host {
         Engine.scenes["editor"] = EditorScene;
         Engine.scenes["dev"] = DevScene;
         Resources.Register("prefabs/ModalWindow", _ => ModalWindowPrefab());
+        GameResources();
     }
 
     static GameObject Canvas(string name) {
@@ -45,6 +46,7 @@ public static partial class Host {
         GameObject canvas = Canvas("PersistentCanvas");
         canvas.AddComponent<AudioSource>().loop = true;
         canvas.AddComponent<MainCanvasController>();
+        canvas.AddComponent<UIPrefabs>().ExtraBonus = Engine.Prefab(() => Label("ExtraBonus", Ui("ExtraBonusPanel"), "New bonus unlocked!").transform.parent.gameObject);
         var persistent = canvas.AddComponent<PersistentCanvas>();
         persistent.sceneTransitionPanel = Ui("SceneTransition", canvas).AddComponent<Image>();
         persistent.sceneTransitionPanel.gameObject.SetActive(false);
@@ -53,6 +55,8 @@ public static partial class Host {
         persistent.currenciesPanel = Ui("Currencies", persistent.headerPanel.gameObject);
         persistent.overlay = Ui("Overlay", canvas);
         persistent.content = Ui("Content", canvas);
+        ShopScreen(persistent.content);
+        CommunityScreen(persistent.content);
         var currencies = persistent.currenciesPanel.AddComponent<CurrenciesManager>();
         currencies.gameObject.AddComponent<AudioSource>();
         currencies.coins = Currency("Coins", persistent.currenciesPanel, CurrencyType.COIN);

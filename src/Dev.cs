@@ -70,6 +70,7 @@ public class Dev : MonoBehaviour
             // One serializer is reused for every file, so its fields hold the most recently read
             // file when the creator is read.
             levelLoadate.DeSerialize(json);
+            level.GetComponent<LevelPanel>().Setup(Singleton<LevelsManager>.Instance.GetLevel(levelLoadate.uuid), true);
             _levelPanels.Add(level);
             creators.Add(levelLoadate.created_by_username);
         }
@@ -331,6 +332,7 @@ public class Dev : MonoBehaviour
     // Use this for initialization
     void Start()
     {
+        Globals.isDevSceneActive = true;
         unlockLevels.isOn = Globals.levelPass;
         contestMode.isOn = Globals.inContestMode;
         petsOnGroundOnly.isOn = Globals.PetsOnGroundOnly;
@@ -369,6 +371,7 @@ public class Dev : MonoBehaviour
         FruitFactorSlider.value = Globals.PetFruitFactor;
 
         LoadLevelsList();
+        firstStart = false;
     }
 
     public void NewLevel()
@@ -405,6 +408,7 @@ public class Dev : MonoBehaviour
 
     public void SyncLevels()
     {
+        Singleton<ApiCaller>.Instance.StartCoroutine(EvvoNex.Api.Api.SyncLevels(LevelsSynced));
     }
 
     public void LevelsSynced()

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using EvvoNex.Api;
+using Facebook.Unity;
 
 public class FacebookManager : Singleton<FacebookManager>
 {
@@ -17,6 +18,21 @@ public class FacebookManager : Singleton<FacebookManager>
 
     public void Login(System.Action callback)
     {
+        _callback = callback;
+        FB.LogInWithReadPermissions(new List<string>() { "public_profile", "user_friends" }, login => {
+            if (login.Error != null || login.Cancelled) return;
+            _userId = login.AccessToken.UserId;
+            FB.API("/me?fields=id,name", HttpMethod.GET, me => {
+                _userInfo = new Dictionary<string, object>(me.ResultDictionary);
+                _userFetched = true;
+                SendFBInfo();
+            });
+            FB.API("/me/friends", HttpMethod.GET, friends => {
+                foreach (object friend in (List<object>)friends.ResultDictionary["data"]) _friendsList.Add((string)((IDictionary<string, object>)friend)["id"]);
+                _friendsFetched = true;
+                SendFBInfo();
+            });
+        });
     }
 
     private void SendFBInfo()

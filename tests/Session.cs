@@ -68,7 +68,7 @@ public sealed class Session : IDisposable {
 
     public string Show() => Do("show");
 
-    public JsonElement Prefs => JsonDocument.Parse(File.ReadAllText(Path.Combine(DataPath, "PlayerPrefs.json"))).RootElement;
+    public JsonElement Prefs => JsonDocument.Parse(File.ReadAllText(Path.Combine(DataPath, "PlayerPrefs"))).RootElement;
 
     /// <summary>The rows a query gives in the game's own database file.</summary>
     public List<object[]> Rows(string sql) {

@@ -212,7 +212,7 @@ public class GameServer
         try {
             if (action == "get_or_create_user") {
                 player = GetOrCreateUser(player, data, payload.GetValueOrDefault("system_info") as Obj, result);
-            } else if (player == null && action != "ping") {
+            } else if (player == null && action != "ping" && action != "sync_levels") { // official levels are public: the dev screen syncs them before any sign-in
                 throw new ApiError("Invalid credentials", INVALID_CREDENTIALS);
             } else {
                 if (player != null) {
@@ -628,14 +628,14 @@ public class GameServer
     static byte[] StraightGhost(float endX, float seconds)
     {
         FlatBufferBuilder builder = new FlatBufferBuilder(256);
-        // A point every 0.25 s up to the flag, then one past it: replay stops before the last point.
-        int count = (int)Math.Ceiling(seconds / 0.25f) + 1;
+        // A point every 0.25 s, running on past the flag as a runner slows to a stop: replay ends after the finish time.
+        int count = (int)Math.Ceiling(seconds / 0.25f) + 3;
         builder.StartVector(12, count, 4);
         for (int i = count - 1; i >= 0; i--) {
-            float t = i == count - 1 ? seconds + 0.25f : Math.Min(seconds, (i + 1) * 0.25f);
+            float t = (i + 1) * 0.25f;
             builder.Prep(4, 12);
             builder.PutFloat(0.15f);
-            builder.PutFloat(endX * Math.Min(1f, t / seconds));
+            builder.PutFloat(endX * t / seconds);
             builder.PutFloat(t);
         }
         VectorOffset positions = builder.EndVector();

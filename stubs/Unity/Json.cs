@@ -61,6 +61,7 @@ namespace UnityEngine {
                 ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 
         public static object Read(string json, Type t, object target) {
+            if (string.IsNullOrEmpty(json)) return target; // as Unity: nothing to read, nothing changed
             using JsonDocument doc = JsonDocument.Parse(json);
             if (doc.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("JSON must represent an object type.");
             return ReadObject(doc.RootElement, t, target ?? Create(t));

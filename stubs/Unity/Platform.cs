@@ -1,8 +1,9 @@
 // Stand-in for Unity's platform services that are not rebuilt here: Social (no sign-in service: Authenticate
-// answers false), Advertisements (no ad network: not supported, never ready), Purchasing (types only; the
-// store answers unpaid), Assertions and Profiling.
+// answers false), Advertisements (no ad network: not supported, never ready), Purchasing (IAPButton and a
+// store that answers unpaid), Assertions and Profiling.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine.SocialPlatforms {
@@ -75,6 +76,42 @@ namespace UnityEngine.Purchasing {
         public ProductDefinition definition { get; set; }
         public string receipt { get; set; }
         public bool hasReceipt => !string.IsNullOrEmpty(receipt);
+    }
+
+    [Serializable] public class OnPurchaseCompletedEvent : UnityEngine.Events.UnityEvent<Product> { }
+    [Serializable] public class OnPurchaseFailedEvent : UnityEngine.Events.UnityEventBase {
+        public void Invoke(Product product, PurchaseFailureReason reason) {
+            foreach (var p in persistent.ToArray()) if (p.target) p.target.GetType().GetMethod(p.method).Invoke(p.target, new object[] { product, reason });
+        }
+        protected override void Clear() { }
+    }
+
+    /// <summary>A button that buys its catalog product when clicked.</summary>
+    public class IAPButton : MonoBehaviour {
+        public string productId;
+        public OnPurchaseCompletedEvent onPurchaseComplete = new OnPurchaseCompletedEvent();
+        public OnPurchaseFailedEvent onPurchaseFailed = new OnPurchaseFailedEvent();
+        void Start() => GetComponent<UI.Button>()?.onClick.AddListener(PurchaseProduct);
+        public void PurchaseProduct() => CodelessIAPStoreListener.Instance.InitiatePurchase(this);
+    }
+
+    /// <summary>The store: the catalog the host registers; no payment can be taken here, so a purchase answers
+    /// unpaid (PaymentDeclined) unless a test set Pays (the host's --store-pays option, for tests only).</summary>
+    public class CodelessIAPStoreListener {
+        public static CodelessIAPStoreListener Instance { get; } = new CodelessIAPStoreListener();
+        public static bool Pays;
+        readonly Dictionary<string, ProductDefinition> catalog = new Dictionary<string, ProductDefinition>();
+        public void AddProduct(ProductDefinition definition) => catalog[definition.id] = definition;
+        public void InitiatePurchase(IAPButton button) {
+            bool known = catalog.TryGetValue(button.productId, out ProductDefinition definition);
+            var product = new Product { definition = definition ?? new ProductDefinition(button.productId) };
+            if (!known || !Pays) {
+                button.onPurchaseFailed.Invoke(product, known ? PurchaseFailureReason.PaymentDeclined : PurchaseFailureReason.ProductUnavailable);
+                return;
+            }
+            product.receipt = "{\"Store\":\"fake\",\"TransactionID\":\"" + Guid.NewGuid().ToString("N") + "\",\"Payload\":\"ThisIsFakeReceiptData\"}";
+            button.onPurchaseComplete.Invoke(product);
+        }
     }
 }
 

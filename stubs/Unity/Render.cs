@@ -207,9 +207,10 @@ namespace UnityEngine {
     }
 
     public class RuntimeAnimatorController : Object {
-        /// <summary>The state machine behaviours the host attaches; they hear every state entered and left.</summary>
-        public readonly List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
-        /// <summary>Transitions the host declares: from a state (or "" for any), on a parameter set true, to a state.</summary>
+        /// <summary>The state machine behaviours the host attaches to a state ("" for every state): they hear it entered and left.</summary>
+        public readonly List<(string state, StateMachineBehaviour behaviour)> behaviours = new List<(string, StateMachineBehaviour)>();
+        /// <summary>Transitions the host declares: from a state (or "" for any), on a parameter set true ("!name": false;
+        /// "": the state's length has run), to a state.</summary>
         public readonly List<(string from, string parameter, string to)> transitions = new List<(string, string, string)>();
         public string defaultState = "";
     }
@@ -249,25 +250,48 @@ namespace UnityEngine {
                 return (int)h;
             }
         }
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => state;
+        float enteredAt;
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) {
+            Follow();
+            return state;
+        }
         public void Play(string stateName) => Play(stateName, 0);
-        public void Play(string stateName, int layer, float normalizedTime = 0f) => Enter(stateName);
+        public void Play(string stateName, int layer, float normalizedTime = 0f) {
+            // A controller with declared transitions plays only its own states, as Unity ignores unknown ones.
+            if (controller == null || controller.transitions.Count == 0 || controller.defaultState == stateName
+                || controller.transitions.Any(t => t.from == stateName || t.to == stateName)) Enter(stateName);
+        }
         public void Play(int stateNameHash) => Play(stateNameHash, 0);
         public void Play(int stateNameHash, int layer, float normalizedTime = 0f) {
             string known = controller?.transitions.SelectMany(t => new[] { t.from, t.to }).FirstOrDefault(n => StringToHash(n) == stateNameHash);
-            Enter(known ?? stateNameHash.ToString());
+            Play(known ?? stateNameHash.ToString(), layer);
         }
+        // The behaviours hear the change at the animator's next update, as in Unity (not inside the call that made it).
         void Enter(string stateName) {
-            if (controller != null && state.stateName != null)
-                foreach (StateMachineBehaviour b in controller.behaviours) b.OnStateExit(this, state, 0);
-            state = new AnimatorStateInfo { stateName = stateName };
-            if (controller != null)
-                foreach (StateMachineBehaviour b in controller.behaviours) b.OnStateEnter(this, state, 0);
+            AnimatorStateInfo left = state, entered = new AnimatorStateInfo { stateName = stateName };
+            state = entered;
+            enteredAt = Time.time;
+            if (controller == null || controller.behaviours.Count == 0) return;
+            var behaviours = controller.behaviours.ToList();
+            int frame = Time.frameCount;
+            Engine.pendingWork.Add(() => {
+                if (Time.frameCount == frame) return false;
+                try {
+                    foreach (var b in behaviours)
+                        if (this && left.stateName != null && (b.state == "" || b.state == left.stateName)) b.behaviour.OnStateExit(this, left, 0);
+                    foreach (var b in behaviours)
+                        if (this && (b.state == "" || b.state == stateName)) b.behaviour.OnStateEnter(this, entered, 0);
+                } catch (Exception e) {
+                    Debug.LogException(e);
+                }
+                return true;
+            });
         }
+        bool Holds(string p) => p == "" ? Time.time - enteredAt >= state.length : p.StartsWith("!") ? !GetBool(p.Substring(1)) : GetBool(p) || triggers.Contains(p);
         void Follow() {
             if (controller == null || !enabled) return;
             foreach (var t in controller.transitions)
-                if ((t.from == "" || t.from == state.stateName) && t.to != state.stateName && (GetBool(t.parameter) || triggers.Contains(t.parameter))) {
+                if ((t.from == "" || t.from == state.stateName) && t.to != state.stateName && Holds(t.parameter)) {
                     triggers.Remove(t.parameter);
                     Enter(t.to);
                     return;

@@ -55,7 +55,8 @@ namespace UnityEngine {
         public static bool touchMode { get; set; }
 
         // Host side.
-        public static void PointerDown(Vector2 position) { mousePosition = position; pressed = true; }
+        // A touch of the screen (not a UI click) is over no UI object.
+        public static void PointerDown(Vector2 position) { mousePosition = position; pressed = true; EventSystems.EventSystem.pointerOver = null; }
         public static void PointerMove(Vector2 position) => mousePosition = position;
         public static void PointerUp(Vector2 position) { mousePosition = position; released = true; }
         public static void Scroll(float delta) => mouseScrollDelta = new Vector2(0, delta);
@@ -146,10 +147,10 @@ namespace UnityEngine {
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
     }
 
-    /// <summary>Kept as a JSON file under persistentDataPath.</summary>
+    /// <summary>Kept as a JSON file "PlayerPrefs" under persistentDataPath (not *.json: the dev screen reads those as levels).</summary>
     public static class PlayerPrefs {
         static Dictionary<string, JsonElement> prefs;
-        static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+        static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs");
         static Dictionary<string, JsonElement> Prefs {
             get {
                 if (prefs == null)
