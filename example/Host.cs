@@ -80,8 +80,11 @@ public static partial class Host {
         Engine.Run(1f);
     }
 
+    // Active objects in screen order: each root, then its children in sibling order.
     static IEnumerable<GameObject> Active() =>
-        Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.activeInHierarchy);
+        Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).SelectMany(t => Tree(t.gameObject));
+    static IEnumerable<GameObject> Tree(GameObject g) =>
+        g.activeInHierarchy ? new[] { g }.Concat(g.transform.Cast<Transform>().SelectMany(c => Tree(c.gameObject))) : Enumerable.Empty<GameObject>();
 
     static string Shown(GameObject g) =>
         g.GetComponentsInChildren<TMP_Text>().Select(t => t.text).Concat(g.GetComponentsInChildren<Text>().Select(t => t.text))
@@ -89,7 +92,8 @@ public static partial class Host {
 
     /// <summary>The clickable object named so, or showing that text; the last made wins (modals come last).</summary>
     public static GameObject Clickable(string what) =>
-        Active().Where(g => g.GetComponent<Selectable>() != null || g.GetComponent<IPointerClickHandler>() != null)
+        Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.activeInHierarchy)
+            .Where(g => g.GetComponent<Selectable>() != null || g.GetComponent<IPointerClickHandler>() != null)
             .LastOrDefault(g => g.name == what || Engine.PathOf(g).EndsWith("/" + what) || Shown(g) == what);
 
     public static string Execute(string line) {

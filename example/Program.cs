@@ -29,6 +29,8 @@ public static partial class Host {
             if (line.Trim() != "") Console.WriteLine(Execute(line));
             Console.WriteLine("> ");
         }
+        // Unity writes the preferences when the player quits.
+        PlayerPrefs.Save();
     }
 
     /// <summary>The setting the game reads for its server: ApiEnv.CUSTOM with host:port.</summary>

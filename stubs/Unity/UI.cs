@@ -95,11 +95,14 @@ namespace UnityEngine.EventSystems {
             pointerOver = target;
             current.SetSelectedGameObject(target);
             var data = new PointerEventData(current) { position = Input.mousePosition, pointerPress = target, pointerEnter = target };
-            var down = target.GetComponentInParent<IPointerDownHandler>();
-            down?.OnPointerDown(data);
-            target.GetComponentInParent<IPointerUpHandler>()?.OnPointerUp(data);
-            var click = target.GetComponentInParent<IPointerClickHandler>();
-            click?.OnPointerClick(data);
+            // As Unity's event system does, a handler's exception is logged and the game goes on.
+            try {
+                target.GetComponentInParent<IPointerDownHandler>()?.OnPointerDown(data);
+                target.GetComponentInParent<IPointerUpHandler>()?.OnPointerUp(data);
+                target.GetComponentInParent<IPointerClickHandler>()?.OnPointerClick(data);
+            } catch (Exception e) {
+                Debug.LogException(e);
+            }
         }
     }
 }
