@@ -15,9 +15,6 @@ public static partial class Host {
                 Point("localhost:" + port);
             } else if (args[i] == "--api") {
                 Point(args[++i]);
-            } else if (args[i] == "--store-pays") {
-                // Tests only: the store stand-in pays, so a purchase completes (else it answers unpaid).
-                UnityEngine.Purchasing.CodelessIAPStoreListener.Pays = true;
             } else {
                 scene = args[i];
             }

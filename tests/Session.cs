@@ -86,11 +86,16 @@ public sealed class Session : IDisposable {
         return rows;
     }
 
-    public void Dispose() {
+    /// <summary>Quits the game, as the player does.</summary>
+    public void Close() {
         if (_host != null && !_host.HasExited) {
             _host.StandardInput.WriteLine("quit");
             if (!_host.WaitForExit(5000)) _host.Kill();
         }
+    }
+
+    public void Dispose() {
+        Close();
         Server.Stop();
         try { Directory.Delete(DataPath, true); } catch (IOException) { }
     }

@@ -4,12 +4,12 @@ using Xunit;
 
 public class ShopTests {
     // A player past the tutorials, set up by the test on the server, who starts the game and plays on to home.
-    static ServerPlayer Home(Session session, System.Action<ServerPlayer> setup, string options = "") {
+    static ServerPlayer Home(Session session, System.Action<ServerPlayer> setup) {
         session.Launch();
         ServerPlayer me = session.Server.Players.Values.Single(p => p.Token == session.Prefs.GetProperty("token").GetString());
         me.OnboardingTutorialsCompleted = session.Server.Lists["onboarding"].Count;
         setup(me);
-        session.Launch(options + "start");
+        session.Launch();
         session.Do("click Play");
         session.Do("wait 1");
         session.Server.Actions.Clear();
@@ -59,15 +59,26 @@ public class ShopTests {
     [Fact]
     public void PaidPurchasesAreSentAndTheServerRefusesBothReceipts() {
         using var session = new Session();
-        ServerPlayer me = Home(session, p => p.Coins = 300, "--store-pays ");
-        session.Do("click Shop");
-        session.Do("click CoinsTab");
-        session.Do("click Buy2000");
-        session.Do("click CharactersTab");
-        session.Do("click Buymarvin");
-        session.Do("wait 1");
+        session.Launch();
+        ServerPlayer me = session.Server.Players.Values.Single(p => p.Token == session.Prefs.GetProperty("token").GetString());
+        me.OnboardingTutorialsCompleted = session.Server.Lists["onboarding"].Count;
+        session.Close();
 
-        Assert.Equal(new[] { "coins_inapp -> 1", "unlock_character_with_inapp -> 1" }, session.Server.Actions);
+        // The same device started again inside this test, whose own call makes the store pay.
+        System.Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", session.DataPath);
+        UnityEngine.Debug.quiet = true;
+        UnityEngine.PlayerPrefs.Reload();
+        UnityEngine.Purchasing.CodelessIAPStoreListener.Pays = true;
+        try {
+            Host.Start("start");
+            foreach (string command in new[] { "click Play", "wait 1", "click Shop", "click CoinsTab", "click Buy2000", "click CharactersTab", "click Buymarvin", "wait 1" })
+                Host.Execute(command);
+        } finally {
+            UnityEngine.Purchasing.CodelessIAPStoreListener.Pays = false;
+            UnityEngine.Engine.Reset();
+        }
+
+        Assert.Equal(new[] { "coins_inapp -> 1", "unlock_character_with_inapp -> 1" }, session.Server.Actions.Where(a => a.Contains("inapp")));
         Assert.Equal((300, 0), (me.Coins, me.Characters["marvin"][0]));
     }
 

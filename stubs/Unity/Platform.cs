@@ -96,7 +96,7 @@ namespace UnityEngine.Purchasing {
     }
 
     /// <summary>The store: the catalog the host registers; no payment can be taken here, so a purchase answers
-    /// unpaid (PaymentDeclined) unless a test set Pays (the host's --store-pays option, for tests only).</summary>
+    /// unpaid (PaymentDeclined) unless a test, in its own process, sets Pays.</summary>
     public class CodelessIAPStoreListener {
         public static CodelessIAPStoreListener Instance { get; } = new CodelessIAPStoreListener();
         public static bool Pays;
