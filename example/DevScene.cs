@@ -11,6 +11,8 @@ public static partial class Host {
     static void DevScene() {
         // Played directly (as the editor plays it), the dev scene brings the persistent objects it uses.
         if (Object.FindObjectOfType<PersistentCanvas>() == null) PersistentScene();
+        // It is reached from a signed-in game: the device's token, as Loading read it.
+        if (string.IsNullOrEmpty(Globals.token)) Globals.token = PlayerPrefs.GetString(PrefsKey.Token);
         Camera();
         Obj("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
         GameObject canvas = Canvas("DevCanvas");

@@ -148,9 +148,7 @@ public static partial class Host {
         Btn("DislikeButton", game.likePanel, game, "LikeLevel", false);
 
         // The profile header (level, XP, stamina), as the out-of-stamina panel refreshes it.
-        var profile = Ui("Profile", canvas).AddComponent<PlayerProfileDisplay>();
-        profile.avatar = Btn("Avatar", profile.gameObject, profile, "ShowSkillShop").GetComponent<Image>();
-        Fill(profile);
+        ProfileHeader(canvas);
         game.outOfStaminaPanel = OutOfStaminaPanel(canvas);
         Fill(game);
         game.gameOpponents = null;

@@ -33,21 +33,7 @@ public static partial class Host {
         home.menuButtons.Add(Btn("Community", canvas, toggleScreen, "Toggle", "community").gameObject);
         Fill(home);
 
-        // Profile header: level, XP gauge, stamina; its avatar button opens the skills shop.
-        var profile = Ui("Profile", canvas).AddComponent<PlayerProfileDisplay>();
-        profile.avatar = Btn("Avatar", profile.gameObject, profile, "ShowSkillShop").GetComponent<Image>();
-        profile.level = Ui("Level", profile.gameObject).AddComponent<TextMeshProUGUI>();
-        profile.xp = Ui("Xp", profile.gameObject).AddComponent<TextMeshProUGUI>();
-        profile.staminaText = Ui("Stamina", profile.gameObject).AddComponent<TextMeshProUGUI>();
-        profile.skillPointsAvailable = Ui("Points", Ui("SkillPoints", profile.gameObject)).AddComponent<TextMeshProUGUI>();
-        Fill(profile);
-        var skills = Ui("SkillsShop", canvas).AddComponent<SkillsShop>();
-        skills.content = Ui("Skills", skills.gameObject);
-        skills.skillPoints = Ui("Points", skills.content).AddComponent<TextMeshProUGUI>();
-        skills.saveButton = Btn("Save", skills.content, skills, "SendUpgradeRequests");
-        Btn("Close", skills.content, skills, "Close");
-        skills.buttons = new System.Collections.Generic.List<SkillButton>();
-        skills.content.SetActive(false);
+        ProfileHeader(canvas);
 
         // The map: level buttons from the prefab, two inactive spots past them (the gate), the path through them.
         var map = Obj("Map").AddComponent<Map>();
@@ -113,6 +99,18 @@ public static partial class Host {
         outOfStamina.shop = Btn("Shop", outOfStamina.modal, toggleScreen, "Toggle", "shop");
         outOfStamina.shop.onClick.AddPersistentListener(outOfStamina.modal, "SetActive", false);
         outOfStamina.modal.SetActive(false);
+    }
+
+    // Profile header: level, XP gauge, stamina; its avatar button opens the skills shop; the points badge hides when none.
+    static PlayerProfileDisplay ProfileHeader(GameObject canvas) {
+        var profile = Ui("Profile", canvas).AddComponent<PlayerProfileDisplay>();
+        profile.avatar = Btn("Avatar", profile.gameObject, profile, "ShowSkillShop").GetComponent<Image>();
+        profile.level = Ui("Level", profile.gameObject).AddComponent<TextMeshProUGUI>();
+        profile.xp = Ui("Xp", profile.gameObject).AddComponent<TextMeshProUGUI>();
+        profile.staminaText = Ui("Stamina", profile.gameObject).AddComponent<TextMeshProUGUI>();
+        profile.skillPointsAvailable = Ui("Points", Ui("SkillPoints", profile.gameObject)).AddComponent<TextMeshProUGUI>();
+        Fill(profile);
+        return profile;
     }
 
     static GameObject LevelButtonPrefab() {

@@ -154,8 +154,14 @@ public static partial class Host {
                 return "waited";
             case "show":
                 return Show();
+            case "color":
+                // A highlight the screen text does not show: the named text or image's colour, as 0-255 "r g b".
+                Graphic graphic = Active().LastOrDefault(g => g.name == rest)?.GetComponent<Graphic>();
+                if (graphic == null) return "no text or image: " + rest;
+                Color c = graphic.color;
+                return $"{Mathf.RoundToInt(c.r * 255)} {Mathf.RoundToInt(c.g * 255)} {Mathf.RoundToInt(c.b * 255)}";
             default:
-                return "commands: click NAME|TEXT, type FIELD|DROPDOWN|SLIDER TEXT, tap X Y, drag X1 Y1 X2 Y2, wait SECONDS, show, quit";
+                return "commands: click NAME|TEXT, type FIELD|DROPDOWN|SLIDER TEXT, tap X Y, drag X1 Y1 X2 Y2, wait SECONDS, show, color NAME, quit";
         }
     }
     static float Num(string s) => float.Parse(s, CultureInfo.InvariantCulture);

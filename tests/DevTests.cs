@@ -33,6 +33,8 @@ public class DevTests {
     [Fact]
     public void CustomHostIsSavedAndPingedAndEnvChangesAndSyncReachTheServer() {
         using var session = new Session();
+        session.Launch();
+        session.Server.Actions.Clear();
         session.Launch("dev", api: "localhost:" + Session.FreePort());
         session.Do("type CustomEnv localhost:" + session.Server.Port);
         session.Do("click SaveIP");

@@ -7,7 +7,7 @@ using Xunit;
 
 public class HomeTests {
     // A signed-in player who finished the tutorials, shaped by the test on the server, taps Play into "home".
-    static ServerPlayer Home(Session session, Action<ServerPlayer> prepare = null) {
+    internal static ServerPlayer Home(Session session, Action<ServerPlayer> prepare = null) {
         session.Launch();
         string token = session.Prefs.GetProperty("token").GetString();
         ServerPlayer player = session.Server.Players.Values.Single(p => p.Token == token);
@@ -145,6 +145,14 @@ public class HomeTests {
         session.Do("wait 1");
         Assert.Contains("get_score -> 0", session.Server.Actions);
         Assert.Contains("scene: game", session.Show());
+        // The score's ghost runs in the runner's place (no Retry) a second after the load; the timer runs, then stops at 3 s.
+        session.Do("wait 1.5");
+        string shown = session.Show();
+        Assert.Equal(1, Count(shown, "text: 03.000"));
+        Assert.DoesNotContain("text: 00.000", shown);
+        Assert.DoesNotContain("button: Retry", shown);
+        session.Do("wait 5");
+        Assert.Equal(2, Count(session.Show(), "text: 03.000"));
     }
 
     [Fact]
@@ -190,5 +198,23 @@ public class HomeTests {
         Assert.Contains("scene: home", shown);
         Assert.Contains("text: Coming soon", shown);
         Assert.DoesNotContain("stars needed", shown);
+    }
+
+    [Fact]
+    public void AFirstWinWalksTheRunnerToTheNextLevelAndOpensItsModal() {
+        using var session = new Session();
+        GameTests.ToFirstCampaignRace(session);
+        Assert.Contains("button: NEXT", GameTests.Race(session));
+        session.Do("click NEXT");
+        session.Do("wait 1");
+        string shown = session.Show();
+        Assert.Contains("scene: home", shown);
+        Assert.DoesNotContain("text: Jungle", shown);
+        // The walk takes 2 s along the path to button 2, whose modal then opens.
+        session.Do("wait 2");
+        shown = session.Show();
+        Assert.Contains("text: Level 2", shown);
+        Assert.Contains("text: Jungle 2", shown);
+        Assert.Contains("get_leaderboard -> 0", session.Server.Actions);
     }
 }

@@ -212,7 +212,7 @@ public class GameServer
         try {
             if (action == "get_or_create_user") {
                 player = GetOrCreateUser(player, data, payload.GetValueOrDefault("system_info") as Obj, result);
-            } else if (player == null && action != "ping" && action != "sync_levels") { // official levels are public: the dev screen syncs them before any sign-in
+            } else if (player == null && action != "ping") {
                 throw new ApiError("Invalid credentials", INVALID_CREDENTIALS);
             } else {
                 if (player != null) {
