@@ -9,14 +9,7 @@ using Xunit;
 public class EditorTests {
     // A player past the tutorials goes home, opens the community screen and creates a level.
     static ServerPlayer Editor(Session session, Action<ServerPlayer> prepare = null) {
-        session.Launch();
-        string token = session.Prefs.GetProperty("token").GetString();
-        ServerPlayer player = session.Server.Players.Values.Single(p => p.Token == token);
-        player.OnboardingTutorialsCompleted = session.Server.Lists["onboarding"].Count;
-        prepare?.Invoke(player);
-        session.Launch();
-        session.Do("click Play");
-        session.Do("wait 1");
+        ServerPlayer player = HomeTests.Home(session, prepare);
         session.Do("click Community");
         session.Do("wait 1");
         session.Do("click Create");

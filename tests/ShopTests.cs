@@ -3,15 +3,9 @@ using Server;
 using Xunit;
 
 public class ShopTests {
-    // A player past the tutorials, set up by the test on the server, who starts the game and plays on to home.
+    // A player past the tutorials, set up by the test on the server, at home; what the server heard so far is cleared.
     static ServerPlayer Home(Session session, System.Action<ServerPlayer> setup) {
-        session.Launch();
-        ServerPlayer me = session.Server.Players.Values.Single(p => p.Token == session.Prefs.GetProperty("token").GetString());
-        me.OnboardingTutorialsCompleted = session.Server.Lists["onboarding"].Count;
-        setup(me);
-        session.Launch();
-        session.Do("click Play");
-        session.Do("wait 1");
+        ServerPlayer me = HomeTests.Home(session, setup);
         session.Server.Actions.Clear();
         return me;
     }
