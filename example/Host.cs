@@ -160,8 +160,12 @@ public static partial class Host {
                 if (graphic == null) return "no text or image: " + rest;
                 Color c = graphic.color;
                 return $"{Mathf.RoundToInt(c.r * 255)} {Mathf.RoundToInt(c.g * 255)} {Mathf.RoundToInt(c.b * 255)}";
+            case "fill":
+                // How full a bar shows: the named object's x scale (the power bar's energy).
+                GameObject bar = Active().LastOrDefault(g => g.name == rest);
+                return bar == null ? "no object: " + rest : bar.transform.localScale.x.ToString("0.000", CultureInfo.InvariantCulture);
             default:
-                return "commands: click NAME|TEXT, type FIELD|DROPDOWN|SLIDER TEXT, tap X Y, drag X1 Y1 X2 Y2, wait SECONDS, show, color NAME, quit";
+                return "commands: click NAME|TEXT, type FIELD|DROPDOWN|SLIDER TEXT, tap X Y, drag X1 Y1 X2 Y2, wait SECONDS, show, color NAME, fill NAME, quit";
         }
     }
     static float Num(string s) => float.Parse(s, CultureInfo.InvariantCulture);

@@ -17,9 +17,9 @@ public class EditorTests {
         return player;
     }
 
-    // The screen pixel of grid cell (x, y) under the editor camera (at 5, 3; 5 units half-height; 1080 x 1920).
-    static string Px(float x, float y) => $"{540 + (x * 0.512f - 5) * 192} {960 + (y * 0.512f - 3) * 192}";
-    static string Tap(float x, float y) => "tap " + Px(x, y);
+    // The screen pixel of grid cell (x, y) under the editor camera (at cam, 3; 5 units half-height; 1080 x 1920).
+    static string Px(float x, float y, float cam = 5) => $"{540 + (x * 0.512f - cam) * 192} {960 + (y * 0.512f - 3) * 192}";
+    static string Tap(float x, float y, float cam = 5) => "tap " + Px(x, y, cam);
 
     static JObject Items(Session session, string uuid) =>
         JObject.Parse((string)session.Rows($"SELECT items_list FROM Level WHERE uuid = '{uuid}'").Single()[0]);
@@ -81,10 +81,24 @@ public class EditorTests {
         session.Do("click DeselectAll");
         session.Do("wait 0.1");
         Assert.Contains("scene: editor", session.Show());
+        // Four drags of the view 900 px left move the camera 18.75 units, to the end flag (cell 50);
+        // the flag dragged 4.5 cells left moves 4 whole steps: the level is 46 long.
+        for (int i = 0; i < 4; i++) session.Do($"drag {Px(15, 3)} {Px(15, 3, 5 + 900 / 192f)}");
+        session.Do($"drag {Px(50, 0, 23.75f)} {Px(45.5f, 0, 23.75f)}");
+        session.Do("click DeselectAll");
         session.Do("click PlayTest");
         session.Do("wait 1");
         Assert.Contains("scene: game", session.Show());
         Assert.Equal(items.ToString(), Items(session, uuid).ToString());
+        Assert.Equal(46L, session.Rows($"SELECT length FROM Level WHERE uuid = '{uuid}'").Single()[0]);
+        Assert.Equal(46, session.Server.Levels[uuid].Length);
+        // Edit in the test run comes back to the level, under the same view: a tap there selects the flag.
+        session.Do("click Edit");
+        session.Do("wait 1");
+        Assert.Contains("scene: editor", session.Show());
+        Assert.DoesNotContain("button: Trash", session.Show());
+        session.Do(Tap(46, 0, 23.75f));
+        Assert.Contains("button: Trash", session.Show());
     }
 
     [Fact]
@@ -144,7 +158,7 @@ public class EditorTests {
         foreach (var (name, likes) in new[] { ("Old", 3), ("New", 1) }) {
             string uuid = Guid.NewGuid().ToString();
             session.Server.Levels[uuid] = new ServerLevel { Uuid = uuid, Name = name, CreatedById = other, State = 0, Length = 50,
-                Created = DateTime.UtcNow, Modified = DateTime.UtcNow, Items = seeded.Items };
+                Created = DateTime.UtcNow.AddDays(-likes), Modified = DateTime.UtcNow, Items = seeded.Items };
             session.Server.Likes[uuid] = Enumerable.Range(0, likes).ToDictionary(i => "p" + i, i => true);
         }
         ServerPlayer player = Editor(session);
@@ -160,6 +174,13 @@ public class EditorTests {
         Assert.Contains("text: Old", shown);
         Assert.Contains("text: 3 <sprite name=\"thumbUp\" color=#FFC300>  0 <sprite name=\"thumbDown\" color=#FFC300>", shown);
         Assert.DoesNotContain("text: Mine", shown);
+        // Sorted by rating, Old (3 likes) comes first; by creation, New (made 2 days later).
+        session.Do("click ByRating");
+        shown = session.Show();
+        Assert.True(shown.IndexOf("text: Old\n") < shown.IndexOf("text: New\n"));
+        session.Do("click ByDate");
+        shown = session.Show();
+        Assert.True(shown.IndexOf("text: New\n") < shown.IndexOf("text: Old\n"), shown);
         session.Do("click MyLevels");
         shown = session.Show();
         Assert.Contains("text: Mine", shown);
@@ -196,11 +217,18 @@ public class EditorTests {
         session.Do("click Tab3");
         session.Do("click platform");
         session.Do(Tap(8, 14));
+        session.Do("click Tab2");
+        session.Do("click stego");
+        session.Do(Tap(9, 1));
         session.Do("wait 0.1");
         // The bumper's handle (4 units above it) dragged up-right turns it to face the handle: -27 degrees.
         session.Do($"drag {Px(6, 11.8125f)} {Px(9.9f, 11.8125f)}");
         // The platform's right handle pulled 1.5 units right adds two middle parts.
         session.Do($"drag {Px(8 + 0.765f / 0.512f, 14)} {Px(8 + 2.265f / 0.512f, 14)}");
+        // The stego (on cell 9, the ground line) walks 4 cells each side: its right bound is pulled to 15, then
+        // its left one past it to 10, which turns it right and mirrors the other bound to 3.
+        session.Do($"drag {Px(13, 0)} {Px(15, 0)}");
+        session.Do($"drag {Px(4.6f, 0)} {Px(10, 0)}");
         session.Do("click Select");
         session.Do($"drag {Px(4, 2)} {Px(14, 16)}");
         session.Do("click Trash");
@@ -214,5 +242,7 @@ public class EditorTests {
         Assert.Equal(333, (int)items["bumpers"].Single()["rotation"]);
         Assert.Equal(5, (int)items["platforms"].Single()["nbParts"]);
         Assert.Equal(0f, (float)items["platforms"].Single()["rotation"]);
+        var stego = items["stegos"].Single();
+        Assert.Equal("9 3 10 1", $"{stego["x"]} {stego["leftX"]} {stego["rightX"]} {stego["direction"]}");
     }
 }

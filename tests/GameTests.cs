@@ -192,32 +192,48 @@ public class GameTests {
     [Fact]
     public void BonusesAreChosenSpentAndChangeTheRun() {
         using var session = new Session();
-        ServerPlayer player = ToFirstCampaignRace(session, p => p.Bonuses["chili"][0] = p.Bonuses["invincible"][0] = 1);
-        // A first unlocked bonus: the selector's introduction, with the chili chosen; the player picks invincible.
+        string[] names = { "chili", "invincible", "magnet", "cape" };
+        ServerPlayer player = ToFirstCampaignRace(session, p => { foreach (string b in names) p.Bonuses[b][0] = 1; });
+        // The first unlocked bonuses: the selector's introduction, with the chili chosen; the player picks each in turn.
         Assert.Contains("text: New bonus unlocked!", session.Show());
         Assert.Equal((int)BonusType.BONUS_CHILI, session.Prefs.GetProperty("selected_bonus").GetInt32());
         session.Do("click OK");
-        session.Do("click Invincible");
-        Assert.Equal((int)BonusType.BONUS_INVINCIBLE, session.Prefs.GetProperty("selected_bonus").GetInt32());
-        session.Do("tap 500 500");
-        session.Do("click UseBonus");
-        Race(session);
-        Assert.Equal(0, player.Bonuses["invincible"][2]);
-        ServerScore invincible = session.Server.Scores.Last();
-
-        // Against the own best: the chili this time.
-        session.Do("click Retry");
-        session.Do("wait 1");
-        session.Do("click Run !");
-        session.Do("click Chili");
-        session.Do("tap 500 500");
-        session.Do("click UseBonus");
-        Race(session);
-        Assert.Equal(0, player.Bonuses["chili"][2]);
-        ServerScore chili = session.Server.Scores.Last();
-        Assert.Equal(((int)BonusType.BONUS_INVINCIBLE, (int)BonusType.BONUS_CHILI), (invincible.Bonus, chili.Bonus));
+        // Each run: the bonus used at the start, the power bar read every 0.2 s past the cactus (at 1.1 s), the posted score.
+        float[] Run(string bonus, string during = null) {
+            session.Do("click " + bonus);
+            Assert.Equal((int)Bonuses.BonusesTypes[bonus.ToLower()], session.Prefs.GetProperty("selected_bonus").GetInt32());
+            session.Do("tap 500 500");
+            session.Do("click UseBonus");
+            if (during != null) session.Do(during);
+            var fill = new float[8];
+            for (int i = 0; i < 8; i++, session.Do("wait 0.2")) fill[i] = float.Parse(session.Do("fill Bar"), System.Globalization.CultureInfo.InvariantCulture);
+            session.Do("wait 6.5");
+            session.Do("click Retry");
+            session.Do("wait 1");
+            session.Do("click Run !");
+            return fill;
+        }
+        float[] invincible = Run("Invincible"), chili = Run("Chili"), magnet = Run("Magnet"), cape = Run("Cape", "drag 500 500 500 400");
+        Assert.All(names, b => Assert.Equal(0, player.Bonuses[b][2]));
+        ServerScore[] scores = session.Server.Scores.Where(s => s.PlayerId == player.PublicId && s.Level == "jungle-1").ToArray();
+        Assert.Equal(new[] { 1, 4, 2, 3 }, scores.Select(s => s.Bonus));
         // The plain run (3.38 s) hits the cactus, which divides the energy; the chili's speed makes up for the hit,
         // and invincible kills the cactus instead.
-        Assert.True(invincible.Time < chili.Time && chili.Time < 3350, invincible.Time + " " + chili.Time);
+        Assert.True(scores[0].Time < scores[1].Time && scores[1].Time < 3350, scores[0].Time + " " + scores[1].Time);
+        // Running drains the bar (about 0.03 each 0.2 s); invincible never divides it, the cactus's hit (at the biggest
+        // drop of the chili run) divides it by 1.3.
+        Assert.All(invincible.Zip(invincible.Skip(1)), f => Assert.InRange(f.First - f.Second, 0.025f, 0.04f));
+        int hit = Enumerable.Range(0, 7).OrderBy(i => chili[i + 1] - chili[i]).First();
+        Assert.InRange(chili[hit + 1], chili[hit] / 1.3f - 0.045f, chili[hit] / 1.3f);
+        // The magnet pulls the first fruit (off the runner's path, at 0.5 s) in: eaten, it gives back a fifth of the
+        // energy missing plus 0.01.
+        Assert.InRange(magnet[3] - invincible[3], 0.01f, (1 - invincible[3]) * 0.2f + 0.01f);
+        // The cape flies: no gravity, the runner rises only while the screen is held, then holds its height (over the
+        // cactus) using no energy, and finishes first. The magnet's fruit beat the plain run too.
+        Assert.All(cape.Take(6), f => Assert.Equal(System.Math.Max(cape[0], 0.99f), f));
+        var ghost = new GhostPlayer(scores[3].Ghost);
+        float[] heights = Enumerable.Range(1, 100).Select(i => ghost.GetPosition(i * 0.03f)).Where(v => v.x > 7 && v.x < 25).Select(v => v.y).ToArray();
+        Assert.True(heights.Length > 20 && heights.All(y => y == heights[0] && y > 2), string.Join(" ", heights));
+        Assert.True(scores[3].Time < scores[0].Time && scores[2].Time < 3350, scores[3].Time + " " + scores[2].Time);
     }
 }

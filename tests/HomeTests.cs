@@ -168,6 +168,13 @@ public class HomeTests {
 
         session.Do("click Dodo");
         Assert.Contains("text: 100 / 100", session.Show());
+        // A locked character's Unlock opens the shop on its characters tab; the menu's Shop closes it.
+        session.Do("click Unlock");
+        string shown = session.Show();
+        Assert.Contains("button: Buyjustin", shown);
+        Assert.DoesNotContain("button: Buy2000", shown);
+        session.Do("click Shop");
+        Assert.DoesNotContain("button: Buyjustin", session.Show());
         session.Do("click Close");
         session.Do(Tap(0, 0));
         session.Do("wait 0.5");
