@@ -7,7 +7,6 @@ using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine {
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
     public enum Space { World, Self }
 
@@ -15,7 +14,6 @@ namespace UnityEngine {
         internal bool destroyed;
         private string _name;
         public virtual string name { get => _name; set => _name = value; }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
 
         static bool Dead(Object o) => ReferenceEquals(o, null) || o.destroyed;
@@ -155,15 +153,9 @@ namespace UnityEngine {
                 foreach (var mb in t.gameObject.components.OfType<MonoBehaviour>().ToList()) received |= Engine.CallMessage(mb, methodName, value);
             if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-            foreach (var mb in GetComponentsInChildren<MonoBehaviour>(true)) Engine.CallMessage(mb, methodName, value);
-        }
 
         public static GameObject Find(string name) =>
             Engine.LiveObjects().FirstOrDefault(g => g.activeInHierarchy && (name.Contains('/') ? Engine.PathOf(g).EndsWith(name.TrimStart('/')) : g.name == name));
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.LiveObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
     }
 
     public class Component : Object {
@@ -185,7 +177,6 @@ namespace UnityEngine {
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => gameObject.SendMessage(methodName, value, options);
         public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => gameObject.SendMessageUpwards(methodName, value, options);
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => gameObject.BroadcastMessage(methodName, value, options);
     }
 
     public class Transform : Component, IEnumerable {
@@ -207,7 +198,6 @@ namespace UnityEngine {
             parentValue.children.Insert(Math.Clamp(index, 0, parentValue.children.Count), this);
         }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
         public Transform Find(string n) {
             Transform t = this;
             foreach (string part in n.Split('/')) {
@@ -215,10 +205,6 @@ namespace UnityEngine {
                 if (t == null) return null;
             }
             return t;
-        }
-        public bool IsChildOf(Transform p) {
-            for (Transform t = this; t != null; t = t.parentValue) if (t == p) return true;
-            return false;
         }
 
         public void SetParent(Transform p) => SetParent(p, true);
@@ -251,7 +237,6 @@ namespace UnityEngine {
             return new Vector3(Div(p.x, localScale.x), Div(p.y, localScale.y), Div(p.z, localScale.z));
         }
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
         public Vector3 position {
             get => parentValue == null ? localPosition : parentValue.TransformPoint(localPosition);
@@ -271,8 +256,6 @@ namespace UnityEngine {
         public void Translate(Vector3 t) => Translate(t, Space.Self);
         public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
         public void Translate(Vector3 t, Space relativeTo) => position += relativeTo == Space.World ? t : TransformDirection(t);
-        public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
         public void LookAt(Transform target) => LookAt(target.position);
         public void LookAt(Vector3 worldPosition) {
             Vector3 d = worldPosition - position;
@@ -307,18 +290,12 @@ namespace UnityEngine {
 
     public class MonoBehaviour : Behaviour {
         internal bool awoken, started;
-        public bool useGUILayout { get; set; }
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)Engine.Find(GetType(), methodName, 0).Invoke(this, null));
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutines(c => c == routine);
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(c => c.routine == routine);
         public void StopAllCoroutines() => Engine.StopCoroutines(c => c.owner == this);
-        public void Invoke(string methodName, float time) => Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, at = Time.time + time, repeat = -1 });
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, at = Time.time + time, repeat = repeatRate });
-        public void CancelInvoke() => Engine.invokes.RemoveAll(i => i.owner == this);
-        public void CancelInvoke(string methodName) => Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
-        public bool IsInvoking(string methodName) => Engine.invokes.Any(i => i.owner == this && i.method == methodName);
-        public static void print(object message) => Debug.Log(message);
+        public void Invoke(string methodName, float time) => Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, at = Time.time + time });
     }
 
     public class ScriptableObject : Object {
@@ -345,35 +322,17 @@ namespace UnityEngine {
         internal float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public class WaitForSecondsRealtime : CustomYieldInstruction {
-        readonly DateTime until;
-        public WaitForSecondsRealtime(float time) { until = DateTime.Now.AddSeconds(time); }
-        public override bool keepWaiting => DateTime.Now < until;
-    }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator {
         public abstract bool keepWaiting { get; }
         public object Current => null;
         public bool MoveNext() => keepWaiting;
         public void Reset() { }
     }
-    public sealed class WaitUntil : CustomYieldInstruction {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
     public class AsyncOperation : YieldInstruction {
         internal Func<bool> doneCheck = () => true;
         public bool isDone => doneCheck();
         public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed { add => Engine.WhenDone(this, value); remove { } }
     }
 }

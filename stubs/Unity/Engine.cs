@@ -20,7 +20,7 @@ namespace UnityEngine {
         public static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         public static float frameTime = 1f / 60f;
 
-        internal class Invocation { public MonoBehaviour owner; public string method; public float at; public float repeat; }
+        internal class Invocation { public MonoBehaviour owner; public string method; public float at; }
 
         internal static void Register(GameObject go) {
             go.sceneValue = SceneManager.GetActiveScene();
@@ -323,7 +323,7 @@ namespace UnityEngine {
             RunStarts();
             foreach (MonoBehaviour mb in Behaviours()) if (mb && mb.enabled && mb.gameObject.activeInHierarchy) Call(mb, "Update");
             foreach (Invocation inv in invokes.Where(i => Time.time >= i.at).ToList()) {
-                if (inv.repeat < 0) invokes.Remove(inv); else inv.at += Math.Max(inv.repeat, 0.0001f);
+                invokes.Remove(inv);
                 if (inv.owner && inv.owner.gameObject.activeInHierarchy) CallMessage(inv.owner, inv.method, null);
             }
             RunCoroutines(false);

@@ -21,7 +21,6 @@ namespace UnityEngine {
                 return new Bounds(transform.TransformPoint(offset), new Vector3(Math.Abs(size.x * s.x), Math.Abs(size.y * s.y), 0));
             }
         }
-        public bool OverlapPoint(Vector2 point) => Physics2D.Contains(bounds, point);
     }
     public class BoxCollider2D : Collider2D {
         public Vector2 size { get; set; } = Vector2.one;
@@ -31,16 +30,12 @@ namespace UnityEngine {
         public float radius { get; set; } = 0.5f;
         protected override Vector2 Size => new Vector2(radius * 2, radius * 2);
     }
-    public class PolygonCollider2D : BoxCollider2D { }
-    public class EdgeCollider2D : BoxCollider2D { }
 
     public class Rigidbody2D : Component {
         public Vector2 velocity { get; set; }
         public float gravityScale { get; set; } = 1f;
         public float mass { get; set; } = 1f;
-        public float angularVelocity { get; set; }
         public bool simulated { get; set; } = true;
-        public bool freezeRotation { get; set; }
         public RigidbodyConstraints2D constraints { get; set; }
         public RigidbodyType2D bodyType { get; set; }
         public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
@@ -48,7 +43,6 @@ namespace UnityEngine {
         public void AddForce(Vector2 force) => AddForce(force, ForceMode2D.Force);
         public void AddForce(Vector2 force, ForceMode2D mode) =>
             velocity += force / mass * (mode == ForceMode2D.Impulse ? 1f : Time.fixedDeltaTime);
-        public void MovePosition(Vector2 p) => position = p;
     }
 
     public struct RaycastHit2D {
@@ -56,7 +50,6 @@ namespace UnityEngine {
         public Vector2 point { get; set; }
         public float distance { get; set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 

@@ -49,13 +49,11 @@ namespace UnityEngine.Advertisements {
     public enum ShowResult { Failed, Skipped, Finished }
     public class ShowOptions {
         public Action<ShowResult> resultCallback { get; set; }
-        public string gamerSid { get; set; }
     }
     /// <summary>No ad network on this machine: ads are not supported and never ready.</summary>
     public static class Advertisement {
         public static bool isSupported => false;
-        public static bool isInitialized { get; private set; }
-        public static void Initialize(string gameId, bool testMode) => isInitialized = isSupported;
+        public static void Initialize(string gameId, bool testMode) { }
         public static bool IsReady(string placementId = null) => false;
         public static void Show(string placementId, ShowOptions options) => options?.resultCallback?.Invoke(ShowResult.Failed);
     }
@@ -75,7 +73,6 @@ namespace UnityEngine.Purchasing {
     public class Product {
         public ProductDefinition definition { get; set; }
         public string receipt { get; set; }
-        public bool hasReceipt => !string.IsNullOrEmpty(receipt);
     }
 
     [Serializable] public class OnPurchaseCompletedEvent : UnityEngine.Events.UnityEvent<Product> { }
@@ -117,12 +114,10 @@ namespace UnityEngine.Purchasing {
 
 namespace UnityEngine.Assertions {
     public static class Assert {
-        public static void IsTrue(bool condition) { if (!condition) throw new Exception("Assertion failed"); }
     }
 }
 
 namespace Unity.Profiling {
     public struct ProfilerMarker {
-        public ProfilerMarker(string name) { }
     }
 }

@@ -10,9 +10,7 @@ namespace UnityEngine {
     public class Texture : Object {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; }
     }
-    public enum FilterMode { Point, Bilinear, Trilinear }
     public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
     public class Texture2D : Texture {
@@ -27,7 +25,6 @@ namespace UnityEngine {
         }
         public void ReadPixels(Rect source, int destX, int destY) { }
         public void Apply() { }
-        public void SetPixel(int x, int y, Color color) { }
         /// <summary>A valid PNG of the texture's size with blank (transparent) pixels.</summary>
         public byte[] EncodeToPNG() {
             var raw = new MemoryStream();
@@ -104,7 +101,6 @@ namespace UnityEngine {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public Vector2 size { get; set; } = Vector2.one;
     }
     public class MeshRenderer : Renderer { }
@@ -117,8 +113,6 @@ namespace UnityEngine {
         public MeshTopology topology { get; private set; }
         public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; }
         public void SetIndices(int[] indices, MeshTopology topology, int submesh) { this.indices = indices; this.topology = topology; }
-        public void RecalculateNormals() { }
-        public void RecalculateBounds() { }
     }
     public class MeshFilter : Component {
         public Mesh mesh { get; set; } = new Mesh();
@@ -126,13 +120,7 @@ namespace UnityEngine {
     public class LineRenderer : Renderer {
         Vector3[] positions = new Vector3[0];
         public int positionCount { get => positions.Length; set => Array.Resize(ref positions, value); }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public bool useWorldSpace { get; set; } = true;
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
-        public Vector3 GetPosition(int index) => positions[index];
         public void SetPositions(Vector3[] p) { for (int i = 0; i < p.Length && i < positions.Length; i++) positions[i] = p[i]; }
     }
 
@@ -155,7 +143,6 @@ namespace UnityEngine {
         public void Stop() => playing = false;
         public void Stop(bool withChildren) => playing = false;
         public void Clear() { }
-        public void Emit(int count) => playing = true;
     }
 
     /// <summary>An orthographic camera: screen to world and back; Render draws nothing.</summary>
@@ -163,11 +150,9 @@ namespace UnityEngine {
         public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera")) ?? FindObjectOfType<Camera>();
         public float orthographicSize { get; set; } = 5f;
         public bool orthographic { get; set; } = true;
-        public Color backgroundColor { get; set; }
         public RenderTexture targetTexture { get; set; }
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
-        public float aspect => (float)pixelWidth / pixelHeight;
         public Vector3 ScreenToWorldPoint(Vector3 p) {
             float unit = 2f * orthographicSize / pixelHeight;
             Vector3 c = transform.position;
@@ -199,11 +184,6 @@ namespace UnityEngine {
         public void PlayOneShot(AudioClip c) => played.Add(c);
         public void PlayOneShot(AudioClip c, float volumeScale) => played.Add(c);
         public void Stop() => isPlaying = false;
-        public void Pause() => isPlaying = false;
-    }
-    public class AudioListener : Behaviour {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 
     public class RuntimeAnimatorController : Object {
@@ -222,10 +202,7 @@ namespace UnityEngine {
     public struct AnimatorStateInfo {
         internal string stateName;
         public int shortNameHash => Animator.StringToHash(stateName ?? "");
-        public int fullPathHash => Animator.StringToHash("Base Layer." + stateName);
-        public float normalizedTime { get; internal set; }
         public float length => 1f;
-        public bool IsName(string name) => name == stateName || name == "Base Layer." + stateName;
     }
 
     /// <summary>Current state, parameters and speed; Play and the host's transitions change the state.</summary>
@@ -233,7 +210,6 @@ namespace UnityEngine {
         RuntimeAnimatorController controller;
         readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         readonly HashSet<string> triggers = new HashSet<string>();
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         AnimatorStateInfo state;
         public float speed { get; set; } = 1f;
         public RuntimeAnimatorController runtimeAnimatorController {
@@ -300,9 +276,5 @@ namespace UnityEngine {
         public void SetBool(string name, bool value) { bools[name] = value; Follow(); }
         public bool GetBool(string name) => bools.TryGetValue(name, out bool v) && v;
         public void SetTrigger(string name) { triggers.Add(name); Follow(); }
-        public void ResetTrigger(string name) => triggers.Remove(name);
-        public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0f;
-        public void SetInteger(string name, int value) => floats[name] = value;
     }
 }

@@ -10,7 +10,6 @@ using UnityEngine.SceneManagement;
 namespace UnityEngine {
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
     public enum DeviceType { Unknown, Handheld, Console, Desktop }
-    public enum RuntimePlatform { LinuxPlayer = 13 }
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
     public delegate void AdvertisingIdentifierCallback(string advertisingId, bool trackingEnabled, string errorMsg);
 
@@ -23,85 +22,56 @@ namespace UnityEngine {
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time - levelLoadTime;
-        internal static float levelLoadTime, fixedDeltaTimeAccumulator;
+        internal static float fixedDeltaTimeAccumulator;
         internal static void ResetClock() {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = levelLoadTime = fixedDeltaTimeAccumulator = 0;
+            time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = fixedDeltaTimeAccumulator = 0;
             frameCount = 0;
             timeScale = 1f;
         }
     }
 
     public struct Touch {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
-    /// <summary>Input as the host feeds it: one pointer (mouse button 0 and touch 0 alike) and the scroll wheel.</summary>
+    /// <summary>Input as the host feeds it: one pointer, mouse button 0.</summary>
     public static class Input {
         static bool down, held, up, pressed, released;
-        static Vector2 lastPosition;
         public static Vector3 mousePosition { get; private set; }
         public static Vector2 mouseScrollDelta { get; private set; }
         public static bool simulateMouseWithTouches { get; set; } = true;
-        public static bool touchSupported => false;
-        public static bool multiTouchEnabled { get; set; }
-        public static bool anyKey => held;
-        /// <summary>Touches are reported only when the host feeds them as touches; a mouse gives none.</summary>
-        public static bool touchMode { get; set; }
 
         // Host side.
         // A touch of the screen (not a UI click) is over no UI object.
         public static void PointerDown(Vector2 position) { mousePosition = position; pressed = true; EventSystems.EventSystem.pointerOver = null; }
         public static void PointerMove(Vector2 position) => mousePosition = position;
         public static void PointerUp(Vector2 position) { mousePosition = position; released = true; }
-        public static void Scroll(float delta) => mouseScrollDelta = new Vector2(0, delta);
         internal static void Release() { down = held = up = pressed = released = false; mouseScrollDelta = Vector2.zero; }
         internal static void BeginFrame() {
             down = pressed && !held;
             up = released && (held || pressed);
             held = (held || pressed) && !released;
-            if (down) lastPosition = mousePosition;
             pressed = released = false;
         }
-        internal static void EndFrame() { mouseScrollDelta = Vector2.zero; lastPosition = mousePosition; }
+        internal static void EndFrame() => mouseScrollDelta = Vector2.zero;
 
         public static bool GetMouseButtonDown(int button) => button == 0 && down;
         public static bool GetMouseButton(int button) => button == 0 && (held || down);
         public static bool GetMouseButtonUp(int button) => button == 0 && up;
-        public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKey(KeyCode key) => false;
-        public static float GetAxis(string axis) => axis == "Mouse ScrollWheel" ? mouseScrollDelta.y : 0f;
-        public static int touchCount => touchMode && (down || held || up) ? 1 : 0;
-        public static Touch GetTouch(int index) {
-            if (index >= touchCount) throw new ArgumentException("Index out of bounds.");
-            Vector2 p = mousePosition;
-            return new Touch { fingerId = 0, position = p, deltaPosition = p - lastPosition, tapCount = 1,
-                phase = down ? TouchPhase.Began : up ? TouchPhase.Ended : p != lastPosition ? TouchPhase.Moved : TouchPhase.Stationary };
-        }
-        public static Touch[] touches => Enumerable.Range(0, touchCount).Select(GetTouch).ToArray();
+        // This machine has a mouse and no touch screen: no touches, as Unity reports on a desktop.
+        public static int touchCount => 0;
+        public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
     }
-    public enum KeyCode { None = 0, Escape = 27, Space = 32 }
 
     public static class Screen {
         public static int width { get; set; } = 1080;
         public static int height { get; set; } = 1920;
-        public static float dpi => 160f;
-        public static Rect safeArea => new Rect(0, 0, width, height);
-        public static bool fullScreen { get; set; }
-        public static int sleepTimeout { get; set; }
     }
 
     public static class Application {
         public static string version { get; set; } = "1.0.0";
         public static string productName => "Game";
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
         public static int targetFrameRate { get; set; } = -1;
         public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         /// <summary>From the environment variable PERSISTENT_DATA_PATH, else a per-user folder.</summary>
@@ -125,7 +95,6 @@ namespace UnityEngine {
             delegateMethod?.Invoke("", false, "Advertising identifier not available on this platform");
             return false;
         }
-        public static void Quit() { }
     }
 
     public static class SystemInfo {
@@ -144,7 +113,6 @@ namespace UnityEngine {
         public static void LogWarning(object message) { if (!quiet) Console.WriteLine("Warning: " + message); }
         public static void LogError(object message) { errors.Add("" + message); Console.Error.WriteLine("Error: " + message); }
         public static void LogException(Exception e) => LogError(e);
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
     }
 
     /// <summary>Kept as a JSON file "PlayerPrefs" under persistentDataPath (not *.json: the dev screen reads those as levels).</summary>
@@ -198,7 +166,6 @@ namespace UnityEngine {
             var found = factories.Keys.Where(k => k.StartsWith(path.TrimEnd('/') + "/") && !k.EndsWith("/")).Select(k => Load(k, typeof(T))).OfType<T>().ToArray();
             return found;
         }
-        public static void UnloadUnusedAssets() { }
     }
 
     public static class JsonUtility {
@@ -215,7 +182,6 @@ namespace UnityEngine {
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
         public static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
         public static int NameToLayer(string layerName) => names.IndexOf(layerName);
-        public static int GetMask(params string[] layerNames) => layerNames.Sum(n => 1 << NameToLayer(n));
     }
 }
 
@@ -247,10 +213,8 @@ namespace UnityEngine.SceneManagement {
         static readonly List<(string name, LoadSceneMode mode, AsyncOperation op)> loads = new List<(string, LoadSceneMode, AsyncOperation)>();
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene, Scene> activeSceneChanged;
-        public static int sceneCount => loadedScenes.Count;
 
         public static Scene GetActiveScene() => active;
-        public static Scene GetSceneByName(string name) => loadedScenes.LastOrDefault(s => s.name == name);
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode);
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
@@ -283,7 +247,6 @@ namespace UnityEngine.SceneManagement {
                     Engine.DestroyNow(go);
                 loadedScenes.Clear();
                 active = scene;
-                Time.levelLoadTime = Time.time;
             }
             loadedScenes.Add(scene);
             buildingScene = scene;

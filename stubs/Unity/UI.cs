@@ -115,8 +115,6 @@ namespace UnityEngine.UI {
         public Material material { get; set; }
         public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => transform as RectTransform;
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => color = new Color(color.r, color.g, color.b, alpha);
-        public void SetAllDirty() { }
     }
     public class MaskableGraphic : Graphic { }
 
@@ -124,13 +122,10 @@ namespace UnityEngine.UI {
         public enum Type { Simple, Sliced, Tiled, Filled }
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
         public Sprite sprite { get; set; }
-        public Sprite overrideSprite { get => sprite; set => sprite = value; }
         public float fillAmount { get => _fill; set => _fill = Mathf.Clamp01(value); }
         float _fill = 1f;
         public Type type { get; set; }
         public FillMethod fillMethod { get; set; }
-        public bool preserveAspect { get; set; }
-        public void SetNativeSize() { }
     }
     public class RawImage : MaskableGraphic {
         public Texture texture { get; set; }
@@ -190,9 +185,6 @@ namespace UnityEngine.UI {
                 if (notify) t.isOn = false; else t.SetIsOnWithoutNotify(false);
             }
         }
-        public IEnumerable<Toggle> ActiveToggles() => toggles.Where(t => t && t.isOn);
-        public bool AnyTogglesOn() => ActiveToggles().Any();
-        public void SetAllTogglesOff() { foreach (Toggle t in toggles) t.isOn = false; }
     }
 
     public class Slider : Selectable {
@@ -210,20 +202,16 @@ namespace UnityEngine.UI {
                 onValueChanged.Invoke(v);
             }
         }
-        public float normalizedValue { get => Mathf.InverseLerp(minValue, maxValue, value); set => this.value = Mathf.Lerp(minValue, maxValue, value); }
-        public void SetValueWithoutNotify(float v) => m_Value = Mathf.Clamp(v, minValue, maxValue);
     }
 
     public class InputField : Selectable {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public SubmitEvent onEndEdit = new SubmitEvent();
         public Graphic placeholder;
         public Text textComponent;
         public int characterLimit;
-        public ContentType contentType;
         [SerializeField] string m_Text = "";
         public string text {
             get => m_Text;
@@ -236,9 +224,7 @@ namespace UnityEngine.UI {
                 onValueChanged.Invoke(v);
             }
         }
-        public bool isFocused => EventSystem.current.currentSelectedGameObject == gameObject;
         public void ActivateInputField() => Select();
-        public void DeactivateInputField() => onEndEdit.Invoke(m_Text);
     }
 
     public class Dropdown : Selectable {
@@ -269,38 +255,19 @@ namespace UnityEngine.UI {
         public void RefreshShownValue() { if (captionText != null) captionText.text = options.Count > m_Value ? options[m_Value].text : ""; }
     }
 
-    public class ScrollRect : UIBehaviour {
-        public RectTransform content;
-        public float verticalNormalizedPosition { get; set; } = 1f;
-        public float horizontalNormalizedPosition { get; set; }
-    }
     public class LayoutGroup : UIBehaviour { public TextAnchor childAlignment { get; set; } }
     public class HorizontalOrVerticalLayoutGroup : LayoutGroup { public float spacing; }
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class GridLayoutGroup : LayoutGroup { }
-    public class ContentSizeFitter : UIBehaviour { }
-    public class CanvasScaler : UIBehaviour { }
-    public class GraphicRaycaster : UIBehaviour { }
-    public class Mask : UIBehaviour { }
-    public static class LayoutRebuilder {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-    }
 }
 
 namespace UnityEngine {
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
     public class Canvas : Behaviour {
         public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
-        public int sortingOrder { get; set; }
-        public float scaleFactor { get; set; } = 1f;
-        public bool overrideSorting { get; set; }
     }
     public class CanvasGroup : Behaviour {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
     public class Font : Object { }
 }
@@ -308,22 +275,13 @@ namespace UnityEngine {
 namespace TMPro {
     using UnityEngine;
     using UnityEngine.UI;
-    public enum TextAlignmentOptions { Left = 257, Center = 514, Right = 260, Midline = 4098 }
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4 }
     public class TMP_FontAsset : Object { }
 
     public class TMP_Text : MaskableGraphic {
         [SerializeField] protected string m_text = "";
         public virtual string text { get => m_text; set => m_text = value ?? ""; }
         public float fontSize { get; set; } = 36;
-        public bool enableAutoSizing { get; set; }
-        public TextAlignmentOptions alignment { get; set; }
-        public FontStyles fontStyle { get; set; }
         public TMP_FontAsset font { get; set; }
-        public bool richText { get; set; } = true;
-        public int maxVisibleCharacters { get; set; } = 99999;
-        public void SetText(string sourceText) => text = sourceText;
-        public void ForceMeshUpdate() { }
     }
     public class TextMeshProUGUI : TMP_Text { }
     public class TextMeshPro : TMP_Text { }

@@ -29,10 +29,9 @@ namespace UnityEngine.Networking {
 
     public class UnityWebRequest : IDisposable {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
-        public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbDELETE = "DELETE";
+        public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST";
         internal static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
         readonly Dictionary<string, string> headers = new Dictionary<string, string>();
-        readonly Dictionary<string, string> responseHeaders = new Dictionary<string, string>();
         public string url { get; set; }
         public string method { get; set; }
         public UploadHandler uploadHandler { get; set; }
@@ -41,10 +40,6 @@ namespace UnityEngine.Networking {
         public string error { get; private set; }
         public bool isDone { get; private set; }
         public Result result { get; private set; }
-        public bool isNetworkError => result == Result.ConnectionError;
-        public bool isHttpError => result == Result.ProtocolError;
-        public int timeout { get; set; }
-        public bool chunkedTransfer { get; set; }
 
         public UnityWebRequest() { }
         public UnityWebRequest(string url) : this(url, kHttpVerbGET) { }
@@ -52,7 +47,6 @@ namespace UnityEngine.Networking {
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET) { downloadHandler = new DownloadHandlerBuffer() };
 
         public void SetRequestHeader(string name, string value) => headers[name] = value;
-        public string GetResponseHeader(string name) => responseHeaders.TryGetValue(name.ToLowerInvariant(), out string v) ? v : null;
 
         public UnityWebRequestAsyncOperation Send() => SendWebRequest();
         public UnityWebRequestAsyncOperation SendWebRequest() {
@@ -65,7 +59,6 @@ namespace UnityEngine.Networking {
             try {
                 using HttpResponseMessage response = client.Send(message);
                 responseCode = (long)response.StatusCode;
-                foreach (var h in response.Headers) responseHeaders[h.Key.ToLowerInvariant()] = string.Join(",", h.Value);
                 byte[] body = response.Content.ReadAsByteArrayAsync().Result;
                 if (downloadHandler != null) {
                     downloadHandler.data = body;
@@ -80,7 +73,6 @@ namespace UnityEngine.Networking {
             isDone = true;
             return new UnityWebRequestAsyncOperation { webRequest = this };
         }
-        public void Abort() { }
         public void Dispose() { }
     }
 }
