@@ -71,6 +71,11 @@ public class HomeTests {
         session.Server.Levels["jungle-1"].Screenshot = session.Server.Url + "/screenshots/jungle-1.png";
         Home(session, p => Cleared(session, p, "jungle-1", 1, 3000));
 
+        // The map stops at level 2, the first without stars: level 3 stays shut.
+        session.Do(Tap(2, 1));
+        session.Do("wait 0.5");
+        Assert.DoesNotContain("text: Level 3", session.Show());
+
         session.Do(Tap(0, 1));
         session.Do("wait 0.5");
 
