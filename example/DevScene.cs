@@ -11,8 +11,6 @@ public static partial class Host {
     static void DevScene() {
         // Played directly (as the editor plays it), the dev scene brings the persistent objects it uses.
         if (Object.FindObjectOfType<PersistentCanvas>() == null) PersistentScene();
-        // It is reached from a signed-in game: the device's token, as Loading read it.
-        if (string.IsNullOrEmpty(Globals.token)) Globals.token = PlayerPrefs.GetString(PrefsKey.Token);
         Camera();
         Obj("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
         GameObject canvas = Canvas("DevCanvas");
@@ -23,7 +21,7 @@ public static partial class Host {
         dev.stateFilterDropdown = DevDropdown("StateFilter", canvas, dev, "StateFilterChanged", "All states");
         dev.assignementFilterDropdown = DevDropdown("AssignementFilter", canvas, dev, "AssignementFilterChanged", "All", "Tutorial", "Campaign", "Unassigned");
         dev.envDropdown = DevDropdown("Env", canvas, dev, "EnvChanged", "STAGING", "PROD", "CUSTOM", "LOCAL");
-        dev.levelListsDropdown = DevDropdown("LevelLists", canvas, dev, "DisplayLevelList", "", "onboarding", "jungle");
+        dev.levelListsDropdown = DevDropdown("LevelLists", canvas, dev, "DisplayLevelList", "");
         dev.createdByDropdown = DevDropdown("CreatedBy", canvas, dev, "CreatedByDropdownChanged");
         dev.playAsDropdown = DevDropdown("PlayAs", canvas, null, null, "Play as", "Rex", "Ptera", "Trike");
         dev.loginPanel = Ui("LoginPanel", canvas);
@@ -86,7 +84,7 @@ public static partial class Host {
             shop.tabs.Add(tab);
             return panel;
         }
-        GameObject bonus = Tab("BonusTab"), coins = Tab("CoinsTab"), characters = Tab("CharactersTab"), referral = Tab("ReferralTab");
+        GameObject bonus = Tab("BonusTab"), coins = Tab("Coins"), characters = Tab("CharactersTab"), referral = Tab("ReferralTab");
         shop.content.SetActive(false);
 
         bonus.AddComponent<AudioSource>();
@@ -147,8 +145,8 @@ public static partial class Host {
         var fb = Btn("ConnectFacebook", referral).gameObject.AddComponent<FbConnect>();
         fb.GetComponent<Button>().onClick.AddPersistentListener(fb, "Click");
 
-        // The skills shop, opened by the profile display's ShowSkillShop.
-        var skills = Ui("SkillsShop", content).AddComponent<SkillsShop>();
+        // The skills shop, opened by the profile display's ShowSkillShop, beside the content that ToggleScreen hides.
+        var skills = Ui("SkillsShop", content.transform.parent.gameObject).AddComponent<SkillsShop>();
         skills.content = Ui("SkillsContent", skills.gameObject);
         skills.skillPoints = Ui("Points", skills.content).AddComponent<TextMeshProUGUI>();
         skills.saveButton = Btn("Save", skills.content, skills, "SendUpgradeRequests");

@@ -41,6 +41,8 @@ public static partial class Host {
         editor.endFlag.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 2f);
         editor.runner = Obj("Runner", world);
         editor.runner.tag = "Player";
+        // Where Runner.Reset puts a runner: on the ground.
+        editor.runner.transform.position = new Vector3(0, 0.15f, 0);
         editor.runner.AddComponent<SpriteRenderer>().sprite = Art("runner");
         editor.runner.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 1f);
         editor.levelItems = Obj("LevelItems", world);

@@ -149,7 +149,7 @@ public static partial class Host {
 
         // The profile header (level, XP, stamina), as the out-of-stamina panel refreshes it.
         ProfileHeader(canvas);
-        game.outOfStaminaPanel = OutOfStaminaPanel(canvas);
+        game.outOfStaminaPanel = OutOfStaminaPanel(canvas, game);
         Fill(game);
         game.gameOpponents = null;
     }
@@ -225,7 +225,7 @@ public static partial class Host {
         return go;
     }
 
-    static GameObject OutOfStaminaPanel(GameObject canvas) {
+    static GameObject OutOfStaminaPanel(GameObject canvas, Game game) {
         GameObject go = Ui("OutOfStamina", canvas);
         var panel = go.AddComponent<OutOfStamina>();
         panel.modal = Obj("OutOfStaminaModal", go, false);
@@ -235,7 +235,8 @@ public static partial class Host {
         panel.refillFull = Tmp("RefillFull", panel.modal);
         panel.home = Btn("Home", panel.modal);
         panel.ad = Btn("Watch ad", panel.modal);
-        panel.shop = Btn("Shop", panel.modal);
+        panel.shop = Btn("Shop", panel.modal, game, "ShowBonusShop");
+        panel.shop.onClick.AddPersistentListener(panel.modal, "SetActive", false);
         panel.characterSelector = Btn("Characters", panel.modal);
         return go;
     }

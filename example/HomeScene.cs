@@ -21,6 +21,8 @@ public static partial class Host {
 
         GameObject canvas = Canvas("Canvas");
         var toggleScreen = canvas.AddComponent<ToggleMenuScreen>();
+        // The map first: its Start counts the stars that Home's Start shows.
+        var map = Obj("Map").AddComponent<Map>();
         var home = Obj("Home").AddComponent<Home>();
         home.soundButton = Btn("Sound", canvas);
         home.soundButton.onClick.AddPersistentListener(home, "swapButtonClicked", home.soundButton);
@@ -36,7 +38,6 @@ public static partial class Host {
         ProfileHeader(canvas);
 
         // The map: level buttons from the prefab, two inactive spots past them (the gate), the path through them.
-        var map = Obj("Map").AddComponent<Map>();
         GameObject buttonPrefab = Engine.Prefab(LevelButtonPrefab);
         map.levels = new GameObject[MapLevelButtons + 2];
         for (int i = 0; i < map.levels.Length; i++) {
@@ -71,7 +72,8 @@ public static partial class Host {
         Toggle Character(string name) {
             var toggle = Ui(char.ToUpper(name[0]) + name.Substring(1), selector.content).AddComponent<Toggle>();
             Label("Name", toggle.gameObject, toggle.name);
-            Btn("Unlock", toggle.gameObject, selector, "ShopCharacterShop");
+            // Dundy is owned from the start: no unlock button.
+            if (name != "dundy") Btn("Unlock", toggle.gameObject, selector, "ShopCharacterShop");
             toggle.group = group;
             toggle.onValueChanged.AddPersistentListener(selector, "ChangeCharacter", name);
             return toggle;

@@ -57,7 +57,8 @@ public static partial class Host {
         persistent.content = Ui("Content", canvas);
         ShopScreen(persistent.content);
         CommunityScreen(persistent.content);
-        var currencies = persistent.currenciesPanel.AddComponent<CurrenciesManager>();
+        // On the header, which stays active when a scene hides the currencies panel.
+        var currencies = persistent.headerPanel.gameObject.AddComponent<CurrenciesManager>();
         currencies.gameObject.AddComponent<AudioSource>();
         currencies.coins = Currency("Coins", persistent.currenciesPanel, CurrencyType.COIN);
         currencies.gems = Currency("Gems", persistent.currenciesPanel, CurrencyType.GEM);

@@ -55,24 +55,15 @@ public class Dev : MonoBehaviour
         // calling this.
         _levelPanels.Clear();
 
-        LevelSerializer levelLoadate = new LevelSerializer();
-
-        DirectoryInfo info = new DirectoryInfo(Application.persistentDataPath);
-        FileInfo[] fileInfo = info.GetFiles("*.json");
-
-        // The HashSet keeps each creator name once, even when several files share it.
+        // The HashSet keeps each creator name once, even when several levels share it.
         var creators = new HashSet<string>();
-        foreach (var file in fileInfo)
+        foreach (var levelData in Singleton<LevelsManager>.Instance.GetLevels())
         {
             GameObject level = Instantiate(levelPanel);
             level.transform.SetParent(contentPanel, false);
-            string json = File.ReadAllText(file.FullName);
-            // One serializer is reused for every file, so its fields hold the most recently read
-            // file when the creator is read.
-            levelLoadate.DeSerialize(json);
-            level.GetComponent<LevelPanel>().Setup(Singleton<LevelsManager>.Instance.GetLevel(levelLoadate.uuid), true);
+            level.GetComponent<LevelPanel>().Setup(levelData, true);
             _levelPanels.Add(level);
-            creators.Add(levelLoadate.created_by_username);
+            creators.Add(levelData.created_by_username);
         }
 
         createdByDropdown.ClearOptions();
@@ -253,7 +244,7 @@ public class Dev : MonoBehaviour
             // The level sync runs only while firstStart is false.
             if (!firstStart)
             {
-                Singleton<ApiCaller>.Instance.StartCoroutine(EvvoNex.Api.Api.SyncLevels(LoadLevelsList));
+                Singleton<ApiCaller>.Instance.StartCoroutine(EvvoNex.Api.Api.SyncLevels(LevelsSynced));
             }
         }
     }

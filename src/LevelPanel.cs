@@ -211,8 +211,19 @@ public class LevelPanel : MonoBehaviour
 
     public void ReplayLevel()
     {
+        ApiCaller.Instance.StartCoroutine(Api.GetBestScore(_uuid, BestScoreFetched));
+    }
+
+    private void BestScoreFetched(Opponent opponent)
+    {
+        // A level with no score has nothing to replay; the game scene reads the opponent at startup.
+        if (opponent == null)
+        {
+            return;
+        }
         Globals.gameState = GameState.IN_REPLAY;
         Globals.loadLevel = _uuid;
+        Globals.replayOpponent = opponent;
         PersistentCanvas.Instance.LoadScene("game");
     }
 

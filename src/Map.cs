@@ -337,9 +337,9 @@ public class Map : Singleton<Map>
   {
     mapCharacter.GetComponentInChildren<Animator>().Play("stand");
     mapCharacter.GetComponentInChildren<SpriteRenderer>().flipX = levels[number - 1].transform.position.x < levels[number].transform.position.x;
-    // Any level but the last two opens its modal; otherwise the end cut scene is marked seen and
-    // the end world scene loads.
-    if (number + 1 < jungle_levels.Length)
+    // A level opens its modal; the walk past the last level marks the end cut scene seen and
+    // loads the end world scene.
+    if (number <= jungle_levels.Length)
     {
       DisplayLevelModal(number, levels[number - 1].GetComponent<LevelButton>().Uuid());
     }

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -6,11 +5,9 @@ public class DevTests {
     static string[] Lines(string shown) => shown.Split('\n');
 
     [Fact]
-    public void LevelPanelsComeFromTheLevelFilesAndFollowTheFiltersAndLists() {
+    public void LevelPanelsComeFromTheGamesLevelsAndFollowTheFiltersAndListsAndReplayTheBestScore() {
         using var session = new Session();
         session.Launch();
-        File.WriteAllText(Path.Combine(session.DataPath, "a.json"), "{\"uuid\":\"jungle-2\",\"name\":\"old name\"}");
-        File.WriteAllText(Path.Combine(session.DataPath, "b.json"), "{\"uuid\":\"onboarding-1\"}");
 
         string shown = session.Launch("dev");
         Assert.Contains("text: Jungle 2", Lines(shown));
@@ -22,12 +19,28 @@ public class DevTests {
         Assert.DoesNotContain("text: Jungle 2", Lines(session.Do("type StateFilter Draft") + session.Show()));
         session.Do("type StateFilter All states");
         session.Do("type AssignementFilter All");
-        Assert.Contains("text: First steps", Lines(session.Do("type CreatedBy EvvoNex") + session.Show()));
+        Assert.Contains("text: First steps", Lines(session.Do("type CreatedBy Admin") + session.Show()));
 
         session.Do("type LevelLists jungle");
         shown = session.Show();
         Assert.DoesNotContain("text: First steps", Lines(shown));
         Assert.Contains("text: 2", Lines(shown));
+
+        // Signed in, a panel's Replay races the level's best score; a level with none stays here.
+        session.Do("type PlayAs Rex");
+        session.Do("click LoginAs");
+        session.Do("wait 1");
+        Assert.Contains("text: " + System.Environment.UserName, Lines(session.Show()));
+        session.Do("type LevelLists onboarding");
+        session.Do("click Replay");
+        session.Do("wait 1");
+        Assert.Contains("scene: dev", session.Show());
+        session.Do("type LevelLists jungle");
+        session.Do("click Replay");
+        session.Do("wait 1");
+        Assert.Contains("scene: game", session.Show());
+        Assert.Equal(2, session.Server.Actions.Count(a => a == "get_best_score -> 0"));
+        Assert.DoesNotContain(session.Errors, e => e.Contains("Exception"));
     }
 
     [Fact]
@@ -35,13 +48,15 @@ public class DevTests {
         using var session = new Session();
         session.Launch();
         session.Server.Actions.Clear();
-        session.Launch("dev", api: "localhost:" + Session.FreePort());
+        string shown = session.Launch("dev", api: "localhost:" + Session.FreePort());
         session.Do("type CustomEnv localhost:" + session.Server.Port);
         session.Do("click SaveIP");
         session.Do("wait 1");
         Assert.Equal(new[] { "ping -> 0" }, session.Server.Actions);
         Assert.Equal("localhost:" + session.Server.Port, session.Prefs.GetProperty("custom_env").GetString());
 
+        session.Do("click Disconnect");
+        session.Do("wait 1");
         session.Do("click SyncLevels");
         session.Do("wait 1");
         Assert.Equal("sync_levels -> 0", session.Server.Actions.Last());
@@ -51,7 +66,10 @@ public class DevTests {
         session.Do("wait 1");
         Assert.Equal((int)ApiEnv.LOCAL, session.Prefs.GetProperty("environement").GetInt32());
         Assert.Equal(0, session.Prefs.GetProperty("sync_timestamp").GetInt32());
-        Assert.DoesNotContain("button: SaveIP", session.Show());
+        shown = session.Show();
+        Assert.DoesNotContain("button: SaveIP", shown);
+        // The list is rebuilt once, its old panels gone.
+        Assert.Single(Lines(shown), "text: Jungle 2");
     }
 
     [Fact]
@@ -61,9 +79,13 @@ public class DevTests {
         session.Launch("dev");
 
         Assert.Contains("text: 3", Lines(session.Do("type MaxSpeed 3") + session.Show()));
+        // Disconnect signs in again: the platform's user is this device's player.
+        string token = session.Prefs.GetProperty("token").GetString();
         session.Do("click Disconnect");
-        Assert.Equal("", session.Prefs.GetProperty("token").GetString());
-        Assert.Contains("text: Logging in...", session.Show());
+        session.Do("wait 1");
+        Assert.Equal(token, session.Prefs.GetProperty("token").GetString());
+        Assert.DoesNotContain("text: Logging in...", session.Show());
+        Assert.Equal("get_or_create_user -> 0", session.Server.Actions.Last());
 
         session.Do("click NewLevel");
         session.Do("wait 1");

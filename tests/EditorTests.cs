@@ -22,7 +22,7 @@ public class EditorTests {
     static string Tap(float x, float y, float cam = 5) => "tap " + Px(x, y, cam);
 
     static JObject Items(Session session, string uuid) =>
-        JObject.Parse((string)session.Rows($"SELECT items_list FROM Level WHERE uuid = '{uuid}'").Single()[0]);
+        JObject.Parse((string)session.Rows("SELECT items_list FROM Level WHERE uuid = $1", uuid).Single()[0]);
     static string Cells(IEnumerable<JToken> list) => string.Join(" ", list.Select(c => $"{c["x"]},{c["y"]}"));
 
     [Fact]
@@ -90,7 +90,7 @@ public class EditorTests {
         session.Do("wait 1");
         Assert.Contains("scene: game", session.Show());
         Assert.Equal(items.ToString(), Items(session, uuid).ToString());
-        Assert.Equal(46L, session.Rows($"SELECT length FROM Level WHERE uuid = '{uuid}'").Single()[0]);
+        Assert.Equal(46L, session.Rows("SELECT length FROM Level WHERE uuid = $1", uuid).Single()[0]);
         Assert.Equal(46, session.Server.Levels[uuid].Length);
         // Edit in the test run comes back to the level, under the same view: a tap there selects the flag.
         session.Do("click Edit");
@@ -99,6 +99,33 @@ public class EditorTests {
         Assert.DoesNotContain("button: Trash", session.Show());
         session.Do(Tap(46, 0, 23.75f));
         Assert.Contains("button: Trash", session.Show());
+    }
+
+    [Fact]
+    public void ATapSpawnedItemIsUndoneAndAskedToBeSavedOnHome() {
+        using var session = new Session();
+        Editor(session);
+        session.Do(Tap(6, 6));
+        session.Do(Tap(8, 6));
+        session.Do("click Undo");
+        session.Do("click Home");
+        Assert.Contains("modal: Save your level before quitting?", session.Show());
+        session.Do("click Yes");
+        session.Do("wait 1");
+        Assert.Equal("6,6", Cells(Items(session, (string)session.Rows("SELECT uuid FROM Level WHERE community = 1").Single()[0])["fruits"]));
+    }
+
+    [Fact]
+    public void ATestPlayStartsTheRunnerOnTheGroundWhereItEatsAGroundFruit() {
+        using var session = new Session();
+        Editor(session);
+        session.Do(Tap(6, 0));
+        session.Do("click PlayTest");
+        session.Do("wait 1");
+        session.Do("tap 500 500");
+        session.Do("wait 1");
+        // A second's run drains the bar to 0.834; the fruit gives back a fifth of what is missing, plus 0.01.
+        Assert.InRange(float.Parse(session.Do("fill Bar"), System.Globalization.CultureInfo.InvariantCulture), 0.84f, 0.86f);
     }
 
     [Fact]
@@ -146,7 +173,7 @@ public class EditorTests {
         session.Do("click Yes");
         session.Do("wait 1");
         Assert.Contains("scene: editor", session.Show());
-        var copy = session.Rows($"SELECT name, state, cloned_from FROM Level WHERE cloned_from = '{uuid}'").Single();
+        var copy = session.Rows("SELECT name, state, cloned_from FROM Level WHERE cloned_from = $1", uuid).Single();
         Assert.Equal(new object[] { "Dunes", 1L, uuid }, copy);
     }
 

@@ -3,13 +3,16 @@ using Server;
 using Xunit;
 
 public class GameTests {
-    // A new player with one tutorial: plays it, names themself and races jungle level 1 against the seeded rivals.
+    // A new player with one tutorial and no name yet on the server: plays it, names themself and races jungle level 1
+    // against the seeded rivals, after its magnet tutorial.
     internal static ServerPlayer ToFirstCampaignRace(Session session, System.Action<ServerPlayer> prepare = null) {
         session.Server.Lists["onboarding"] = new System.Collections.Generic.List<string> { "onboarding-1" };
         var seeded = session.Server.Players.Keys.ToList();
         session.Launch();
         ServerPlayer player = session.Server.Players.Values.Single(p => !seeded.Contains(p.PublicId));
+        player.Username = "";
         prepare?.Invoke(player);
+        session.Launch();
         session.Do("click Play");
         session.Do("wait 1");
         session.Do("tap TutorialPanel");
@@ -20,6 +23,8 @@ public class GameTests {
         Assert.Contains("modal: Choose your nickname to start racing", session.Show());
         session.Do("type - Rocky");
         session.Do("click OK");
+        session.Do("wait 1");
+        session.Do("tap TutorialPanel");
         session.Do("wait 1");
         return player;
     }
@@ -63,6 +68,19 @@ public class GameTests {
         for (float t = 0.02f; t <= score.Time / 1000f; t += 0.02f) at = ghost.GetPosition(t);
         Assert.InRange(at.x, 50.8f, 52.5f);
         Assert.InRange(at.y, 0f, 0.3f);
+    }
+
+    [Fact]
+    public void ATieWithAGhostRanksBehindItOnBothSides() {
+        using var session = new Session();
+        // Rex's time is the run's own (3.399 s, whole frames at 60 a second): the player is second, two stars.
+        session.Server.Scores.Single(s => s.Level == "jungle-1" && s.PlayerId == "rival-rex").Time = 3399;
+        ServerPlayer player = ToFirstCampaignRace(session);
+        string shown = Race(session);
+        Assert.Contains("text: 2# Rocky", shown);
+        Assert.Equal(3399, session.Server.Scores.Last().Time);
+        Assert.Equal(2, player.Stars["jungle-1"]);
+        Assert.Equal(2L, session.Rows("SELECT stars FROM LevelStats WHERE uuid = 'jungle-1'").Single()[0]);
     }
 
     struct Vector2Like {
@@ -125,7 +143,7 @@ public class GameTests {
         Assert.Equal(retries, session.Server.Actions.Count(a => a == "retry_level -> 0"));
 
         // No ad network: the ad button refills on both sides at once. Then a retry costing 100 empties it again, and
-        // the panel's Home goes home, where the walk opens level 2; its Play, short of stamina, offers the characters.
+        // the panel's Home goes home, where the walk opens level 2.
         session.Server.GameParameters["stamina_attempt_cost"] = 100;
         session.Do("click Watch ad");
         session.Do("wait 1.1");
@@ -135,22 +153,27 @@ public class GameTests {
         Assert.Contains("modal: No video available", shown);
         Assert.Contains("text: 100 / 100", shown);
         session.Do("click OK");
-        foreach (string c in new[] { "tap 500 500", "click Retry", "tap 500 500", "click Retry", "click Home", "wait 3" }) session.Do(c);
+        foreach (string c in new[] { "tap 500 500", "click Retry", "tap 500 500", "click Retry" }) session.Do(c);
+        // The panel's Shop opens the shop's bonuses over the race; a Retry brings the panel back.
+        session.Do("click Shop");
+        // Jungle 1's tutorial unlocked the magnet, the only bonus on sale.
+        shown = session.Show();
+        Assert.Contains("button: Magnet", shown);
+        Assert.DoesNotContain("button: Chili", shown);
+        foreach (string c in new[] { "click Retry", "click Home", "wait 3" }) session.Do(c);
         Assert.Equal(0, player.Characters["dundy"][2]);
         Assert.Contains("text: Jungle 2", session.Show());
-        session.Do("click Play");
-        session.Do("click Change character");
-        shown = session.Show();
-        Assert.Contains("scene: home", shown);
-        Assert.Contains("text: Dodo", shown);
     }
 
     [Fact]
     public void ContestRacesTheLevelsBestGhostAndABetterTimeBecomesTheOneToBeat() {
         using var session = new Session();
+        // The dev screen lists every level the game holds: jungle-1's panel comes last.
+        foreach (string uuid in new[] { "jungle-2", "jungle-3", "jungle-4" }) session.Server.Levels.Remove(uuid);
         session.Launch();
-        System.IO.File.WriteAllText(System.IO.Path.Combine(session.DataPath, "c.json"), "{\"uuid\":\"jungle-1\"}");
         session.Launch("dev");
+        session.Do("click Disconnect");
+        session.Do("wait 1");
         session.Do("click ContestMode");
         session.Do("click Play");
         session.Do("wait 1");

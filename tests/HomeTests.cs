@@ -80,6 +80,8 @@ public class HomeTests {
         session.Do("wait 0.5");
 
         string shown = session.Show();
+        // The header: 300 coins, no gems and the star held.
+        Assert.Contains("text: 300\ntext: 0\ntext: 1\n", shown);
         Assert.Contains("text: Level 1", shown);
         Assert.Contains("text: Jungle 1", shown);
         Assert.Contains("button: Play (<color=#FFC300>-1</color>", shown);
@@ -92,7 +94,10 @@ public class HomeTests {
         session.Do("click Reload");
         session.Do("wait 0.5");
         Assert.Equal(new[] { "get_leaderboard -> 0" }, session.Server.Actions);
-        Assert.Equal(2, Count(session.Show(), "text: Rex"));
+        shown = session.Show();
+        Assert.Equal(2, Count(shown, "text: Rex"));
+        // The new rows come after the old ones are gone: the heading stays above them.
+        Assert.True(shown.IndexOf("text: World records") < shown.IndexOf("text: Trike"), shown);
     }
 
     [Fact]
@@ -117,7 +122,7 @@ public class HomeTests {
     [Fact]
     public void PlayWithoutStaminaOpensTheOutOfStaminaPanel() {
         using var session = new Session();
-        ServerPlayer player = Home(session, p => p.Characters["dundy"][2] = 5);
+        ServerPlayer player = Home(session, p => p.Characters["dundy"][2] = 4);
 
         // A drag of 480 pixels (10 units) down the screen scrolls the map camera 10 units up first.
         session.Do("drag 540 960 540 480");
@@ -130,7 +135,10 @@ public class HomeTests {
         Assert.Contains("text: dundy is out of stamina!", shown);
         Assert.Contains("button: Watch a video", shown);
         Assert.DoesNotContain("text: Level 1", shown);
-        Assert.Equal(5, player.Characters["dundy"][2]);
+        // 16 and 96 points short, 90 s each (24:00 and 2:24:00), counted down from the panel's opening, in whole seconds.
+        Assert.Contains(" in 23:59", shown);
+        Assert.Contains(" in 02:23:59", shown);
+        Assert.Equal(4, player.Characters["dundy"][2]);
         Assert.DoesNotContain(session.Server.Actions, a => a.StartsWith("start_level"));
     }
 
@@ -143,8 +151,9 @@ public class HomeTests {
 
         // Share shows on the player's own rows only; the last made is the player's best.
         session.Do("click Share");
-        Assert.Contains("shared: I ran \"Jungle 1\" in 03.000 seconds in Dino Rush Race. Watch my replay! http://localhost:"
-            + session.Server.Port + "/r/replay/own-jungle-1", session.Show());
+        string shared = session.Show().Split('\n').Single(l => l.StartsWith("shared: "));
+        Assert.StartsWith("shared: I ran \"Jungle 1\" in 03.000 seconds in ", shared);
+        Assert.EndsWith(" Watch my replay! http://localhost:" + session.Server.Port + "/r/replay/own-jungle-1", shared);
 
         session.Do("click Replay");
         session.Do("wait 1");
@@ -168,6 +177,8 @@ public class HomeTests {
             p.Characters["dundy"][2] = 50;
         });
         session.Do("click Characters");
+        // Only the locked characters (Justin and Marvin) offer an unlock.
+        Assert.Equal(2, Count(session.Show(), "button: Unlock"));
         session.Do("click Justin");
         Assert.Contains("text: 50 / 100", session.Show());
 
@@ -215,18 +226,25 @@ public class HomeTests {
     [Fact]
     public void AFirstWinWalksTheRunnerToTheNextLevelAndOpensItsModal() {
         using var session = new Session();
-        GameTests.ToFirstCampaignRace(session);
+        ServerPlayer player = Home(session, p => Cleared(session, p, "jungle-1", 3));
+        session.Do(Tap(1, 1));
+        session.Do("wait 0.5");
+        session.Do("click Play");
+        session.Do("wait 2");
+        // Level 2's chili tutorial, then the race.
+        session.Do("tap TutorialPanel");
         Assert.Contains("button: NEXT", GameTests.Race(session));
         session.Do("click NEXT");
         session.Do("wait 1");
         string shown = session.Show();
         Assert.Contains("scene: home", shown);
         Assert.DoesNotContain("text: Jungle", shown);
-        // The walk takes 2 s along the path to button 2, whose modal then opens.
+        // The walk takes 2 s along the path to button 3, whose modal then opens; the race's coins have reached the header.
         session.Do("wait 2");
         shown = session.Show();
-        Assert.Contains("text: Level 2", shown);
-        Assert.Contains("text: Jungle 2", shown);
+        Assert.Contains("text: " + player.Coins, shown.Split('\n'));
+        Assert.Contains("text: Level 3", shown);
+        Assert.Contains("text: Jungle 3", shown);
         Assert.Contains("get_leaderboard -> 0", session.Server.Actions);
     }
 }

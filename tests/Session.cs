@@ -18,6 +18,8 @@ using Xunit;
 public sealed class Session : IDisposable {
     public readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
     public readonly GameServer Server;
+    /// <summary>What the game logged as errors (exceptions among them), in this session's launches.</summary>
+    public readonly System.Collections.Concurrent.ConcurrentQueue<string> Errors = new System.Collections.Concurrent.ConcurrentQueue<string>();
     Process _host;
 
     public Session(GameServer server = null) {
@@ -46,7 +48,11 @@ public sealed class Session : IDisposable {
         info.Environment["PERSISTENT_DATA_PATH"] = DataPath;
         info.Environment["UNITY_QUIET"] = "1";
         _host = Process.Start(info);
-        _host.ErrorDataReceived += (s, e) => { if (e.Data != null) Console.Error.WriteLine(e.Data); };
+        _host.ErrorDataReceived += (s, e) => {
+            if (e.Data == null) return;
+            Errors.Enqueue(e.Data);
+            Console.Error.WriteLine(e.Data);
+        };
         _host.BeginErrorReadLine();
         return Read();
     }
@@ -70,13 +76,14 @@ public sealed class Session : IDisposable {
 
     public JsonElement Prefs => JsonDocument.Parse(File.ReadAllText(Path.Combine(DataPath, "PlayerPrefs"))).RootElement;
 
-    /// <summary>The rows a query gives in the game's own database file.</summary>
-    public List<object[]> Rows(string sql) {
+    /// <summary>The rows a query gives in the game's own database file; its values ($1, $2...) as parameters.</summary>
+    public List<object[]> Rows(string sql, params object[] values) {
         var rows = new List<object[]>();
         using var connection = new SqliteConnection("Data Source=" + Path.Combine(DataPath, "game.db") + ";Pooling=False");
         connection.Open();
         using var command = connection.CreateCommand();
         command.CommandText = sql;
+        for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("$" + (i + 1), values[i]);
         using var reader = command.ExecuteReader();
         while (reader.Read()) {
             var row = new object[reader.FieldCount];

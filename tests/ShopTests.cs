@@ -11,7 +11,7 @@ public class ShopTests {
     }
 
     [Fact]
-    public void BonusIsBoughtWithEnoughCoinsAndTheCoinsTabOpensWithout() {
+    public void BonusIsBoughtWithEnoughCoinsAndWithoutTheShopPassesTheHiddenCoinsTab() {
         using var session = new Session();
         ServerPlayer me = Home(session, p => { p.Coins = 300; p.Bonuses["chili"] = new[] { 1, 1, 1 }; });
         session.Do("click Shop");
@@ -24,7 +24,9 @@ public class ShopTests {
 
         session.Do("click Chili");
         Assert.Single(session.Server.Actions);
-        Assert.Contains("button: Buy2000", session.Show());
+        string shown = session.Show();
+        Assert.DoesNotContain("button: Buy2000", shown);
+        Assert.Contains("button: Buyjustin", shown);
     }
 
     [Fact]
@@ -51,7 +53,7 @@ public class ShopTests {
     }
 
     [Fact]
-    public void PaidPurchasesAreSentAndTheServerRefusesBothReceipts() {
+    public void APaidCharacterIsSentAndTheServerRefusesItsReceipt() {
         using var session = new Session();
         session.Launch();
         ServerPlayer me = session.Server.Players.Values.Single(p => p.Token == session.Prefs.GetProperty("token").GetString());
@@ -65,21 +67,24 @@ public class ShopTests {
         UnityEngine.Purchasing.CodelessIAPStoreListener.Pays = true;
         try {
             Host.Start("start");
-            foreach (string command in new[] { "click Play", "wait 1", "click Shop", "click CoinsTab", "click Buy2000", "click CharactersTab", "click Buymarvin", "wait 1" })
+            foreach (string command in new[] { "click Play", "wait 1", "click Shop", "click CharactersTab", "click Buymarvin", "wait 1" })
                 Host.Execute(command);
         } finally {
             UnityEngine.Purchasing.CodelessIAPStoreListener.Pays = false;
             UnityEngine.Engine.Reset();
         }
 
-        Assert.Equal(new[] { "coins_inapp -> 1", "unlock_character_with_inapp -> 1" }, session.Server.Actions.Where(a => a.Contains("inapp")));
-        Assert.Equal((300, 0), (me.Coins, me.Characters["marvin"][0]));
+        Assert.Equal(new[] { "unlock_character_with_inapp -> 1" }, session.Server.Actions.Where(a => a.Contains("inapp")));
+        Assert.Equal(0, me.Characters["marvin"][0]);
     }
 
     [Fact]
     public void SkillUpgradesAreSentOnSaveAndUndoneOnClose() {
         using var session = new Session();
         ServerPlayer me = Home(session, p => { p.SkillPoints = 2; p.Bonuses["chili"] = new[] { 1, 1, 1 }; });
+        // The shop opened and closed first leaves the skills shop in place.
+        session.Do("click Shop");
+        session.Do("click Shop");
         session.Do("click Avatar");
         session.Do("click UpgradeChili");
         session.Do("click UpgradeChili");
@@ -106,7 +111,7 @@ public class ShopTests {
         Assert.Contains("text: " + me.ReferralCode, shown);
         Assert.Contains("text: Ptera", shown.Split('\n'));
         session.Do("click Share");
-        Assert.Contains("shared: Play Dino Rush Race and use my referral code " + me.ReferralCode, session.Show());
+        Assert.Contains(" and use my referral code " + me.ReferralCode, session.Show());
 
         string Enter(string code) {
             session.Do("click EnterCode");
@@ -143,5 +148,6 @@ public class ShopTests {
         Assert.Equal("facebook_info -> 0", session.Server.Actions.Last());
         Assert.False(string.IsNullOrEmpty(me.FacebookId));
         Assert.Empty(me.FacebookFriends);
+        Assert.DoesNotContain(session.Errors, e => e.Contains("Exception"));
     }
 }

@@ -18,8 +18,6 @@ namespace Facebook.Unity {
     public class AccessToken {
         public static AccessToken CurrentAccessToken { get; internal set; }
         public string UserId { get; internal set; }
-        public string TokenString { get; internal set; }
-        public IEnumerable<string> Permissions { get; internal set; }
     }
 
     class Result : ILoginResult, IGraphResult {
@@ -32,11 +30,9 @@ namespace Facebook.Unity {
     public static class FB {
         public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
 
-        /// <summary>Signs in the local user (this machine's account) with the asked permissions.</summary>
+        /// <summary>Signs in the local user (this machine's account).</summary>
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null) {
-            AccessToken.CurrentAccessToken = new AccessToken {
-                UserId = SystemInfo.deviceUniqueIdentifier, TokenString = Guid.NewGuid().ToString("N"), Permissions = permissions ?? new string[0]
-            };
+            AccessToken.CurrentAccessToken = new AccessToken { UserId = SystemInfo.deviceUniqueIdentifier };
             callback?.Invoke(new Result { AccessToken = AccessToken.CurrentAccessToken });
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Google Play Games plugin and Play services' Status: no sign-in service here, so the local user never authenticates.
+// Stand-in for the Google Play Games plugin and Play services' Status: sign-in gives this machine's local user, who has no friends.
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 
@@ -20,11 +20,11 @@ namespace GooglePlayGames {
 
         public static void InitializeInstance(PlayGamesClientConfiguration config) => configuration = config;
 
-        /// <summary>Makes this platform Social.Active; its local user's Authenticate answers false.</summary>
+        /// <summary>Makes this platform Social.Active; its local user's Authenticate signs in this machine's user.</summary>
         public static PlayGamesPlatform Activate() {
             var platform = new PlayGamesPlatform();
             Social.Active = platform;
-            if (DebugLogEnabled) Debug.Log("PlayGamesPlatform activated (" + (configuration.HasValue ? "configured" : "default configuration") + ", no sign-in service)");
+            if (DebugLogEnabled) Debug.Log("PlayGamesPlatform activated (" + (configuration.HasValue ? "configured" : "default configuration") + ", local user)");
             return platform;
         }
     }

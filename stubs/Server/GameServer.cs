@@ -471,8 +471,6 @@ public class GameServer
         case "get_referred_players":
             result["referred_players"] = ReferredPlayers(p);
             break;
-        case "open_gift":
-            throw new ApiError("No gift to open");
         default:
             throw new ApiError("Unknown action " + action);
         }
@@ -488,10 +486,10 @@ public class GameServer
         ServerScore best = BestScores(level.Uuid).FirstOrDefault(s => s.PlayerId == p.PublicId);
         Scores.Add(score);
         p.Character = score.Character;
-        // Ranked against the opponents last given for this level, as the game ranks the run: stars = 4 - rank.
+        // Ranked against the opponents last given for this level, as the game ranks the run (behind an equal time): stars = 4 - rank.
         int stars = p.Stars.GetValueOrDefault(level.Uuid);
         if (p.LastOpponents.TryGetValue(level.Uuid, out List<int> opponents) && opponents.Count > 0 && stars < 3) {
-            p.Stars[level.Uuid] = Math.Max(stars, 3 - opponents.Count(t => t < score.Time));
+            p.Stars[level.Uuid] = Math.Max(stars, 3 - opponents.Count(t => t <= score.Time));
             // Tutorial images 5 to 8 unlock the chili, magnet, invincible and cape.
             string[] unlocks = { "chili", "magnet", "invincible", "cape" };
             foreach (int i in level.TutorialImages.Select(Convert.ToInt32).Where(i => i >= 5 && i <= 8)) {

@@ -187,11 +187,9 @@ namespace UnityEngine {
         public Vector3 localScale { get; set; } = Vector3.one;
 
         public Transform parent { get => parentValue; set => SetParent(value, true); }
-        public int childCount => children.Count;
         public Transform root => parentValue == null ? this : parentValue.root;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
-        public int GetSiblingIndex() => parentValue == null ? 0 : parentValue.children.IndexOf(this);
         public void SetSiblingIndex(int index) {
             if (parentValue == null) return;
             parentValue.children.Remove(this);
@@ -271,7 +269,6 @@ namespace UnityEngine {
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 offsetMin { get; set; }
         public Vector2 offsetMax { get; set; }
-        public Rect rect => new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y);
     }
 
     public class Behaviour : Component {
@@ -332,7 +329,6 @@ namespace UnityEngine {
     public class AsyncOperation : YieldInstruction {
         internal Func<bool> doneCheck = () => true;
         public bool isDone => doneCheck();
-        public float progress => isDone ? 1f : 0f;
         public event Action<AsyncOperation> completed { add => Engine.WhenDone(this, value); remove { } }
     }
 }

@@ -19,6 +19,7 @@ namespace UnityEngine {
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         public static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         public static float frameTime = 1f / 60f;
+        static bool inFrame;
 
         internal class Invocation { public MonoBehaviour owner; public string method; public float at; }
 
@@ -276,7 +277,8 @@ namespace UnityEngine {
                     continue;
                 }
                 co.waitFor = y;
-                co.resumeFrame = Time.frameCount + 1;
+                // Between frames (the host's input) is the coming frame's: the coroutine resumes in the frame after it.
+                co.resumeFrame = Time.frameCount + (inFrame ? 1 : 2);
                 if (y is WaitForSeconds w) co.resumeAt = Time.time + w.seconds;
                 return;
             }
@@ -285,7 +287,7 @@ namespace UnityEngine {
             switch (co.waitFor) {
                 case WaitForEndOfFrame _: return endOfFrame;
                 case WaitForSeconds _: return !endOfFrame && Time.time >= co.resumeAt;
-                case AsyncOperation op: return !endOfFrame && op.isDone;
+                case AsyncOperation op: return !endOfFrame && op.isDone && Time.frameCount >= co.resumeFrame;
                 case Coroutine other: return !endOfFrame && other.done;
                 case CustomYieldInstruction cy: return !endOfFrame && !cy.keepWaiting;
                 default: return !endOfFrame && Time.frameCount >= co.resumeFrame;
@@ -303,17 +305,15 @@ namespace UnityEngine {
 
         /// <summary>Runs one frame: scene loads, Start, fixed steps, Update, coroutines, Invoke, LateUpdate, end of frame.</summary>
         public static void Frame() {
+            inFrame = true;
             SceneManager.ProcessLoads();
             foreach (Func<bool> work in pendingWork.ToList()) if (work()) pendingWork.Remove(work);
             float dt = frameTime * Time.timeScale;
             Time.frameCount++;
-            Time.unscaledDeltaTime = frameTime;
-            Time.unscaledTime += frameTime;
             RunStarts();
             Time.fixedDeltaTimeAccumulator += dt;
             while (Time.fixedDeltaTimeAccumulator >= Time.fixedDeltaTime) {
                 Time.fixedDeltaTimeAccumulator -= Time.fixedDeltaTime;
-                Time.fixedTime += Time.fixedDeltaTime;
                 foreach (MonoBehaviour mb in Behaviours()) if (mb.enabled && mb.gameObject.activeInHierarchy) Call(mb, "FixedUpdate");
                 Physics2D.Step(Time.fixedDeltaTime);
             }
@@ -338,6 +338,7 @@ namespace UnityEngine {
                 DestroyNow(d.obj);
             }
             Input.EndFrame();
+            inFrame = false;
         }
         static void RunStarts() {
             for (List<MonoBehaviour> pending; (pending = Behaviours().Where(m => !m.started).ToList()).Count > 0;)
@@ -351,14 +352,6 @@ namespace UnityEngine {
         public static void Run(float seconds) {
             int frames = Math.Max(1, (int)Math.Round(seconds / frameTime));
             for (int i = 0; i < frames; i++) Frame();
-        }
-        /// <summary>Runs frames until the condition holds or the seconds of game time run out.</summary>
-        public static bool RunUntil(Func<bool> condition, float seconds) {
-            for (float t = 0; t < seconds; t += frameTime) {
-                if (condition()) return true;
-                Frame();
-            }
-            return condition();
         }
 
         /// <summary>Destroys every object and forgets all scenes, coroutines and timers (a new player process).</summary>

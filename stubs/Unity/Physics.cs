@@ -38,7 +38,6 @@ namespace UnityEngine {
         public bool simulated { get; set; } = true;
         public RigidbodyConstraints2D constraints { get; set; }
         public RigidbodyType2D bodyType { get; set; }
-        public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         public Vector2 position { get => transform.position; set => transform.position = value; }
         public void AddForce(Vector2 force) => AddForce(force, ForceMode2D.Force);
         public void AddForce(Vector2 force, ForceMode2D mode) =>
@@ -47,8 +46,6 @@ namespace UnityEngine {
 
     public struct RaycastHit2D {
         public Collider2D collider { get; set; }
-        public Vector2 point { get; set; }
-        public float distance { get; set; }
         public Transform transform => collider != null ? collider.transform : null;
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
@@ -67,7 +64,7 @@ namespace UnityEngine {
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = AllLayers) {
             if (direction == Vector2.zero) {
                 Collider2D c = Colliders(layerMask).LastOrDefault(col => Contains(col.bounds, origin));
-                return new RaycastHit2D { collider = c, point = origin };
+                return new RaycastHit2D { collider = c };
             }
             return Linecast(origin, origin + direction.normalized * Math.Min(distance, 1e4f), layerMask);
         }
@@ -78,7 +75,7 @@ namespace UnityEngine {
                 float t = Segment(c.bounds, start, end);
                 if (t < bestT) {
                     bestT = t;
-                    best = new RaycastHit2D { collider = c, point = Vector2.Lerp(start, end, t), distance = (end - start).magnitude * t };
+                    best = new RaycastHit2D { collider = c };
                 }
             }
             return best;

@@ -1,5 +1,5 @@
-// Stand-in for Unity's platform services that are not rebuilt here: Social (no sign-in service: Authenticate
-// answers false), Advertisements (no ad network: not supported, never ready), Purchasing (IAPButton and a
+// Stand-in for Unity's platform services that are not rebuilt here: Social (Authenticate signs in this
+// machine's local user, who has no friends), Advertisements (no ad network: not supported, never ready), Purchasing (IAPButton and a
 // store that answers unpaid), Assertions and Profiling.
 using System;
 using System.Collections.Generic;
@@ -10,7 +10,6 @@ namespace UnityEngine.SocialPlatforms {
     public interface IUserProfile {
         string userName { get; }
         string id { get; }
-        bool isFriend { get; }
     }
     public interface ILocalUser : IUserProfile {
         bool authenticated { get; }
@@ -22,16 +21,18 @@ namespace UnityEngine.SocialPlatforms {
         ILocalUser localUser { get; }
     }
 
-    /// <summary>A local user with no sign-in service behind it: authentication fails, no friends.</summary>
+    /// <summary>This machine's user, signed in by Authenticate: a stable id and the system user name, no friends.</summary>
     public class LocalUser : ILocalUser {
-        public string userName => "";
-        public string id => "";
-        public bool isFriend => false;
-        public bool authenticated => false;
+        public string userName => authenticated ? Environment.UserName : "";
+        public string id => authenticated ? SystemInfo.deviceUniqueIdentifier : "";
+        public bool authenticated { get; private set; }
         public IUserProfile[] friends => new IUserProfile[0];
-        public void Authenticate(Action<bool> callback) => callback?.Invoke(false);
-        public void LoadFriends(Action<bool> callback) => callback?.Invoke(false);
-        public override string ToString() => "Local user (not authenticated)";
+        public void Authenticate(Action<bool> callback) {
+            authenticated = true;
+            callback?.Invoke(true);
+        }
+        public void LoadFriends(Action<bool> callback) => callback?.Invoke(authenticated);
+        public override string ToString() => "Local user " + userName + (authenticated ? "" : " (not authenticated)");
     }
     public class Local : ISocialPlatform {
         public ILocalUser localUser { get; } = new LocalUser();

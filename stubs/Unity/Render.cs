@@ -24,7 +24,6 @@ namespace UnityEngine {
             return true;
         }
         public void ReadPixels(Rect source, int destX, int destY) { }
-        public void Apply() { }
         /// <summary>A valid PNG of the texture's size with blank (transparent) pixels.</summary>
         public byte[] EncodeToPNG() {
             var raw = new MemoryStream();
@@ -93,7 +92,6 @@ namespace UnityEngine {
         public bool isVisible => enabled && gameObject.activeInHierarchy;
         public Material material { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public int sortingOrder { get; set; }
         public uint renderingLayerMask { get; set; } = 1;
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
     }
@@ -107,12 +105,8 @@ namespace UnityEngine {
     public enum MeshTopology { Triangles = 0, Lines = 3, Points = 5 }
     public class Mesh : Object {
         public Vector3[] vertices { get; set; } = new Vector3[0];
-        public int[] triangles { get; set; } = new int[0];
-        public Vector2[] uv { get; set; } = new Vector2[0];
-        public int[] indices { get; private set; } = new int[0];
-        public MeshTopology topology { get; private set; }
-        public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; }
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh) { this.indices = indices; this.topology = topology; }
+        public void Clear() { vertices = new Vector3[0]; }
+        public void SetIndices(int[] indices, MeshTopology topology, int submesh) { }
     }
     public class MeshFilter : Component {
         public Mesh mesh { get; set; } = new Mesh();
@@ -158,11 +152,6 @@ namespace UnityEngine {
             Vector3 c = transform.position;
             return new Vector3(c.x + (p.x - pixelWidth / 2f) * unit, c.y + (p.y - pixelHeight / 2f) * unit, c.z + p.z);
         }
-        public Vector3 WorldToScreenPoint(Vector3 p) {
-            float unit = 2f * orthographicSize / pixelHeight;
-            Vector3 c = transform.position;
-            return new Vector3((p.x - c.x) / unit + pixelWidth / 2f, (p.y - c.y) / unit + pixelHeight / 2f, p.z - c.z);
-        }
         public Ray ScreenPointToRay(Vector3 p) => new Ray(ScreenToWorldPoint(p), transform.forward);
         public void Render() { }
     }
@@ -178,11 +167,10 @@ namespace UnityEngine {
         public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public bool isPlaying { get; private set; }
-        public readonly List<AudioClip> played = new List<AudioClip>();
         void Awake() { if (playOnAwake && clip != null) Play(); }
-        public void Play() { isPlaying = true; played.Add(clip); }
-        public void PlayOneShot(AudioClip c) => played.Add(c);
-        public void PlayOneShot(AudioClip c, float volumeScale) => played.Add(c);
+        public void Play() => isPlaying = true;
+        public void PlayOneShot(AudioClip c) { }
+        public void PlayOneShot(AudioClip c, float volumeScale) { }
         public void Stop() => isPlaying = false;
     }
 
@@ -197,7 +185,6 @@ namespace UnityEngine {
     public class StateMachineBehaviour : ScriptableObject {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
     public struct AnimatorStateInfo {
         internal string stateName;

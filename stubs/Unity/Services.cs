@@ -16,15 +16,12 @@ namespace UnityEngine {
     public static class Time {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float unscaledTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
-        public static float fixedTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
         internal static float fixedDeltaTimeAccumulator;
         internal static void ResetClock() {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = fixedDeltaTimeAccumulator = 0;
+            time = deltaTime = fixedDeltaTimeAccumulator = 0;
             frameCount = 0;
             timeScale = 1f;
         }
@@ -107,15 +104,14 @@ namespace UnityEngine {
 
     public static class Debug {
         public static bool quiet = Environment.GetEnvironmentVariable("UNITY_QUIET") == "1";
-        public static readonly List<string> errors = new List<string>();
         public static void Log(object message) { if (!quiet) Console.WriteLine(message); }
         public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) { if (!quiet) Console.WriteLine("Warning: " + message); }
-        public static void LogError(object message) { errors.Add("" + message); Console.Error.WriteLine("Error: " + message); }
+        public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
         public static void LogException(Exception e) => LogError(e);
     }
 
-    /// <summary>Kept as a JSON file "PlayerPrefs" under persistentDataPath (not *.json: the dev screen reads those as levels).</summary>
+    /// <summary>Kept as a JSON file "PlayerPrefs" under persistentDataPath.</summary>
     public static class PlayerPrefs {
         static Dictionary<string, JsonElement> prefs;
         static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs");
@@ -130,7 +126,6 @@ namespace UnityEngine {
         public static void Reload() => prefs = null;
         static void Set(string key, object value) => Prefs[key] = JsonSerializer.SerializeToElement(value);
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value);
         public static int GetInt(string key, int defaultValue = 0) =>
             Prefs.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number && e.TryGetInt32(out int v) ? v : defaultValue;
@@ -139,7 +134,6 @@ namespace UnityEngine {
         public static string GetString(string key, string defaultValue = "") =>
             Prefs.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.String ? e.GetString() : defaultValue;
         public static bool HasKey(string key) => Prefs.ContainsKey(key);
-        public static void DeleteKey(string key) => Prefs.Remove(key);
         public static void DeleteAll() => Prefs.Clear();
         public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Prefs));
     }
@@ -171,8 +165,6 @@ namespace UnityEngine {
     public static class JsonUtility {
         public static string ToJson(object obj) => ToJson(obj, false);
         public static string ToJson(object obj, bool prettyPrint) => JsonFields.Write(obj, prettyPrint);
-        public static T FromJson<T>(string json) => (T)JsonFields.Read(json, typeof(T), null);
-        public static object FromJson(string json, Type type) => JsonFields.Read(json, type, null);
         public static void FromJsonOverwrite(string json, object objectToOverwrite) => JsonFields.Read(json, objectToOverwrite.GetType(), objectToOverwrite);
     }
 
@@ -191,9 +183,7 @@ namespace UnityEngine.SceneManagement {
     public struct Scene {
         internal int handle;
         public string name { get; internal set; }
-        public int buildIndex => handle;
         public bool isLoaded => handle != 0 && SceneManager.loadedScenes.Contains(this);
-        public bool IsValid() => handle != 0;
         public GameObject[] GetRootGameObjects() {
             int h = handle;
             return Engine.LiveObjects().Where(g => g.transform.parent == null && g.scene.handle == h).ToArray();

@@ -16,7 +16,6 @@ namespace UnityEngine.Events {
         /// <summary>Handlers set in the inspector: a target object and a method name, copied with Instantiate.</summary>
         internal readonly List<(Object target, string method, object arg)> persistent = new List<(Object, string, object)>();
         public void AddPersistentListener(Object target, string method, object arg = null) => persistent.Add((target, method, arg));
-        public int GetPersistentEventCount() => persistent.Count;
         protected void InvokePersistent(object value) {
             foreach (var p in persistent.ToList()) if (p.target) Engine.CallMessage(p.target, p.method, p.arg ?? value);
         }
@@ -33,7 +32,6 @@ namespace UnityEngine.Events {
     public class UnityEvent : UnityEventBase {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
         protected override void Clear() => listeners.Clear();
         public void Invoke() {
             InvokePersistent(null);
@@ -45,7 +43,6 @@ namespace UnityEngine.Events {
     public class UnityEvent<T0> : UnityEventBase {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
         protected override void Clear() => listeners.Clear();
         public void Invoke(T0 arg0) {
             InvokePersistent(arg0);
@@ -64,9 +61,6 @@ namespace UnityEngine.EventSystems {
     public class PointerEventData : BaseEventData {
         public PointerEventData(EventSystem eventSystem) { }
         public Vector2 position { get; set; }
-        public GameObject pointerPress { get; set; }
-        public GameObject pointerEnter { get; set; }
-        public int clickCount { get; set; } = 1;
     }
 
     public class UIBehaviour : MonoBehaviour { }
@@ -94,7 +88,7 @@ namespace UnityEngine.EventSystems {
         public static void Click(GameObject target) {
             pointerOver = target;
             current.SetSelectedGameObject(target);
-            var data = new PointerEventData(current) { position = Input.mousePosition, pointerPress = target, pointerEnter = target };
+            var data = new PointerEventData(current) { position = Input.mousePosition };
             // As Unity's event system does, a handler's exception is logged and the game goes on.
             try {
                 target.GetComponentInParent<IPointerDownHandler>()?.OnPointerDown(data);
@@ -108,24 +102,19 @@ namespace UnityEngine.EventSystems {
 }
 
 namespace UnityEngine.UI {
-    public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-
     public class Graphic : UIBehaviour {
         public virtual Color color { get; set; } = Color.white;
         public Material material { get; set; }
-        public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => transform as RectTransform;
     }
     public class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
         public Sprite sprite { get; set; }
         public float fillAmount { get => _fill; set => _fill = Mathf.Clamp01(value); }
         float _fill = 1f;
         public Type type { get; set; }
-        public FillMethod fillMethod { get; set; }
     }
     public class RawImage : MaskableGraphic {
         public Texture texture { get; set; }
@@ -134,7 +123,6 @@ namespace UnityEngine.UI {
     public class Text : MaskableGraphic {
         public virtual string text { get; set; } = "";
         public int fontSize { get; set; } = 14;
-        public Font font { get; set; }
     }
 
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler {
@@ -256,32 +244,25 @@ namespace UnityEngine.UI {
     }
 
     public class LayoutGroup : UIBehaviour { public TextAnchor childAlignment { get; set; } }
-    public class HorizontalOrVerticalLayoutGroup : LayoutGroup { public float spacing; }
+    public class HorizontalOrVerticalLayoutGroup : LayoutGroup { }
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 }
 
 namespace UnityEngine {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    public class Canvas : Behaviour {
-        public RenderMode renderMode { get; set; }
-    }
+    public class Canvas : Behaviour { }
     public class CanvasGroup : Behaviour {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
     }
-    public class Font : Object { }
 }
 
 namespace TMPro {
     using UnityEngine;
     using UnityEngine.UI;
-    public class TMP_FontAsset : Object { }
-
     public class TMP_Text : MaskableGraphic {
         [SerializeField] protected string m_text = "";
         public virtual string text { get => m_text; set => m_text = value ?? ""; }
         public float fontSize { get; set; } = 36;
-        public TMP_FontAsset font { get; set; }
     }
     public class TextMeshProUGUI : TMP_Text { }
     public class TextMeshPro : TMP_Text { }

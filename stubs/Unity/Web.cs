@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 namespace UnityEngine.Networking {
     public class UploadHandler : IDisposable {
         public byte[] data { get; protected set; }
-        public string contentType { get; set; }
         public void Dispose() { }
     }
     public class UploadHandlerRaw : UploadHandler {
@@ -23,12 +22,9 @@ namespace UnityEngine.Networking {
     }
     public class DownloadHandlerBuffer : DownloadHandler { }
 
-    public class UnityWebRequestAsyncOperation : AsyncOperation {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class UnityWebRequest : IDisposable {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
         public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST";
         internal static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
         readonly Dictionary<string, string> headers = new Dictionary<string, string>();
@@ -39,7 +35,6 @@ namespace UnityEngine.Networking {
         public long responseCode { get; private set; }
         public string error { get; private set; }
         public bool isDone { get; private set; }
-        public Result result { get; private set; }
 
         public UnityWebRequest() { }
         public UnityWebRequest(string url) : this(url, kHttpVerbGET) { }
@@ -64,14 +59,12 @@ namespace UnityEngine.Networking {
                     downloadHandler.data = body;
                     downloadHandler.isDone = true;
                 }
-                result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
                 if (!response.IsSuccessStatusCode) error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
             } catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is AggregateException || e is InvalidOperationException) {
-                result = Result.ConnectionError;
                 error = e.GetBaseException().Message;
             }
             isDone = true;
-            return new UnityWebRequestAsyncOperation { webRequest = this };
+            return new UnityWebRequestAsyncOperation();
         }
         public void Dispose() { }
     }

@@ -482,7 +482,9 @@ namespace EvvoNex.Api
       });
       yield return request.Send();
       ApiErrorCode success = ProcessResponse(request, _loadFriends);
-      callback();
+      if (callback != null) {
+        callback();
+      }
     }
 
     private static void _loadFriends(ApiResponsePayload response) {
@@ -526,14 +528,19 @@ namespace EvvoNex.Api
                 _level["community"] = false;
                 Singleton<LevelsManager>.Instance.CreateOrUpdateLevel(_level);
             }
+            List<string> listNames = new List<string>();
             foreach(IndexedDictionary<string, object> _list in lists) {
                 string name = (string)_list["name"];
+                listNames.Add(name);
                 List<string> levelUuids = new List<string>();
                 foreach(string levelUuid in (List<object>)_list["levels"]) {
                     levelUuids.Add(levelUuid);
                 }
                 Singleton<LevelsManager>.Instance.CreateOrUpdateLevelList(name, levelUuids);
             }
+            // The dev screen offers these names in its level lists dropdown.
+            PlayerPrefsX.SetStringArray(PrefsKey.LevelListNames, listNames.ToArray());
+            PlayerPrefs.Save();
         });
         // The callback runs whether the request succeeded or failed.
         callback();

@@ -552,6 +552,8 @@ namespace EvvoNex.Editor
                         {
                             // Spawn the current tool when auto spawn is switched off
                             GameObject item = SpawnItem(_currentTool);
+                            NeedSave(true, new UndoAdd(item));
+                            _addingItem = false;
                         }
                         else
                         {

@@ -229,7 +229,7 @@ namespace EvvoNex.Utils
         {
             int hours = Mathf.FloorToInt(time / 3600F);
             int minutes = Mathf.FloorToInt((time - (hours * 3600)) / 60F);
-            float seconds = time % 60;
+            int seconds = Mathf.FloorToInt(time % 60);
 
             if(hours != 0)
             {
