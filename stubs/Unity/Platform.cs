@@ -1,6 +1,6 @@
 // Stand-in for Unity's platform services that are not rebuilt here: Social (Authenticate signs in this
-// machine's local user, who has no friends), Advertisements (no ad network: not supported, never ready), Purchasing (IAPButton and a
-// store that answers unpaid), Assertions and Profiling.
+// machine's local user, who has no friends), Advertisements (no ad network: not supported, never
+// ready), Purchasing (IAPButton and a store that answers unpaid), Assertions and Profiling.
 using System;
 using System.Collections.Generic;
 using System.Linq;
