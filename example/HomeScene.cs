@@ -172,6 +172,7 @@ public static partial class Host {
 
     static void EndWorldScene() {
         Obj("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+        Canvas("Canvas");
         GameObject ground = Obj("Ground");
         ground.transform.position = new Vector3(80, -0.5f, 0);
         ground.AddComponent<BoxCollider2D>().size = new Vector2(200, 1);

@@ -18,9 +18,11 @@ public static partial class Host {
         GameResources();
     }
 
+    /// <summary>A scene's own canvas, which its modals go on and leave with.</summary>
     static GameObject Canvas(string name) {
         GameObject canvas = Ui(name);
         canvas.AddComponent<Canvas>();
+        canvas.AddComponent<MainCanvasController>();
         return canvas;
     }
 
@@ -43,9 +45,9 @@ public static partial class Host {
     }
 
     static void PersistentScene() {
-        GameObject canvas = Canvas("PersistentCanvas");
+        GameObject canvas = Ui("PersistentCanvas");
+        canvas.AddComponent<Canvas>();
         canvas.AddComponent<AudioSource>().loop = true;
-        canvas.AddComponent<MainCanvasController>();
         canvas.AddComponent<UIPrefabs>().ExtraBonus = Engine.Prefab(() => Label("ExtraBonus", Ui("ExtraBonusPanel"), "New bonus unlocked!").transform.parent.gameObject);
         var persistent = canvas.AddComponent<PersistentCanvas>();
         persistent.sceneTransitionPanel = Ui("SceneTransition", canvas).AddComponent<Image>();

@@ -4,7 +4,7 @@ using Xunit;
 
 public class GameTests {
     // A new player with one tutorial and no name yet on the server: plays it, names themself and races jungle level 1
-    // against the seeded rivals, after its magnet tutorial.
+    // against the seeded rivals, after its chili tutorial.
     internal static ServerPlayer ToFirstCampaignRace(Session session, System.Action<ServerPlayer> prepare = null) {
         session.Server.Lists["onboarding"] = new System.Collections.Generic.List<string> { "onboarding-1" };
         var seeded = session.Server.Players.Keys.ToList();
@@ -68,6 +68,21 @@ public class GameTests {
         for (float t = 0.02f; t <= score.Time / 1000f; t += 0.02f) at = ghost.GetPosition(t);
         Assert.InRange(at.x, 50.8f, 52.5f);
         Assert.InRange(at.y, 0f, 0.3f);
+
+        // The race's own Home (the result has no overlay): the result modal leaves with the race's scene.
+        session.Do("click Home");
+        session.Do("wait 1");
+        shown = session.Show();
+        Assert.Contains("scene: home", shown);
+        Assert.DoesNotContain("modal:", shown);
+        // The walk opens level 2 on the home's canvas; closed, the map (its camera where the walk began) answers a tap
+        // on level 1.
+        session.Do("wait 2");
+        Assert.Contains("text: Jungle 2", session.Show());
+        session.Do("click Close");
+        session.Do(HomeTests.Tap(0, 0));
+        session.Do("wait 0.5");
+        Assert.Contains("text: Jungle 1", session.Show());
     }
 
     [Fact]
@@ -156,10 +171,10 @@ public class GameTests {
         foreach (string c in new[] { "tap 500 500", "click Retry", "tap 500 500", "click Retry" }) session.Do(c);
         // The panel's Shop opens the shop's bonuses over the race; a Retry brings the panel back.
         session.Do("click Shop");
-        // Jungle 1's tutorial unlocked the magnet, the only bonus on sale.
+        // Jungle 1's tutorial unlocked the chili, the only bonus on sale.
         shown = session.Show();
-        Assert.Contains("button: Magnet", shown);
-        Assert.DoesNotContain("button: Chili", shown);
+        Assert.Contains("button: Chili", shown);
+        Assert.DoesNotContain("button: Magnet", shown);
         foreach (string c in new[] { "click Retry", "click Home", "wait 3" }) session.Do(c);
         Assert.Equal(0, player.Characters["dundy"][2]);
         Assert.Contains("text: Jungle 2", session.Show());

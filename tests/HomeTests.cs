@@ -27,7 +27,7 @@ public class HomeTests {
 
     // The screen pixel of map spot i, from the host's map camera (orthographic, 20 units half-height, at x 0),
     // which Map.Start puts 10 units below the runner standing on spot `at`, plus what a drag scrolled.
-    static string Tap(int i, int at, float scrolled = 0) {
+    internal static string Tap(int i, int at, float scrolled = 0) {
         float unit = 2 * Host.MapCameraSize / UnityEngine.Screen.height;
         Vector3 spot = Host.MapSpot(i), camera = new Vector3(0, Host.MapSpot(at).y - 10 + scrolled, 0);
         return $"tap {(spot.x - camera.x) / unit + UnityEngine.Screen.width / 2} {(spot.y - camera.y) / unit + UnityEngine.Screen.height / 2}";
@@ -231,7 +231,7 @@ public class HomeTests {
         session.Do("wait 0.5");
         session.Do("click Play");
         session.Do("wait 2");
-        // Level 2's chili tutorial, then the race.
+        // Level 2's magnet tutorial, then the race.
         session.Do("tap TutorialPanel");
         Assert.Contains("button: NEXT", GameTests.Race(session));
         session.Do("click NEXT");
