@@ -55,6 +55,8 @@ public class BonusSelector : Singleton<BonusSelector> {
         foreach (var selectorButton in selectorButtons) {
             var buttonText = selectorButton.GetComponentInChildren<TextMeshProUGUI>(true);
             buttonText.color = textColor;
+            selectorButton.GetComponent<BonusSelectorButton>().coinImage.SetActive(false);
+            selectorButton.GetComponent<BonusSelectorButton>().lockImage.SetActive(false);
 
             // A tag with no entry in BonusesTypes throws KeyNotFoundException.
             var bt = Bonuses.BonusesTypes[selectorButton.tag.ToLower()];

@@ -51,6 +51,7 @@ public class EditorScreenshotController : MonoBehaviour {
         RenderTexture.active = null;
 
         byte[] bytes = screenShot.EncodeToPNG();
+        Destroy(screenShot);
         // The file is named after the level uuid, so a new shot replaces the old one.
         string filename = Application.persistentDataPath + "/screenshots" + "/" + Singleton<Editor>.Instance.level.uuid + ".png";
         Directory.CreateDirectory(Path.GetDirectoryName(filename));

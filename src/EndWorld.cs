@@ -47,9 +47,9 @@ public class EndWorld : MonoBehaviour
         _time += Time.deltaTime;
 
         float x = runner.gameObject.transform.position.x;
-        // The end check sits before the start check, so on a frame that jumps past both thresholds
-        // StartJump runs last and the jump stays open.
-        if(x > 80 && !endFirstJump){
+        // A jump ends only once it has started, so on a frame that passes both thresholds the end
+        // waits for the next frame.
+        if(x > 80 && !endFirstJump && startFirstJump){
             endFirstJump = true;
             runner.EndJump();
         }
@@ -58,7 +58,7 @@ public class EndWorld : MonoBehaviour
             runner.StartJump();
         }
 
-        if(x > 92 && !endSecondJump){
+        if(x > 92 && !endSecondJump && startSecondJump){
             endSecondJump = true;
             runner.EndJump();
         }

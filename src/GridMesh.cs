@@ -56,7 +56,7 @@ public class GridMesh : MonoBehaviour
 
         MeshRenderer mr = gameObject.GetComponent<MeshRenderer>();
 
-        // A new mesh and material are created on each call and the old ones are not destroyed.
+        // A new mesh and material are created on each call; Update destroys the old ones first.
         mr.material = new Material(Shader.Find("Sprites/Default"));
         mr.material.color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
     }
@@ -69,6 +69,8 @@ public class GridMesh : MonoBehaviour
         if(camera.transform.position.x - xOffset + camera.orthographicSize * screenRatio * 2 > Size || camera.transform.position.y - yOffset + camera.orthographicSize * 2 > Size)
         {
             Size += camera.orthographicSize;
+            Destroy(GetComponent<MeshFilter>().mesh);
+            Destroy(GetComponent<MeshRenderer>().material);
             Draw();
         }
     }

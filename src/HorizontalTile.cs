@@ -234,7 +234,7 @@ public class HorizontalTile : MonoBehaviour
             n = 1;
             AddSprite(middle);
           }
-          else if ((_movingHandle != null && off < _width - _objectWidth && _nbParts > 2) || (_movingHandle == null && off < _width))
+          else if ((_movingHandle != null && off < _width - _objectWidth && _nbParts > 2) || (_movingHandle == null && off < _width && _nbParts > 2))
           {
             _nbParts --;
             n = -1;

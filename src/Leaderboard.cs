@@ -69,8 +69,12 @@ public class Leaderbord : MonoBehaviour {
     int index = AddList(leaderboard["player"], siblingIndex, true);
     if (index == 0)
     {
-      // Hides the personal section when the player has no score here.
+      // Hides the personal section when the player has no score here, and shows it otherwise.
       yourBest.active = false;
+    }
+    else
+    {
+      yourBest.active = true;
     }
     siblingIndex = index + 2;
 

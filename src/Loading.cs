@@ -109,7 +109,7 @@ public class Loading : MonoBehaviour
     }
 
     /// <summary>
-    /// A start URL skips the level sync, and a referral code is sent only in the no-URL branch, and
+    /// A start URL skips the level sync unless it is a referral link; a referral code is sent
     /// only if it has at least 5 characters.
     /// </summary>
     private void LoginSuccessful()
@@ -130,7 +130,8 @@ public class Loading : MonoBehaviour
         if (startURL != null) {
             Debug.Log("LoginSuccessful, Start URL: [" + startURL + "]");
             OpenWithUrl(startURL);
-        } else {
+        }
+        if (startURL == null || referralCode != string.Empty) {
             Debug.Log("LoginSuccessful, sync levels");
             Singleton<ApiCaller>.Instance.StartCoroutine(Api.SyncLevels(this.LevelsSynced));
 
@@ -203,8 +204,8 @@ public class Loading : MonoBehaviour
     }
 
     /// <summary>
-    /// Reached from Update, either once the persistent scene has loaded or when the connection
-    /// comes back. Both can happen, so sign-in can start twice.
+    /// Reached from Update once, when the persistent scene has loaded and the connection is there,
+    /// whichever comes last.
     /// </summary>
     private void Load()
 	{
@@ -277,12 +278,12 @@ public class Loading : MonoBehaviour
         // This flag is cleared before Load runs so the retry fires only once per outage.
         if (_noInternet && Application.internetReachability != NetworkReachability.NotReachable) {
             _noInternet = false;
-            Load();
+            if (_persistentSceneLoaded) Load();
         }
 
         if (!_persistentSceneLoaded && _persistentSceneLoading != null && _persistentSceneLoading.isDone) {
             _persistentSceneLoaded = true;
-            Load();
+            if (!_noInternet) Load();
         }
     }
 
@@ -312,8 +313,7 @@ public class Loading : MonoBehaviour
                     Singleton<PersistentCanvas>.Instance.LoadScene("game", 0.25f, 0.25f);
                 }));
             } else if (words[0] == "referral") {
-                // This only stores the code; LoginSuccessful sends it later, after the level sync
-                // starts.
+                // This only stores the code; LoginSuccessful then starts the level sync and sends it.
                 referralCode = words[1];
             }
         }

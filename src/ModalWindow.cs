@@ -58,8 +58,8 @@ public class ModalWindow : MonoBehaviour
     }
 
     /// <summary>
-    /// Buttons from an earlier call are only hidden, not destroyed, and stay at the front of
-    /// _buttons, so _buttons[0] stays the first button ever created.
+    /// Buttons from an earlier call are only hidden, not destroyed, and leave _buttons, so
+    /// _buttons[0] is this call's first button.
     /// </summary>
     public ModalWindow SetupButtons(List<ModalButton> buttons)
     {
@@ -67,6 +67,7 @@ public class ModalWindow : MonoBehaviour
         {
             existingButton.gameObject.SetActive(false);
         }
+        _buttons.Clear();
 
         buttonTemplate.gameObject.SetActive(false);
 

@@ -192,18 +192,18 @@ namespace EvvoNex.Api
         // The PlayerPrefs writes above reach disk here, before the handler runs, so they persist
         // even when the handler then throws.
         PlayerPrefs.Save();
-        // Handler exceptions are caught and the raw server result is returned, which at this point
-        // is OK. Callers therefore see success even when the handler failed partway through.
+        // Handler exceptions are caught and returned as errors, so callers do not take their
+        // success path when the handler failed partway through.
         try {
             handleResponsePayload(message);
         }
         catch(KeyNotFoundException exception) {
             Debug.LogError("Key not found: " + exception);
-            return apiErrorCode;
+            return ApiErrorCode.MISSING_KEYS;
         }
         catch(Exception exception) {
             Debug.LogError("An error occured: " + exception);
-            return apiErrorCode;
+            return ApiErrorCode.UNSPECIFIED_ERROR;
         }
 
         // Returned only when the handler completed without throwing.
@@ -518,10 +518,8 @@ namespace EvvoNex.Api
             List<object> levels = (List<object>)response.data["levels"];
             List<object> lists = (List<object>)response.data["lists"];
 
-            // The timestamp is saved before the levels are applied. If applying one fails, the
-            // next sync starts after `now` and skips those levels.
-            PlayerPrefs.SetInt(PrefsKey.SyncTimestamp, now);
-            PlayerPrefs.Save();
+            // The timestamp is saved after the levels are applied. If applying one fails, the
+            // next sync starts from the old timestamp and fetches those levels again.
             foreach(IndexedDictionary<string, object> _level in levels) {
                 // The community flag is set on the dictionary itself before it goes to
                 // LevelsManager, which separates official levels from community ones.
@@ -538,6 +536,7 @@ namespace EvvoNex.Api
                 }
                 Singleton<LevelsManager>.Instance.CreateOrUpdateLevelList(name, levelUuids);
             }
+            PlayerPrefs.SetInt(PrefsKey.SyncTimestamp, now);
             // The dev screen offers these names in its level lists dropdown.
             PlayerPrefsX.SetStringArray(PrefsKey.LevelListNames, listNames.ToArray());
             PlayerPrefs.Save();

@@ -770,7 +770,7 @@ namespace EvvoNex.Editor
                 mousePosition.y = 0.15f;
             }
             var interval = 1024 / 2000f;
-            mousePosition = new Vector3(SnapNumber(mousePosition.x, interval), SnapNumber(mousePosition.y, interval), mousePosition.z);
+            mousePosition = new Vector3(SnapNumber(mousePosition.x, interval), template.CompareTag("Sand") || template.CompareTag("Stego") ? mousePosition.y : SnapNumber(mousePosition.y, interval), mousePosition.z);
             GameObject item = _InstantiateItem(template, mousePosition, Quaternion.identity);
 
             if (template.CompareTag("Bird"))
@@ -887,6 +887,7 @@ namespace EvvoNex.Editor
                 if (item.CompareTag("Player") || item.CompareTag("End"))
                 {
                     // no trash to runner / end fruit lines
+                    DestroyImmediate(item.GetComponent<ItemSelected>());
                     continue;
                 }
 
@@ -898,6 +899,7 @@ namespace EvvoNex.Editor
             _selectedItems.Clear();
 
             _SetInteractables(false);
+            EnableFruitLinesButton();
         }
 
         public void Duplicate()

@@ -804,10 +804,7 @@ namespace EvvoNex.Game
             if (_best == 0 || _score < _best)
             {
                 _newRecord = _best - _score;
-                if (_best == 0)
-                {
-                    bestText.text = Utils.Utils.FormatTime(_score);
-                }
+                bestText.text = Utils.Utils.FormatTime(_score);
                 bestPanel.SetActive(true);
                 bestText.gameObject.SetActive(true);
 

@@ -111,6 +111,7 @@ namespace EvvoNex.Utils
                     if (tex.width != 600 || tex.height != 200)
                     {
                         Debug.Log("Screenshot : " + url + " does not fit screenshot sprite size : width " + 600 + " Height " + 200);
+                        www.Dispose();
                         yield break;
                     }
 
@@ -122,6 +123,7 @@ namespace EvvoNex.Utils
 
                     Debug.Log(string.Format("Saved screenshot to: {0}", filePath));
                 }
+                www.Dispose();
             }
         }
 
