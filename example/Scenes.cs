@@ -55,7 +55,9 @@ public static partial class Host {
         persistent.headerPanel = Ui("Header", canvas).AddComponent<HorizontalLayoutGroup>();
         persistent.menuPanel = Ui("Menu", persistent.headerPanel.gameObject);
         persistent.currenciesPanel = Ui("Currencies", persistent.headerPanel.gameObject);
-        persistent.overlay = Ui("Overlay", canvas);
+        // A tap beside an open screen closes it.
+        persistent.overlay = Btn("Overlay", canvas, persistent, "CloseCurrentScreen").gameObject;
+        persistent.overlay.SetActive(false);
         persistent.content = Ui("Content", canvas);
         ShopScreen(persistent.content);
         CommunityScreen(persistent.content);

@@ -128,7 +128,7 @@ public class GameTests {
     public void RetryChargesStaminaThenRacesTheOwnBestAndRunsOutOfStamina() {
         using var session = new Session();
         session.Server.NewPlayer["stamina"] = 1;
-        ServerPlayer player = ToFirstCampaignRace(session);
+        ServerPlayer player = ToFirstCampaignRace(session, p => p.Bonuses["chili"][2] = 0);
         Race(session);
         int xp = player.Xp;
 
@@ -175,6 +175,12 @@ public class GameTests {
         shown = session.Show();
         Assert.Contains("button: Chili", shown);
         Assert.DoesNotContain("button: Magnet", shown);
+        // None in stock, the selector's chili shows its coin; one bought and the shop closed, it goes.
+        Assert.Equal("1.000", session.Do("fill Coin"));
+        session.Do("click BonusTabPanel/Chili");
+        session.Do("click Overlay");
+        Assert.Equal(1, player.Bonuses["chili"][2]);
+        Assert.Equal("no object: Coin", session.Do("fill Coin"));
         foreach (string c in new[] { "click Retry", "click Home", "wait 3" }) session.Do(c);
         Assert.Equal(0, player.Characters["dundy"][2]);
         Assert.Contains("text: Jungle 2", session.Show());
