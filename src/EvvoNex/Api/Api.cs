@@ -94,10 +94,12 @@ namespace EvvoNex.Api
         {
             Debug.Log("Status code: " + request.responseCode);
             Debug.Log("Body: " + request.downloadHandler.text);
+            request.Dispose();
             return ApiErrorCode.UNSPECIFIED_ERROR;
         }
 
         Stream stream = new MemoryStream(request.downloadHandler.data);
+        request.Dispose();
 
         // The body must decode as an ApiResponsePayload. A 200 reply that is not valid MessagePack
         // throws out of this method, and the caller's coroutine stops without reaching either
