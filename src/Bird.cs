@@ -32,12 +32,12 @@ public class Bird : MonoBehaviour {
     private void Update() {
         if (_flying) {
             // Flies left at 2.2 units per second and pins z to its own index.
-            this.transform.position = new Vector3(this.transform.position.x - Time.deltaTime*2.2f, this.transform.position.y, _localZIndex);
+            this.transform.position = new Vector3(this.transform.position.x - Time.deltaTime*Constants.BIRD_SPEED, this.transform.position.y, _localZIndex);
         } else {
             float dX = this.transform.position.x - this.runner.position.x;
             // Takes off only when the runner is behind it and less than 24 units away; once flying
             // it never checks again.
-            if (dX < 24f && dX > 0f) {
+            if (dX < Constants.ENEMY_START_DISTANCE && dX > 0f) {
                 _flying = true;
                 this.GetComponent<Animator>().enabled = true;
             }

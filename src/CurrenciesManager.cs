@@ -89,7 +89,7 @@ public class CurrenciesManager : Singleton<CurrenciesManager>
             if (Globals.soundOn)
             {
                 // Each increment restarts the one-second timer.
-                this._incrementTime = 1f;
+                this._incrementTime = Constants.CURRENCEY_INCREMENT_TIME;
                 this._incrementing = true;
                 this._coinsSound.Play();
             }

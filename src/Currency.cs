@@ -35,12 +35,12 @@ public class Currency : MonoBehaviour
             _incrementTime += Time.deltaTime;
 
             // Amount 100 plus 20: at 0.5 s, 10 remains, so 110 shows.
-            float refresh = (int) Mathf.Lerp(_refreshing, 0, _incrementTime / 1);
+            float refresh = (int) Mathf.Lerp(_refreshing, 0, _incrementTime / Constants.CURRENCEY_INCREMENT_TIME);
             textNumber.text = (_amount - refresh).ToString();
 
             // _incrementTime is not reset in Increment, so an increment mid-count ends in the
             // remaining time.
-            if(_incrementTime >= 1)
+            if(_incrementTime >= Constants.CURRENCEY_INCREMENT_TIME)
             {
                 _incrementTime = 0;
                 this._refreshing = 0;

@@ -12,7 +12,7 @@ public class FbConnect : MonoBehaviour
         ModalManager.Instance().NewModal(
             "Connect with Facebook to see your friends progression and best scores!",
             new List<ModalButton>() { new ModalButton("Yes!", () => { FacebookManager.Instance.Login(connectCallback); }), new ModalButton("No...") },
-            940, 570
+            Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT
         );
     }
 }

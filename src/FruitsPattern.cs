@@ -35,7 +35,7 @@ public class FruitsPattern : MonoBehaviour {
         foreach (Vector2 offset in pattern) {
             GameObject f = Instantiate(fruit, transform);
             f.name = fruit.name;
-            f.transform.localPosition = new Vector3(offset.x * 0.512f, offset.y * 0.512f, 0f);
+            f.transform.localPosition = new Vector3(offset.x * Constants.SNAP_GRID_SIZE, offset.y * Constants.SNAP_GRID_SIZE, 0f);
             if (Globals.gameState == GameState.IN_EDITOR) {
                 f.tag = "Collider";
             }

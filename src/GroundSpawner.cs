@@ -20,7 +20,7 @@ public class GroundSpawner : MonoBehaviour
     public void UpdateWidth(int level_width)
     {
         // One level unit is 0.512 world units, so width 100 gives 51.2.
-        float requiredWidth = level_width * 0.512f;
+        float requiredWidth = level_width * Constants.SNAP_GRID_SIZE;
         // Adds tiles until coverage, less half a tile, exceeds the required width plus one tile;
         // only grows, never removes tiles.
         while (requiredWidth + this._groundWidth > this._groundWidth * this._nbGrounds - this._groundWidth / 2)

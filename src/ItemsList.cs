@@ -16,8 +16,8 @@ public class SimpleCoord
     {
         // For example x = 1.3 gives 1.3 / 0.512 ≈ 2.54, which rounds to cell 2 and loads back at
         // 1.024. Math.Round uses banker's rounding, so an exact half goes to the even cell.
-        this.x = (int)Math.Round((x / 0.512f), 0);
-        this.y = (int)Math.Round((y / 0.512f), 0);
+        this.x = (int)Math.Round((x / Constants.SNAP_GRID_SIZE), 0);
+        this.y = (int)Math.Round((y / Constants.SNAP_GRID_SIZE), 0);
     }
 
 
@@ -105,8 +105,8 @@ public class StegoCoord : SimpleCoord
     /// </summary>
     public StegoCoord(float x, float y, float leftX, float rightX, int direction) : base(x, y)
     {
-        this.leftX = (int)Math.Round((leftX / 0.512f), 0);
-        this.rightX = (int)Math.Round((rightX / 0.512f), 0);
+        this.leftX = (int)Math.Round((leftX / Constants.SNAP_GRID_SIZE), 0);
+        this.rightX = (int)Math.Round((rightX / Constants.SNAP_GRID_SIZE), 0);
         this.direction = direction;
     }
 }

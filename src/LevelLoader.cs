@@ -54,7 +54,7 @@ public class LevelLoader : MonoBehaviour
         // check, so the saved JSON must contain those arrays.
         foreach (SimpleCoord fruit in items.fruits)
         {
-            GameObject fruitObj = Instantiate(fruitPrefab, new Vector3(fruit.x * 0.512f, fruit.y * 0.512f), Quaternion.identity);
+            GameObject fruitObj = Instantiate(fruitPrefab, new Vector3(fruit.x * Constants.SNAP_GRID_SIZE, fruit.y * Constants.SNAP_GRID_SIZE), Quaternion.identity);
             // Loaded objects take the prefab name, so saving them again matches the name cases in
             // AddItem.
             fruitObj.name = fruitPrefab.name;
@@ -67,9 +67,9 @@ public class LevelLoader : MonoBehaviour
                 GameObject fruitsLineObj = Instantiate(fruitsLinePrefab, new Vector3(0, 0), Quaternion.identity);
                 FruitsLine fl = fruitsLineObj.GetComponent<FruitsLine>();
                 fl.Init(
-                    new Vector2(line.left.x * 0.512f, line.left.y * 0.512f),
-                    new Vector2(line.right.x * 0.512f, line.right.y * 0.512f),
-                    new Vector2(line.middle.x * 0.512f, line.middle.y * 0.512f),
+                    new Vector2(line.left.x * Constants.SNAP_GRID_SIZE, line.left.y * Constants.SNAP_GRID_SIZE),
+                    new Vector2(line.right.x * Constants.SNAP_GRID_SIZE, line.right.y * Constants.SNAP_GRID_SIZE),
+                    new Vector2(line.middle.x * Constants.SNAP_GRID_SIZE, line.middle.y * Constants.SNAP_GRID_SIZE),
                     line.nbFruits
                 );
                 fruitsLineObj.name = fruitsLinePrefab.name;
@@ -94,7 +94,7 @@ public class LevelLoader : MonoBehaviour
         {
             foreach (FruitsPatternCoord fruitsPatternCoord in items.fruitsPatterns)
             {
-                GameObject fruitsPatternObj = Instantiate(fruitsPatternPrefab, new Vector3(fruitsPatternCoord.x * 0.512f, fruitsPatternCoord.y * 0.512f), Quaternion.identity);
+                GameObject fruitsPatternObj = Instantiate(fruitsPatternPrefab, new Vector3(fruitsPatternCoord.x * Constants.SNAP_GRID_SIZE, fruitsPatternCoord.y * Constants.SNAP_GRID_SIZE), Quaternion.identity);
                 var fruitsPattern = fruitsPatternObj.GetComponent<FruitsPattern>();
                 fruitsPattern.Init(fruitsPatternCoord.title);
                 fruitsPatternObj.name = fruitsPatternPrefab.name;
@@ -104,7 +104,7 @@ public class LevelLoader : MonoBehaviour
 
         foreach (BumperCoord bumper in items.bumpers)
         {
-            GameObject bumperObj = Instantiate(bumperPrefab, new Vector3(bumper.x * 0.512f, bumper.y * 0.512f), Quaternion.identity);
+            GameObject bumperObj = Instantiate(bumperPrefab, new Vector3(bumper.x * Constants.SNAP_GRID_SIZE, bumper.y * Constants.SNAP_GRID_SIZE), Quaternion.identity);
             bumperObj.transform.rotation = Quaternion.Euler(0, 0, bumper.rotation);
             bumperObj.name = bumperPrefab.name;
             objects.Add(bumperObj);
@@ -112,7 +112,7 @@ public class LevelLoader : MonoBehaviour
         
         foreach (SimpleCoord cactus in items.cactus)
         {
-            GameObject cactusObj = Instantiate(cactusPrefab, new Vector3(cactus.x * 0.512f, cactus.y * 0.512f), Quaternion.identity);
+            GameObject cactusObj = Instantiate(cactusPrefab, new Vector3(cactus.x * Constants.SNAP_GRID_SIZE, cactus.y * Constants.SNAP_GRID_SIZE), Quaternion.identity);
             cactusObj.name = cactusPrefab.name;
             objects.Add(cactusObj);
         }
@@ -121,7 +121,7 @@ public class LevelLoader : MonoBehaviour
         Bird.globalZIndex = 0;
         foreach (SimpleCoord bird in items.birds)
         {
-            GameObject birdObj = Instantiate(birdPrefab, new Vector3(bird.x * 0.512f, bird.y * 0.512f), Quaternion.identity);
+            GameObject birdObj = Instantiate(birdPrefab, new Vector3(bird.x * Constants.SNAP_GRID_SIZE, bird.y * Constants.SNAP_GRID_SIZE), Quaternion.identity);
             birdObj.name = birdPrefab.name;
             objects.Add(birdObj);
             // In the editor, birds stay still and silent.
@@ -137,7 +137,7 @@ public class LevelLoader : MonoBehaviour
         {
             foreach (SimpleCoord invinvible in items.invincibles)
             {
-                GameObject invincibleObj = Instantiate(invinciblePrefab, new Vector3(invinvible.x * 0.512f, invinvible.y * 0.512f), Quaternion.identity);
+                GameObject invincibleObj = Instantiate(invinciblePrefab, new Vector3(invinvible.x * Constants.SNAP_GRID_SIZE, invinvible.y * Constants.SNAP_GRID_SIZE), Quaternion.identity);
                 invincibleObj.name = invinciblePrefab.name;
                 objects.Add(invincibleObj);
             }
@@ -147,7 +147,7 @@ public class LevelLoader : MonoBehaviour
         {
             foreach (SimpleCoord chili in items.chilis)
             {
-                GameObject chiliObj = Instantiate(chiliPrefab, new Vector3(chili.x * 0.512f, chili.y * 0.512f), Quaternion.identity);
+                GameObject chiliObj = Instantiate(chiliPrefab, new Vector3(chili.x * Constants.SNAP_GRID_SIZE, chili.y * Constants.SNAP_GRID_SIZE), Quaternion.identity);
                 chiliObj.name = chiliPrefab.name;
                 objects.Add(chiliObj);
             }
@@ -157,7 +157,7 @@ public class LevelLoader : MonoBehaviour
         {
             foreach (SimpleCoord cape in items.capes)
             {
-                GameObject capeObj = Instantiate(capePrefab, new Vector3(cape.x * 0.512f, cape.y * 0.512f), Quaternion.identity);
+                GameObject capeObj = Instantiate(capePrefab, new Vector3(cape.x * Constants.SNAP_GRID_SIZE, cape.y * Constants.SNAP_GRID_SIZE), Quaternion.identity);
                 capeObj.name = capePrefab.name;
                 objects.Add(capeObj);
             }
@@ -167,7 +167,7 @@ public class LevelLoader : MonoBehaviour
         {
             foreach (SimpleCoord magnet in items.magnets)
             {
-                GameObject magnetObj = Instantiate(magnetPrefab, new Vector3(magnet.x * 0.512f, magnet.y * 0.512f), Quaternion.identity);
+                GameObject magnetObj = Instantiate(magnetPrefab, new Vector3(magnet.x * Constants.SNAP_GRID_SIZE, magnet.y * Constants.SNAP_GRID_SIZE), Quaternion.identity);
                 magnetObj.name = magnetPrefab.name;
                 objects.Add(magnetObj);
             }
@@ -177,7 +177,7 @@ public class LevelLoader : MonoBehaviour
         {
             // Platforms sit at z 1 and sand at z -1, putting them at different depths from items
             // at z 0.
-            GameObject platformObj = Instantiate(platformPrefab, new Vector3(platform.x * 0.512f, platform.y * 0.512f, 1f), Quaternion.identity);
+            GameObject platformObj = Instantiate(platformPrefab, new Vector3(platform.x * Constants.SNAP_GRID_SIZE, platform.y * Constants.SNAP_GRID_SIZE, 1f), Quaternion.identity);
             platformObj.GetComponent<Platform>().Init(platform.nbParts, platform.rotation);
             platformObj.name = platformPrefab.name;
             objects.Add(platformObj);
@@ -185,7 +185,7 @@ public class LevelLoader : MonoBehaviour
 
         foreach (SandCoord sand in items.sands)
         {
-            GameObject sandObj = Instantiate(sandPrefab, new Vector3(sand.x * 0.512f, sand.y * 0.512f, -1f), Quaternion.identity);
+            GameObject sandObj = Instantiate(sandPrefab, new Vector3(sand.x * Constants.SNAP_GRID_SIZE, sand.y * Constants.SNAP_GRID_SIZE, -1f), Quaternion.identity);
             sandObj.GetComponent<Sand>().Init(sand.nbParts);
             sandObj.name = sandPrefab.name;
             objects.Add(sandObj);
@@ -194,11 +194,11 @@ public class LevelLoader : MonoBehaviour
         Stego.globalZIndex = 0;
         foreach (StegoCoord stego in items.stegos)
         {
-            GameObject stegoObj = Instantiate(stegoPrefab, new Vector3(stego.x * 0.512f, stego.y * 0.512f), Quaternion.identity);
+            GameObject stegoObj = Instantiate(stegoPrefab, new Vector3(stego.x * Constants.SNAP_GRID_SIZE, stego.y * Constants.SNAP_GRID_SIZE), Quaternion.identity);
             stegoObj.name = stegoPrefab.name;
             objects.Add(stegoObj);
             // Bounds are turned from grid cells back into world x with the same 0.512 factor.
-            stegoObj.GetComponent<Stego>().Init(stego.leftX * 0.512f, stego.rightX * 0.512f, stego.direction);
+            stegoObj.GetComponent<Stego>().Init(stego.leftX * Constants.SNAP_GRID_SIZE, stego.rightX * Constants.SNAP_GRID_SIZE, stego.direction);
             if (Globals.gameState == GameState.IN_EDITOR)
             {
                 stegoObj.GetComponent<Stego>().enabled = false;
@@ -207,8 +207,8 @@ public class LevelLoader : MonoBehaviour
 
                 var sc = stegoObj.GetComponent<StegoEditor>();
                 // Editor handles only get x; their y and z are set to 0.
-                sc.leftHandle.transform.position = new Vector3(stego.leftX * 0.512f, 0, 0);
-                sc.rightHandle.transform.position = new Vector3(stego.rightX * 0.512f, 0, 0);
+                sc.leftHandle.transform.position = new Vector3(stego.leftX * Constants.SNAP_GRID_SIZE, 0, 0);
+                sc.rightHandle.transform.position = new Vector3(stego.rightX * Constants.SNAP_GRID_SIZE, 0, 0);
             }
         }
 

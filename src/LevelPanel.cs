@@ -243,13 +243,13 @@ public class LevelPanel : MonoBehaviour
 
         if (string.IsNullOrEmpty(_name))
         {
-            ModalManager.Instance().NewModal("Level needs a name to be published", 940f, 570f);
+            ModalManager.Instance().NewModal("Level needs a name to be published", Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT);
             return;
         }
 
         if (!System.IO.File.Exists(screenhotPath))
         {
-            ModalManager.Instance().NewModal("You need to take a screenshot to publish your level", 940f, 570f);
+            ModalManager.Instance().NewModal("You need to take a screenshot to publish your level", Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT);
             return;
         }
 
@@ -261,7 +261,7 @@ public class LevelPanel : MonoBehaviour
                 ApiCaller.Instance.StartCoroutine(Api.PublishLevel(_uuid, LevelPublished));
             }, true));
         modalButtons.Add(new ModalButton("No", null, true));
-        ModalManager.Instance().NewModal("Published levels, can not be edited anymore.\nContinue ?", modalButtons, 940f, 570f);
+        ModalManager.Instance().NewModal("Published levels, can not be edited anymore.\nContinue ?", modalButtons, Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT);
     }
 
     /// <summary>

@@ -135,7 +135,7 @@ public class Loading : MonoBehaviour
             Debug.Log("LoginSuccessful, sync levels");
             Singleton<ApiCaller>.Instance.StartCoroutine(Api.SyncLevels(this.LevelsSynced));
 
-			if (referralCode.Length >= 5) {
+			if (referralCode.Length >= Constants.REFERRAL_CODE_MIN_LENGTH) {
 				SendReferralCode();
 			}
         }
@@ -236,7 +236,7 @@ public class Loading : MonoBehaviour
         if (!string.IsNullOrEmpty(Globals.force_download_message))
         {
             loadingText.GetComponent<Text>().text = string.Empty;
-            ModalWindow modal = ModalManager.Instance().NewModal(Globals.force_download_message, new List<ModalButton>(), 940.0f, 570.0f, 50.0f, true);
+            ModalWindow modal = ModalManager.Instance().NewModal(Globals.force_download_message, new List<ModalButton>(), Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT, 50.0f, true);
             if (!string.IsNullOrEmpty(Globals.force_download_link))
             {
                 // The OK button is added only when a link exists; otherwise the modal has no

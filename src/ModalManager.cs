@@ -85,21 +85,21 @@ public class ModalManager : ScriptableObject
     /// <summary>
     /// yPercent is accepted but not used.
     /// </summary>
-    public ModalWindow NewModal(string text, List<ModalButton> buttons, float width = 940, float height = 570, float yPercent = 50, bool overlay = true, bool positionTop = false)
+    public ModalWindow NewModal(string text, List<ModalButton> buttons, float width = Constants.MODAL_DEFAULT_WIDTH, float height = Constants.MODAL_DEFAULT_HEIGHT, float yPercent = 50, bool overlay = true, bool positionTop = false)
     {
         GameObject modal = CreateModal(overlay);
         if (modal != null) return modal.GetComponent<ModalWindow>().Init(text, buttons, width, height, positionTop);
         return null;
     }
 
-    public ModalWindow NewModal(string text, ModalButton button, float width = 940, float height = 570, bool overlay = true)
+    public ModalWindow NewModal(string text, ModalButton button, float width = Constants.MODAL_DEFAULT_WIDTH, float height = Constants.MODAL_DEFAULT_HEIGHT, bool overlay = true)
     {
         GameObject modal = CreateModal(overlay);
         if (modal != null) return modal.GetComponent<ModalWindow>().Init(text, new List<ModalButton> { button }, width, height);
         return null;
     }
  
-    public ModalWindow NewModal(string text, float width = 940, float height = 570, bool overlay = false)
+    public ModalWindow NewModal(string text, float width = Constants.MODAL_DEFAULT_WIDTH, float height = Constants.MODAL_DEFAULT_HEIGHT, bool overlay = false)
     {
         GameObject modal = CreateModal(overlay);
         if (modal != null) return modal.GetComponent<ModalWindow>().Init(text, new List<ModalButton>{new ModalButton("OK")}, width, height);
@@ -110,7 +110,7 @@ public class ModalManager : ScriptableObject
     /// The first button is the OK that submits the input; maxCharacters 0 means no limit in
     /// InputField, and minCharacters is not used.
     /// </summary>
-    public ModalWindow NewInputModal(string text, UnityEngine.Events.UnityAction<string> inputCallback, string placeholder = "", string initialValue = "", bool overlay = false, bool exitButton = false, int minCharacters = 0, int maxCharacters = 0, float width = 940, float height = 570)
+    public ModalWindow NewInputModal(string text, UnityEngine.Events.UnityAction<string> inputCallback, string placeholder = "", string initialValue = "", bool overlay = false, bool exitButton = false, int minCharacters = 0, int maxCharacters = 0, float width = Constants.MODAL_DEFAULT_WIDTH, float height = Constants.MODAL_DEFAULT_HEIGHT)
     {
         GameObject modal = CreateModal(overlay, exitButton);
         if (modal != null)
@@ -140,7 +140,7 @@ public class ModalManager : ScriptableObject
     /// <summary>
     /// Shows a supplied GameObject in place of text, always with the overlay.
     /// </summary>
-    public ModalWindow NewModal(GameObject child, List<ModalButton> buttons, float width = 940, float height = 570)
+    public ModalWindow NewModal(GameObject child, List<ModalButton> buttons, float width = Constants.MODAL_DEFAULT_WIDTH, float height = Constants.MODAL_DEFAULT_HEIGHT)
     {
         GameObject modal = CreateModal();
         if (modal != null)

@@ -115,7 +115,7 @@ public class OutOfStamina : Singleton<OutOfStamina>
                 (CharacterType)PlayerPrefs.GetInt(PrefsKey.SelectedCharacter)
             );
             Singleton<PlayerProfileDisplay>.Instance.RefreshDisplay();
-            ModalManager.Instance().NewModal("No video available\nPlease try again later", 940f, 570f, false);
+            ModalManager.Instance().NewModal("No video available\nPlease try again later", Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT, false);
         }
     }
 
@@ -129,7 +129,7 @@ public class OutOfStamina : Singleton<OutOfStamina>
                 (CharacterType)PlayerPrefs.GetInt(PrefsKey.SelectedCharacter)
             ));
             modal.SetActive(false);
-            ModalManager.Instance().NewModal("Stamina restored", 940f, 570f, false);
+            ModalManager.Instance().NewModal("Stamina restored", Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT, false);
             // Adding the maximum stock always ends at a full bar, because IncrementStamina clamps
             // the result.
             Globals.profile.IncrementStamina(
@@ -142,11 +142,11 @@ public class OutOfStamina : Singleton<OutOfStamina>
         } 
         else if (result == UnityEngine.Advertisements.ShowResult.Skipped) 
         {
-            ModalManager.Instance().NewModal("Video was skipped\nPlease try again later", 940f, 570f, false);
+            ModalManager.Instance().NewModal("Video was skipped\nPlease try again later", Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT, false);
         } 
         else if (result == UnityEngine.Advertisements.ShowResult.Failed) 
         {
-            ModalManager.Instance().NewModal("Video failed to play\nPlease try again later", 940f, 570f, false);
+            ModalManager.Instance().NewModal("Video failed to play\nPlease try again later", Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT, false);
         }
     }
 }

@@ -13,7 +13,7 @@ public class Platform : MonoBehaviour
 	public void DefaultInit()
 	{
 		// Same values as _nbPartsAtSpawn and _rotationAtSpawn.
-		Init(3, 0f);
+		Init(_nbPartsAtSpawn, _rotationAtSpawn);
 	}
 
 	public void Init(int nbParts, float rotation)

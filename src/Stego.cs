@@ -45,7 +45,7 @@ public class Stego : MonoBehaviour
         {
             // Moves 2 units per second along _direction; with RIGHT = 1 and a 0.5 s frame, x grows
             // by 1.
-            float posX = transform.position.x - (Time.deltaTime * 2 * _direction) * -1;
+            float posX = transform.position.x - (Time.deltaTime * Constants.STEGO_SPEED * _direction) * -1;
             // Reaching either bound clamps x and reverses the walk.
             if (posX < _leftX)
             {
@@ -62,7 +62,7 @@ public class Stego : MonoBehaviour
         } else {
             float diffX = transform.position.x - runner.position.x;
             // Starts only when the stego is ahead of the runner by less than 24 units.
-            if (diffX < 24 && diffX > 0)
+            if (diffX < Constants.ENEMY_START_DISTANCE && diffX > 0)
             {
                 _walking = true;
                 GetComponent<Animator>().enabled = true;

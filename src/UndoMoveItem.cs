@@ -31,7 +31,7 @@ public class UndoMoveItem : UndoAction
             if(item.tag == "End")
             {
                 // End x of 51.2 gives length 100; Math.Round rounds halves to even.
-                level.length = (int) System.Math.Round(item.transform.position.x / 0.512f, 0);
+                level.length = (int) System.Math.Round(item.transform.position.x / Constants.SNAP_GRID_SIZE, 0);
             }
         }
     }

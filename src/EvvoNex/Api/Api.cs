@@ -509,7 +509,7 @@ namespace EvvoNex.Api
         // sent to fetch levels from that point on.
         int timestamp = PlayerPrefs.GetInt(PrefsKey.SyncTimestamp);
         if (timestamp == 0) {
-            timestamp = 1534506246;
+            timestamp = Constants.INITIAL_SYNC_TIMESTAMP;
         }
         UnityWebRequest request = BuildRequest("sync_levels", new { timestamp=timestamp });
         yield return request.Send();
@@ -613,7 +613,7 @@ namespace EvvoNex.Api
         // value. The server's message is then shown as a modal.
         if (response.result == 1) {
           string text = (string)response.data["message"];
-          ModalManager.Instance().NewModal(text, 940f, 570f, false);
+          ModalManager.Instance().NewModal(text, Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT, false);
         }
       });
       if (success == ApiErrorCode.OK) {

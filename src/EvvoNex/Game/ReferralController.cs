@@ -84,7 +84,7 @@ namespace EvvoNex.Game
         {
             Singleton<PersistentCanvas>.Instance.ShowContent(false);
             ModalManager.Instance().NewInputModal("Enter your friend referral code",
-                SendReferralCode, "Exemple : YZKTS", string.Empty, true, true, 0, 0, 940f, 570f);
+                SendReferralCode, "Exemple : YZKTS", string.Empty, true, true, 0, 0, Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT);
         }
 
         public void SendReferralCode(string referralCode)
@@ -105,19 +105,19 @@ namespace EvvoNex.Game
             }
             else if(success == ApiErrorCode.REFERRAL_CODE_ALREADY_SET)
             {
-                ModalManager.Instance().NewModal("Referral code already set", 940f, 570f, false);
+                ModalManager.Instance().NewModal("Referral code already set", Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT, false);
             }
             else if (success == ApiErrorCode.INVALID_REFERRAL_CODE)
             {
-                ModalManager.Instance().NewModal("Invalid referral code", 940f, 570f, false);
+                ModalManager.Instance().NewModal("Invalid referral code", Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT, false);
             }
             else if (success == ApiErrorCode.OWN_REFERRAL_CODE)
             {
-                ModalManager.Instance().NewModal("You can't use your own referral code", 940f, 570f, false);
+                ModalManager.Instance().NewModal("You can't use your own referral code", Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT, false);
             }
             else if (success == ApiErrorCode.GODSON_REFERRAL_CODE)
             {
-                ModalManager.Instance().NewModal("You can't use your GodSon referral code", 940f, 570f, false);
+                ModalManager.Instance().NewModal("You can't use your GodSon referral code", Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT, false);
             }
         }
     }
