@@ -15,8 +15,8 @@ public class BonusSelector : Singleton<BonusSelector> {
     private BonusType _selectedBonus;
 
     private void OnEnable() {
-        var pr = selectorButtons[0];
-        var text = pr.GetComponentInChildren<TextMeshProUGUI>(true);
+        var firstButton = selectorButtons[0];
+        var text = firstButton.GetComponentInChildren<TextMeshProUGUI>(true);
         SetupBonusSelector();
     }
 
@@ -59,10 +59,10 @@ public class BonusSelector : Singleton<BonusSelector> {
             selectorButton.GetComponent<BonusSelectorButton>().lockImage.SetActive(false);
 
             // A tag with no entry in BonusesTypes throws KeyNotFoundException.
-            var bt = Bonuses.BonusesTypes[selectorButton.tag.ToLower()];
+            var bonusType = Bonuses.BonusesTypes[selectorButton.tag.ToLower()];
 
-            var stock = Globals.profile.bonuses[bt].stock;
-            var isUnlocked = Globals.profile.bonuses[bt].isUnlocked;
+            var stock = Globals.profile.bonuses[bonusType].stock;
+            var isUnlocked = Globals.profile.bonuses[bonusType].isUnlocked;
             buttonText.text = "X"+ stock;
 
             if (isUnlocked) {

@@ -59,8 +59,8 @@ public class CommunityLevels : MonoBehaviour {
         var levelPanels = new List<LevelPanel>();
         foreach (Transform child in contentPanel) {
             levelPanels.Add(child.gameObject.GetComponent<LevelPanel>());
-            var ll = child.gameObject.GetComponent<LevelPanel>();
-            Debug.Log(ll.likes);
+            var panel = child.gameObject.GetComponent<LevelPanel>();
+            Debug.Log(panel.likes);
         }
 
         switch (order) {
@@ -78,10 +78,10 @@ public class CommunityLevels : MonoBehaviour {
             levelPanel.transform.SetParent(null);
         }
 
-        foreach (var l in levelPanels) {
+        foreach (var levelPanel in levelPanels) {
             // SetParent without worldPositionStays false keeps world position, unlike the
             // instantiate path.
-            l.transform.SetParent(contentPanel);
+            levelPanel.transform.SetParent(contentPanel);
         }
     }
 
@@ -100,8 +100,8 @@ public class CommunityLevels : MonoBehaviour {
             }
         }
 
-        foreach (var lp in levelPanels) {
-            lp.gameObject.SetActive(true);
+        foreach (var levelPanel in levelPanels) {
+            levelPanel.gameObject.SetActive(true);
         }
     }
 

@@ -192,9 +192,9 @@ public class GhostPlayer
             {
                 this._animationIndex += 1;
                 if (this._animationIndex == this.ghost.AnimationsLength) return anim;
-                var a = this.ghost.Animations(this._animationIndex).Value;
-                this._next_anim_t = a.Time;
-                this._next_anim = a.Anim;
+                var nextAnimation = this.ghost.Animations(this._animationIndex).Value;
+                this._next_anim_t = nextAnimation.Time;
+                this._next_anim = nextAnimation.Anim;
             }
             else
             {

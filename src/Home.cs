@@ -57,7 +57,7 @@ public class Home : MonoBehaviour
     public void Start()
     {
               // Defining min and max parameters
-        float screen_ratio = (float)Screen.width / (float)Screen.height;
+        float screen_ratio = (float)Screen.width / Screen.height;
         // Aspect bounds 4:3 (1.333) and about 2.165; t is clamped to 0..1 between them.
         float min_width = 10 / 7.5f;
         float max_width = 16.24f / 7.5f;

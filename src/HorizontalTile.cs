@@ -89,7 +89,7 @@ public class HorizontalTile : MonoBehaviour
     childObject.transform.localScale = new Vector3(1, yScale, 1);
 
     // Add sprite to child object
-    SpriteRenderer spriteRenderer = (SpriteRenderer) childObject.AddComponent<SpriteRenderer>();
+    SpriteRenderer spriteRenderer = childObject.AddComponent<SpriteRenderer>();
     childObject.transform.position = this.transform.position;
     // Pivot at the left edge, vertically centred, so a part's x is its left edge.
     spriteRenderer.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0f, 0.5f));

@@ -45,7 +45,7 @@ public class Leaderbord : MonoBehaviour {
     scoresList.Sort((Score x, Score y) => y.time.CompareTo(x.time));
     foreach(Score score in scoresList)
     {
-      GameObject playerScore = Instantiate(scorePrefab) as GameObject;
+      GameObject playerScore = Instantiate(scorePrefab);
       playerScore
         .GetComponent<PlayerScore>()
         .Init(
@@ -66,8 +66,8 @@ public class Leaderbord : MonoBehaviour {
     int siblingIndex = 1;
 
     // Add Player Scores
-    int index = AddList(leaderboard["player"], siblingIndex, true);
-    if (index == 0)
+    int scoreCount = AddList(leaderboard["player"], siblingIndex, true);
+    if (scoreCount == 0)
     {
       // Hides the personal section when the player has no score here, and shows it otherwise.
       yourBest.active = false;
@@ -76,11 +76,11 @@ public class Leaderbord : MonoBehaviour {
     {
       yourBest.active = true;
     }
-    siblingIndex = index + 2;
+    siblingIndex = scoreCount + 2;
 
     // Add Top 10 Scores
-    index = AddList(leaderboard["top"], siblingIndex, false);
-    siblingIndex += (index + 1);
+    scoreCount = AddList(leaderboard["top"], siblingIndex, false);
+    siblingIndex += (scoreCount + 1);
   }
 
   public void Init(string level_uuid)

@@ -76,7 +76,7 @@ public class Level
         items = new List<GameObject>();
 		// Default length for a level built in code; CreateOrUpdateLevel from a dictionary
 		// overwrites it.
-		this.length = 50;
+		this.length = Constants.LEVEL_DEFAULT_LENGTH;
     }
 }
 
@@ -213,12 +213,12 @@ public class LevelsManager : Singleton<LevelsManager>
         var list = new List<LevelStats>(
             dbManager.Table<LevelStats>().Where(w => w.stars != 0)
         );
-        Dictionary<string, int> dictionary = new Dictionary<string, int>();
-        foreach (LevelStats obj in list)
+        Dictionary<string, int> starsByUuid = new Dictionary<string, int>();
+        foreach (LevelStats stats in list)
         {
-            dictionary[obj.uuid] = obj.stars;
+            starsByUuid[stats.uuid] = stats.stars;
         }
-        return dictionary;
+        return starsByUuid;
     }
 
     public int GetStarsOnLevel(string uuid)
@@ -254,11 +254,11 @@ public class LevelsManager : Singleton<LevelsManager>
         var list = new List<Level>(
             dbManager.Table<Level>().Where(w => w.tutorial_images_list != "[]")
         );
-        foreach (Level obj in list)
+        foreach (Level level in list)
         {
-            if (obj.tutorial_images.Contains(imageNumber))
+            if (level.tutorial_images.Contains(imageNumber))
             {
-                int levelNumber = Array.IndexOf(GetLevelListArray("jungle"), obj.uuid) + 1;
+                int levelNumber = Array.IndexOf(GetLevelListArray("jungle"), level.uuid) + 1;
                 return levelNumber;
             }
         }
@@ -281,12 +281,12 @@ public class LevelsManager : Singleton<LevelsManager>
         var list = new List<Level>(
             dbManager.Table<Level>().Where(w => w.icon_image != 0)
         );
-        Dictionary<string, int> dictionary = new Dictionary<string, int>();
-        foreach (Level obj in list)
+        Dictionary<string, int> iconsByUuid = new Dictionary<string, int>();
+        foreach (Level level in list)
         {
-            dictionary[obj.uuid] = obj.icon_image;
+            iconsByUuid[level.uuid] = level.icon_image;
         }
-        return dictionary;
+        return iconsByUuid;
 	}
 
     public List<Level> GetLevels() {

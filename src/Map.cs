@@ -194,7 +194,7 @@ public class Map : Singleton<Map>
       {
         continue;
       }
-      GameObject go = Instantiate(mapCharacterPrefab) as GameObject;
+      GameObject go = Instantiate(mapCharacterPrefab);
       go.transform.position = levels[friend.Progression].transform.position;
       go.GetComponentInChildren<Animator>().runtimeAnimatorController = Resources.Load("AnimatorController/ghost/" + Character.CharactersNames[friend.SelectedCharacter] + "_ghost") as RuntimeAnimatorController;
       go.GetComponentInChildren<TextMeshPro>(true).gameObject.SetActive(true);

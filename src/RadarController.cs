@@ -18,8 +18,8 @@ public class RadarController : MonoBehaviour {
     }
     // Update is called once per frame
     void Update () {
-        Opponent p1 = null;
-        Opponent p2 = null;
+        Opponent opponentAhead = null;
+        Opponent opponentBehind = null;
         // Find nearer player from both side
         foreach (Opponent opponent in Singleton<EvvoNex.Game.Game>.Instance.gameOpponents)
         {
@@ -28,29 +28,29 @@ public class RadarController : MonoBehaviour {
             float xDiff = opponent.ghostPlayer.GetGhostObject().transform.position.x - transform.position.x;
             if (xDiff > 0)
             {
-                // Keeps the smallest positive gap, so p1 is the closest rival ahead.
-                if (p1 == null)
-                    p1 = opponent;
+                // Keeps the smallest positive gap, so opponentAhead is the closest rival ahead.
+                if (opponentAhead == null)
+                    opponentAhead = opponent;
                 else
-                    if (p1.ghostPlayer.GetGhostObject().transform.position.x > opponent.ghostPlayer.GetGhostObject().transform.position.x)
-                        p1 = opponent;
+                    if (opponentAhead.ghostPlayer.GetGhostObject().transform.position.x > opponent.ghostPlayer.GetGhostObject().transform.position.x)
+                        opponentAhead = opponent;
             } else
             {
-                // Keeps the largest non-positive gap, so p2 is the closest rival behind.
-                if (p2 == null)
-                    p2 = opponent;
+                // Keeps the largest non-positive gap, so opponentBehind is the closest rival behind.
+                if (opponentBehind == null)
+                    opponentBehind = opponent;
                 else
-                    if (p2.ghostPlayer.GetGhostObject().transform.position.x < opponent.ghostPlayer.GetGhostObject().transform.position.x)
-                        p2 = opponent;
+                    if (opponentBehind.ghostPlayer.GetGhostObject().transform.position.x < opponent.ghostPlayer.GetGhostObject().transform.position.x)
+                        opponentBehind = opponent;
             }
         }
 
         // Direction of arrow to opponent
-        if (p1 != null && !p1.ghostPlayer.GhostSpriteRenderer.isVisible)
+        if (opponentAhead != null && !opponentAhead.ghostPlayer.GhostSpriteRenderer.isVisible)
         {
-            posArrowHead.sprite = p1.ghostPlayer.CharacterHead;
+            posArrowHead.sprite = opponentAhead.ghostPlayer.CharacterHead;
             posArrow.SetActive(true);
-            Vector2 direction = p1.ghostPlayer.GetGhostObject().transform.position - posArrow.transform.position;
+            Vector2 direction = opponentAhead.ghostPlayer.GetGhostObject().transform.position - posArrow.transform.position;
             // Atan2 gives the world-space angle of the offset; for example (3, 3) gives 45 degrees
             // about the z axis.
             float angle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
@@ -58,11 +58,11 @@ public class RadarController : MonoBehaviour {
         }
         else
             posArrow.SetActive(false);
-        if (p2 != null && !p2.ghostPlayer.GhostSpriteRenderer.isVisible)
+        if (opponentBehind != null && !opponentBehind.ghostPlayer.GhostSpriteRenderer.isVisible)
         {
-            negArrowHead.sprite = p2.ghostPlayer.CharacterHead;
+            negArrowHead.sprite = opponentBehind.ghostPlayer.CharacterHead;
             negArrow.SetActive(true);
-            Vector2 direction = p2.ghostPlayer.GetGhostObject().transform.position - negArrow.transform.position;
+            Vector2 direction = opponentBehind.ghostPlayer.GetGhostObject().transform.position - negArrow.transform.position;
             float angle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
             negArrow.transform.rotation = Quaternion.AngleAxis(angle, Vector3.forward);
         } else

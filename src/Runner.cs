@@ -48,7 +48,7 @@ public class Runner : Singleton<Runner>
     private bool _magnet;
     private BonusType activeBonus = BonusType.BONUS_NONE;
 
-    public float speed = 20f;
+    public float speed = Constants.RUNNER_MAX_SPEED;
 
     // Animation Animator states
     private AnimatorStateInfo _currentBaseState;
@@ -84,8 +84,7 @@ public class Runner : Singleton<Runner>
     {
         try
         {
-            AudioClip clip = resourceAudioClips[clipName];
-            return clip;
+            return resourceAudioClips[clipName];
         }
         catch (System.Collections.Generic.KeyNotFoundException)
         {
@@ -158,7 +157,7 @@ public class Runner : Singleton<Runner>
         if (_state == RunnerState.STOPPING)
         {
             // Waits for the 0.5 s slowdown in FixedUpdate to finish before idling the animator.
-            if (_stoppedTime > 0.5f)
+            if (_stoppedTime > Constants.RUNNER_SPOPPING_TIME)
             {
                 _animator.SetBool("Running", false);
                 _animator.SetBool("Hungry", false);
@@ -227,7 +226,7 @@ public class Runner : Singleton<Runner>
 
         // Chili holds energy at 0.3 or more in FixedUpdate, so it also suppresses the hungry
         // state.
-        if (_energy < .3f && ActiveBonus != BonusType.BONUS_CHILI)
+        if (_energy < Constants.LOW_ENERGY && ActiveBonus != BonusType.BONUS_CHILI)
         {
             _animator.SetBool("Hungry", true);
             if (!audioHungry.isPlaying && Globals.soundOn)
@@ -254,11 +253,11 @@ public class Runner : Singleton<Runner>
             if (_state == RunnerState.RUNNING)
             {
                 if (ActiveBonus == BonusType.BONUS_CHILI)
-                    _velX = (speed * 1.2f);                
+                    _velX = (speed * Constants.RUNNER_CHILI_SPEED_FACTOR);                
                 else if(!_animator.GetBool("Grounded") && Globals.PetsOnGroundOnly)
-                    _velX = 7 + (13 * _energy);
+                    _velX = Constants.RUNNER_MIN_SPEED + ((Constants.RUNNER_MAX_SPEED - Constants.RUNNER_MIN_SPEED) * _energy);
                 else
-                    _velX = 7 + Globals.PetMinSpeedBoost + ((20 + Globals.PetMaxSpeedBoost - (7 + Globals.PetMinSpeedBoost)) * _energy);
+                    _velX = Constants.RUNNER_MIN_SPEED + Globals.PetMinSpeedBoost + ((Constants.RUNNER_MAX_SPEED + Globals.PetMaxSpeedBoost - (Constants.RUNNER_MIN_SPEED + Globals.PetMinSpeedBoost)) * _energy);
 
                 // SUPER TRUCHE
                 if (_animator.GetBool("Grounded") && ActiveBonus == BonusType.BONUS_CHILI)
@@ -273,9 +272,9 @@ public class Runner : Singleton<Runner>
             {
                 _stoppedTime += Time.deltaTime;
                 // Speed goes from 20 to 0 over 0.5 s; the velocity and animation speed follow it.
-                speed = Mathf.Lerp(20, 0, _stoppedTime / 0.5f);
+                speed = Mathf.Lerp(Constants.RUNNER_MAX_SPEED, 0, _stoppedTime / Constants.RUNNER_SPOPPING_TIME);
                 _velX = speed * _energy;
-                _animator.speed = speed / 20f;
+                _animator.speed = speed / Constants.RUNNER_MAX_SPEED;
             }
 
 
@@ -293,7 +292,7 @@ public class Runner : Singleton<Runner>
                 {
                     // The cape has no gravity: the runner holds height and only rises while
                     // jumping.
-                    _velY = 12;
+                    _velY = Constants.RUNNER_CAPE_VERTICAL_SPEED;
                 }
                 else
                 {
@@ -309,13 +308,13 @@ public class Runner : Singleton<Runner>
                 if (ActiveBonus == BonusType.BONUS_CHILI)
                 {
                     // Chili keeps energy at 0.3 or more.
-                    IncrementEnergy(0, .3f);
+                    IncrementEnergy(0, Constants.LOW_ENERGY);
                 }
 
                 if (_jumping > 0)
                 {
-                    float maxVelY = 15;
-                    if (_energy < .3f)
+                    float maxVelY = Constants.RUNNER_JUMP_VERTICAL_SPEED;
+                    if (_energy < Constants.LOW_ENERGY)
                     {
                         // Low energy lowers the jump lift, for example 15 / 1.4, about 10.7.
                         maxVelY /= 1.4f;
@@ -323,7 +322,7 @@ public class Runner : Singleton<Runner>
 
                     // A full jump lasts 0.5 s, from 1 down to 0; an air jump starting at 0.7 lasts
                     // 0.35 s.
-                    _jumping -= 2 * dt;
+                    _jumping -= Constants.RUNNER_JUMPING_TIME_DELTA_FACTOR * dt;
                     if (_jumping < 0)
                     {
                         EndJump();
@@ -334,13 +333,13 @@ public class Runner : Singleton<Runner>
                     }
                     
                     // Jumping uses energy per unit moved at twice the running rate.
-                    IncrementEnergy(-runnerDeltaX * 0.0175f);
+                    IncrementEnergy(-runnerDeltaX * Constants.RUNNER_JUMPING_ENERGY_LOSS_FACTOR);
                 }
                 else
                 {
                     if (_state == RunnerState.RUNNING)
                     {
-                        IncrementEnergy(-runnerDeltaX * 0.00875f);
+                        IncrementEnergy(-runnerDeltaX * Constants.RUNNER_RUNNING_ENERGY_LOSS_FACTOR);
                     }
                 }
             } // End of not bird cape movement
@@ -358,7 +357,7 @@ public class Runner : Singleton<Runner>
             }
             else
             {
-                if (_bumpingTimer < Time.time - 0.3f)
+                if (_bumpingTimer < Time.time - Constants.BUMPER_DURATION)
                 {
                     _StopBumping();
                 }
@@ -393,13 +392,13 @@ public class Runner : Singleton<Runner>
 
     public void Reset()
     {
-        transform.position = new Vector3(0, 0.15f, -3);
+        transform.position = new Vector3(0, Constants.GROUND_POSITION, -3);
         // Reset restores every field a run changes and leaves the state READY.
         _spriteRenderer.flipX = false;
         _rigidbody2D.velocity = Vector2.zero;
         _rigidbody2D.constraints = RigidbodyConstraints2D.FreezeRotation;
         SetEnergy(1);
-        speed = 20;
+        speed = Constants.RUNNER_MAX_SPEED;
         _state = RunnerState.READY;
         _stoppedTime = 0;
         _jumping = 0;
@@ -474,7 +473,7 @@ public class Runner : Singleton<Runner>
 
         _bonusTimer = Constants.MAX_BONUS_DURATION;
         // The distance is measured from the x where the bonus was taken.
-        _bonusLength = Bonuses.BonusesDurationLength[bonus] * 1.024f;
+        _bonusLength = Bonuses.BonusesDurationLength[bonus] * Constants.GAME_UNIT_SIZE;
         _bonusRunnerPosX = transform.position.x;
     }
 
@@ -579,7 +578,7 @@ public class Runner : Singleton<Runner>
             case "Fruit":
                 // Fruit restores a share of the missing energy plus a fixed amount; with no pet
                 // bonus, at 0.5 energy it adds 0.5*0.2+0.01 = 0.11.
-                IncrementEnergy((1f - _energy) * (0.2f + Globals.PetFruitFactor) + (0.01f + Globals.PetFruitIncrement));
+                IncrementEnergy((1f - _energy) * (Constants.FRUIT_FACTOR + Globals.PetFruitFactor) + (Constants.FRUIT_INCREMENT + Globals.PetFruitIncrement));
                 _animator.SetTrigger("Eat");
                 PlaySound("crunch");
                 other.GetComponent<Fruit>().EatMe();
@@ -597,7 +596,7 @@ public class Runner : Singleton<Runner>
                 // point.
                 transform.position = other.transform.position;
                 _rigidbody2D.velocity = Vector2.zero;
-                _rigidbody2D.AddForce(other.transform.up * 120, ForceMode2D.Impulse);
+                _rigidbody2D.AddForce(other.transform.up * Constants.BUMPER_FORCE, ForceMode2D.Impulse);
                 PlaySound("bumper");
                 other.GetComponent<Bumper>().Bump();
                 // The bumper's collider is turned off so the runner does not hit it again during
@@ -638,10 +637,10 @@ public class Runner : Singleton<Runner>
                     Globals.runnerHitState = true;
                     _resetBonuses();
                     PlaySound("hit");
-                    DivideEnergy(1.3f);
+                    DivideEnergy(Constants.RUNNER_ENEMY_HIT_ENERGY_DIVIDER);
                     _animator.SetTrigger("Hit");
                     // Knock-up: keeps half the forward speed and sets an upward velocity of 16.
-                    _rigidbody2D.velocity = new Vector2(_rigidbody2D.velocity.x / 2, 16);
+                    _rigidbody2D.velocity = new Vector2(_rigidbody2D.velocity.x / Constants.RUNNER_ENEMY_HIT_X_VEL_DIVIDER, Constants.RUNNER_ENEMY_HIT_FORCE);
                 }
                 break;
         }
@@ -656,7 +655,7 @@ public class Runner : Singleton<Runner>
         {
             case "Sand":
                 // Sand drains 0.5 energy per second of contact.
-                IncrementEnergy(-Time.deltaTime / 2);
+                IncrementEnergy(-Time.deltaTime / Constants.RUNNER_SAND_ENERGY_DIVIDER);
                 sandSmokeEmitter.Play();
                 break;
         }

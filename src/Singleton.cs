@@ -16,9 +16,9 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
                 
                 if (instance == null) {
                     Debug.LogWarning("Creating an instance of " + typeof (T) + " automatically");
-                    var obj = new GameObject();
-                    instance = obj.AddComponent<T>();
-                    obj.name = instance.GetType().Name;
+                    var singletonObject = new GameObject();
+                    instance = singletonObject.AddComponent<T>();
+                    singletonObject.name = instance.GetType().Name;
                 }
             }
 

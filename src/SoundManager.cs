@@ -15,11 +15,11 @@ public class SoundManager : MonoBehaviour
         {
             if (soundManager == null)
             {
-                GameObject obj = new GameObject();
+                GameObject managerObject = new GameObject();
 
-                soundManager = obj.AddComponent<SoundManager>();
+                soundManager = managerObject.AddComponent<SoundManager>();
 
-                _buttonClickedSource = obj.AddComponent(typeof(AudioSource)) as AudioSource;
+                _buttonClickedSource = managerObject.AddComponent(typeof(AudioSource)) as AudioSource;
 
                 _buttonClickedSource.clip = Resources.Load<AudioClip>("sounds/button");
                 _buttonClickedSource.playOnAwake = false;

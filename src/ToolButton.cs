@@ -15,8 +15,8 @@ public class ToolButton : MonoBehaviour, IPointerDownHandler
     {
         if (editor.AutoSpawnItems)
         {
-            GameObject obj = editor.SpawnItem(tool);
-            editor.SelectItem(obj, true);
+            GameObject item = editor.SpawnItem(tool);
+            editor.SelectItem(item, true);
         }
     }
 }

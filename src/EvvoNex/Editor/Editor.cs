@@ -196,7 +196,7 @@ namespace EvvoNex.Editor
             }
 
             // Snap to grid
-            var interval = 1024 / 2000f;
+            var interval = Constants.SNAP_GRID_SIZE;
             foreach (GameObject item in level.items)
             {
                 var position = item.transform.position;
@@ -316,7 +316,7 @@ namespace EvvoNex.Editor
 
                             var mainCameraTransform = mainCamera.transform;
                             // Convert the screen delta into a world move
-                            var moveRequested = (Vector3)(2f * (mainCamera.orthographicSize / mainCamera.pixelHeight) * (oldTouchPositions[0] - currentPosition)).Value;
+                            var moveRequested = (2f * (mainCamera.orthographicSize / mainCamera.pixelHeight) * (oldTouchPositions[0] - currentPosition)).Value;
                             var move = mainCameraTransform.TransformDirection(moveRequested);
 
                             if (_selectionToolActive && !screenshotMoveInEditor)
@@ -368,7 +368,7 @@ namespace EvvoNex.Editor
                                     var position = new Vector3(touchPosition.x, touchPosition.y, touchPosition.z = -1f);
                                     if (!_draggedSelectedItem.transform.parent.CompareTag("Bumper"))
                                     {
-                                        var interval = 1024 / 2000f;
+                                        var interval = Constants.SNAP_GRID_SIZE;
                                         position = new Vector3(SnapNumber(touchPosition.x, interval), SnapNumber(touchPosition.y, interval), touchPosition.z = -1f);
                                     }
                                     _draggedSelectedItem.transform.position = position;
@@ -496,8 +496,8 @@ namespace EvvoNex.Editor
                         {
                             // Uses the world point of the release as the second corner of the
                             // rectangle that was started on press.
-                            var magicScalar = Camera.main.ScreenToWorldPoint(currentPosition);
-                            var results = Physics2D.OverlapAreaAll(_selectionStartPosition, magicScalar);
+                            var selectionEndPosition = Camera.main.ScreenToWorldPoint(currentPosition);
+                            var results = Physics2D.OverlapAreaAll(_selectionStartPosition, selectionEndPosition);
 
                             for (int i = 0; i < results.Length; i++)
                             {
@@ -590,7 +590,7 @@ namespace EvvoNex.Editor
 
         GameObject _InstantiateItem(GameObject item, Vector3 position, Quaternion rotation)
         {
-            var newItem = (GameObject)Instantiate(item, position, rotation);
+            var newItem = Instantiate(item, position, rotation);
             newItem.name = item.name;
             newItem.transform.SetParent(levelItems.transform);
             level.items.Add(newItem);
@@ -612,8 +612,8 @@ namespace EvvoNex.Editor
             // 1.024 world units make one displayed unit, which is two grid steps. The sign is
             // flipped because items move by minus the delta: a total of -2.048 shows as 2.0. One
             // decimal place is shown below 100, none from 100 up.
-            horizontalMoveText.text = string.Format((Mathf.Abs(_totalMove.x / 1.024f) >= 100 ? "{0:0}" : "{0:0.0}" /* for different sizes*/), -_totalMove.x / 1.024f);
-            verticalMoveText.text = string.Format((Mathf.Abs(_totalMove.y / 1.024f) >= 100 ? "{0:0}" : "{0:0.0}" /* for different sizes*/), -_totalMove.y / 1.024f);
+            horizontalMoveText.text = string.Format((Mathf.Abs(_totalMove.x / Constants.GAME_UNIT_SIZE) >= 100 ? "{0:0}" : "{0:0.0}" /* for different sizes*/), -_totalMove.x / Constants.GAME_UNIT_SIZE);
+            verticalMoveText.text = string.Format((Mathf.Abs(_totalMove.y / Constants.GAME_UNIT_SIZE) >= 100 ? "{0:0}" : "{0:0.0}" /* for different sizes*/), -_totalMove.y / Constants.GAME_UNIT_SIZE);
         }
 
         public void UpdateRotationGui(int rotation)
@@ -675,8 +675,8 @@ namespace EvvoNex.Editor
                 {
                     if ((item != null) && !item.CompareTag("Sand") && !item.CompareTag("Stego"))
                     {
-                        var itemX = SnapNumber(item.transform.position.x, 0.512f);
-                        var itemY = SnapNumber(item.transform.position.y, 0.512f);
+                        var itemX = SnapNumber(item.transform.position.x, Constants.SNAP_GRID_SIZE);
+                        var itemY = SnapNumber(item.transform.position.y, Constants.SNAP_GRID_SIZE);
                         item.transform.position = new Vector3(itemX, itemY, item.transform.position.z);
                     }
                 }
@@ -691,13 +691,13 @@ namespace EvvoNex.Editor
             // 0.188 remains.
             float xSnapped = 0, ySnapped = 0;
             // Snap some distance to fit into grid
-            if (Math.Abs(_movingDistance.x) > 0.512f)
+            if (Math.Abs(_movingDistance.x) > Constants.SNAP_GRID_SIZE)
             {
-                xSnapped = SnapNumber(_movingDistance.x, 0.512f);
+                xSnapped = SnapNumber(_movingDistance.x, Constants.SNAP_GRID_SIZE);
             }
-            if (Math.Abs(_movingDistance.y) > 0.512f)
+            if (Math.Abs(_movingDistance.y) > Constants.SNAP_GRID_SIZE)
             {
-                ySnapped = SnapNumber(_movingDistance.y, 0.512f);
+                ySnapped = SnapNumber(_movingDistance.y, Constants.SNAP_GRID_SIZE);
             }
 
             if (xSnapped != 0 || ySnapped != 0)
@@ -723,12 +723,12 @@ namespace EvvoNex.Editor
                     if (item.CompareTag("End"))
                     {
                         // End of the track item handling. Min length is 5. No other universal clamp for this one
-                        if (item.transform.position.x < 5)
+                        if (item.transform.position.x < Constants.MIN_LEVEL_LENGTH)
                         {
-                            item.transform.position = new Vector3(5, item.transform.position.y, item.transform.position.z);
+                            item.transform.position = new Vector3(Constants.MIN_LEVEL_LENGTH, item.transform.position.y, item.transform.position.z);
                         }
                         // Calculate length
-                        level.length = (int)Math.Round(item.transform.position.x / 0.512f);
+                        level.length = (int)Math.Round(item.transform.position.x / Constants.SNAP_GRID_SIZE);
                         SendMessageUpwards("UpdateWidth", level.length);
                     }
                     else if (!item.CompareTag("Sand") && !item.CompareTag("Line"))
@@ -769,7 +769,7 @@ namespace EvvoNex.Editor
             {
                 mousePosition.y = 0.15f;
             }
-            var interval = 1024 / 2000f;
+            var interval = Constants.SNAP_GRID_SIZE;
             mousePosition = new Vector3(SnapNumber(mousePosition.x, interval), template.CompareTag("Sand") || template.CompareTag("Stego") ? mousePosition.y : SnapNumber(mousePosition.y, interval), mousePosition.z);
             GameObject item = _InstantiateItem(template, mousePosition, Quaternion.identity);
 
@@ -986,7 +986,7 @@ namespace EvvoNex.Editor
                             Singleton<PersistentCanvas>.Instance.LoadScene("home", 0.25f, 0.25f);
                         }, true),
                         new ModalButton("Cancel", null, true)
-                    }, 940f, 75 * 7.6f, 50, true);
+                    }, Constants.MODAL_DEFAULT_WIDTH, 75 * 7.6f, 50, true);
             }
             else if (Globals.isDevSceneActive)
             {

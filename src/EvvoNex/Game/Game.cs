@@ -204,21 +204,21 @@ namespace EvvoNex.Game
             // against the player's own best ghost.
             if (Globals.gameState == GameState.IN_CAMPAIGN)
                 {
-                    LevelStats l = Singleton<LevelsManager>.Instance.GetLevelStats(_level.uuid);
-                    _runWithOpponent = l != null ? l.stars < 3 : true;
+                    LevelStats levelStats = Singleton<LevelsManager>.Instance.GetLevelStats(_level.uuid);
+                    _runWithOpponent = levelStats != null ? levelStats.stars < 3 : true;
                     editButton.SetActive(false);
 
                     if (!_runWithOpponent)
                     {
                         bestPanel.SetActive(true);
-                        _best = l != null ? l.best_time / 1000f : 0;
+                        _best = levelStats != null ? levelStats.best_time / 1000f : 0;
                         bestText.text = Utils.Utils.FormatTime(_best);
                         DisplayBest();
-                        if (l != null)
+                        if (levelStats != null)
                         {
                             // Fetches the score behind the stored best so its ghost can be
                             // replayed as the time to beat.
-                            Singleton<ApiCaller>.Instance.StartCoroutine(EvvoNex.Api.Api.GetScore(l.best_id, ScoreFetched));
+                            Singleton<ApiCaller>.Instance.StartCoroutine(EvvoNex.Api.Api.GetScore(levelStats.best_id, ScoreFetched));
                         }
                     }
                     else
@@ -293,7 +293,7 @@ namespace EvvoNex.Game
                     {
                         new ModalButton("OK", () => {bonusSelector.SetActive(true);}, true)
                     };
-                    ModalManager.Instance().NewModal(extraBonus, modalButton, 940f, 570f);
+                    ModalManager.Instance().NewModal(extraBonus, modalButton, Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT);
                 }
         }
 
@@ -396,39 +396,39 @@ namespace EvvoNex.Game
                                 // A ghost within 1.5 units of the runner on both axes is drawn at
                                 // 0.2 alpha, so it does not hide the player. Other unranked ghosts
                                 // use 0.4, and ghosts that have finished use 0.6.
-                                if (opponent.ghostPlayer.GetGhostObject().transform.position.y < runner.transform.position.y + 1.5f)
+                                if (opponent.ghostPlayer.GetGhostObject().transform.position.y < runner.transform.position.y + Constants.RUNNER_SPRITE_BOUNDS)
                                 {
-                                    if (opponent.ghostPlayer.GetGhostObject().transform.position.y > runner.transform.position.y - 1.5f)
+                                    if (opponent.ghostPlayer.GetGhostObject().transform.position.y > runner.transform.position.y - Constants.RUNNER_SPRITE_BOUNDS)
                                     {
-                                        if (opponent.ghostPlayer.GetGhostObject().transform.position.x < runner.transform.position.x + 1.5f)
+                                        if (opponent.ghostPlayer.GetGhostObject().transform.position.x < runner.transform.position.x + Constants.RUNNER_SPRITE_BOUNDS)
                                         {
-                                            if (opponent.ghostPlayer.GetGhostObject().transform.position.x > runner.transform.position.x - 1.5f)
+                                            if (opponent.ghostPlayer.GetGhostObject().transform.position.x > runner.transform.position.x - Constants.RUNNER_SPRITE_BOUNDS)
                                             {
-                                                opponent.ghostPlayer.ChangeAlpha(.2f);
+                                                opponent.ghostPlayer.ChangeAlpha(Constants.GHOST_ALPHA_LOW);
                                             }
                                             else
                                             {
-                                                opponent.ghostPlayer.ChangeAlpha(.4f);
+                                                opponent.ghostPlayer.ChangeAlpha(Constants.GHOST_ALPHA_HIGH);
                                             }
                                         }
                                         else
                                         {
-                                            opponent.ghostPlayer.ChangeAlpha(.4f);
+                                            opponent.ghostPlayer.ChangeAlpha(Constants.GHOST_ALPHA_HIGH);
                                         }
                                     }
                                     else
                                     {
-                                        opponent.ghostPlayer.ChangeAlpha(.4f);
+                                        opponent.ghostPlayer.ChangeAlpha(Constants.GHOST_ALPHA_HIGH);
                                     }
                                 }
                                 else
                                 {
-                                    opponent.ghostPlayer.ChangeAlpha(.4f);
+                                    opponent.ghostPlayer.ChangeAlpha(Constants.GHOST_ALPHA_HIGH);
                                 }
                             }
                             else
                             {
-                                opponent.ghostPlayer.ChangeAlpha(.6f);
+                                opponent.ghostPlayer.ChangeAlpha(Constants.GHOST_ALPHA_END);
                             }
 
                             // opponent.time is in milliseconds, so _time is scaled to match. Once
@@ -681,8 +681,8 @@ namespace EvvoNex.Game
         /// </summary>
         public void CenterCameraOnPodium(float time)
         {
-            float currentRatio = (float)Screen.width / (float)Screen.height;
-            float t = Mathf.InverseLerp(4.0f / 3.0f, 2.1653333f, currentRatio);
+            float currentRatio = (float)Screen.width / Screen.height;
+            float t = Mathf.InverseLerp(Constants.ASPECT_RATIO_4_3, Constants.ASPECT_RATIO_195_9, currentRatio);
             float minValue = 6.0f;
             float maxValue = 6.95f;
 
@@ -722,7 +722,7 @@ namespace EvvoNex.Game
 
             Hashtable ht = new Hashtable();
             ht.Add("path", nodesList.ToArray());
-            ht.Add("time", 1.0f);
+            ht.Add("time", Constants.PODIUM_JUMPING_TIME);
             ht.Add("easetype", "linear");
             ht.Add("oncompletetarget", gameObject);
             ht.Add("oncomplete", "CharacterLandedOnPodium");
@@ -875,7 +875,7 @@ namespace EvvoNex.Game
                                 Globals.LevelNumber = 1;
                                 Globals.loadLevel = Map.jungle_levels[0];
                                 Singleton<PersistentCanvas>.Instance.LoadScene("game", 0.25f, 0.25f);
-                            }, "Nickname", string.Empty, false, false, 0, 0, 940f, 570f);
+                            }, "Nickname", string.Empty, false, false, 0, 0, Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT);
                         }
                         else
                         {
@@ -906,7 +906,7 @@ namespace EvvoNex.Game
                 }, true));
             }
 
-            ModalManager.Instance().NewModal(message, modalButtons,940f, 570f, 50f, true, true);
+            ModalManager.Instance().NewModal(message, modalButtons,Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT, 50f, true, true);
         }
 
         /// <summary>
@@ -1156,7 +1156,7 @@ namespace EvvoNex.Game
                     opponent.ghostPlayer.Reset();
                     // Ghosts go back to the start line and keep their z, which keeps their draw
                     // order.
-                    opponent.ghostPlayer.GetGhostObject().transform.position = new Vector3(0, 0.15f, opponent.ghostPlayer.GetGhostObject().transform.position.z);
+                    opponent.ghostPlayer.GetGhostObject().transform.position = new Vector3(0, Constants.GROUND_POSITION, opponent.ghostPlayer.GetGhostObject().transform.position.z);
                 }
             }
             if (ghostRecorder != null)
@@ -1168,10 +1168,10 @@ namespace EvvoNex.Game
             }
             // Level items are switched back on and get a "Reset" message. Items without a Reset
             // handler are skipped without error.
-            foreach (GameObject obj in _level.items)
+            foreach (GameObject item in _level.items)
             {
-                obj.SetActive(true);
-                obj.SendMessage("Reset", SendMessageOptions.DontRequireReceiver);
+                item.SetActive(true);
+                item.SendMessage("Reset", SendMessageOptions.DontRequireReceiver);
             }
             if (Globals.gameState == GameState.IN_CAMPAIGN && _runWithOpponent)
             {
@@ -1217,7 +1217,7 @@ namespace EvvoNex.Game
 
                     // Distance in level units, 0.512 world units each. For example, x = 51.2 gives
                     // 100 units, and XP = 100 × xp_earned_by_unit_ran / 100.
-                    int currentUnit = (int)Math.Round(runner.transform.position.x / 0.512f, 0);
+                    int currentUnit = (int)Math.Round(runner.transform.position.x / Constants.SNAP_GRID_SIZE, 0);
                     _xpEarned = Mathf.RoundToInt(currentUnit * GameParameters.xp_earned_by_unit_ran / 100);
                     Globals.profile.IncrementXP(_xpEarned);
 
@@ -1238,7 +1238,7 @@ namespace EvvoNex.Game
         }
 
         public void UpdateRetryButton() {
-            retryCount.fontSize = (float)20;
+            retryCount.fontSize = 20;
             if(Globals.gameState == GameState.IN_TEST)
             {
                 retryCount.text = "<sprite name=infinite>";
@@ -1252,7 +1252,7 @@ namespace EvvoNex.Game
         {
             string message = "Try to beat your best time:\n\n" + EvvoNex.Utils.Utils.FormatTime(_best);
             List<ModalButton> modalButtons = new List<ModalButton>() { new ModalButton("Run !", null, true) };
-            ModalManager.Instance().NewModal(message, modalButtons, 940f, 570f, 50f, true);
+            ModalManager.Instance().NewModal(message, modalButtons, Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT, 50f, true);
         }
 
         /// <summary>
@@ -1304,7 +1304,7 @@ namespace EvvoNex.Game
             {
                 string message = "There is no other opponent for now...\nKeeping trying!";
                 List<ModalButton> modalButtons = new List<ModalButton>() { new ModalButton("Run !", null, true) };
-                ModalManager.Instance().NewModal(message, modalButtons, 940f, 570f, 50f, true);
+                ModalManager.Instance().NewModal(message, modalButtons, Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT, 50f, true);
 
                 rankingPodium.SetActive(false);
                 if (gameOpponents == null)
@@ -1343,7 +1343,7 @@ namespace EvvoNex.Game
                 opponent.ghostPlayer.CharacterHead = EvvoNex.Utils.Utils.GetCharacterHead((CharacterType)randomIndex);
                 // z = character index + 1 gives each ghost its own depth, in front of z 0.
                 randomIndex += 1;
-                opponent.ghostPlayer.GetGhostObject().transform.position = new Vector3(0, 0.15f, randomIndex);
+                opponent.ghostPlayer.GetGhostObject().transform.position = new Vector3(0, Constants.GROUND_POSITION, randomIndex);
                 opponent.ghostPlayer.Reset();
                 if (_campaignTime == 0 || opponent.time / 1000f > _campaignTime)
                 {
@@ -1361,7 +1361,7 @@ namespace EvvoNex.Game
 
         public void ActivateOpponents()
         {
-            _gettingOpponentsModal = ModalManager.Instance().NewModal("Getting opponents...", new List<ModalButton>(), 940f, 570f, 50f, true);
+            _gettingOpponentsModal = ModalManager.Instance().NewModal("Getting opponents...", new List<ModalButton>(), Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT, 50f, true);
             FetchOpponent();
         }
 

@@ -12,10 +12,7 @@ namespace EvvoNex.Utils
     {
         public static float InverseLerpUnclamped(float from, float to, float value)
         {
-            float inverseLerp;
-
-            inverseLerp = (value - from) / (to - from);
-            return inverseLerp;
+            return (value - from) / (to - from);
         }
 
         public static float Vector2InverseLerp(Vector2 a, Vector2 b, Vector2 value)
@@ -36,15 +33,15 @@ namespace EvvoNex.Utils
 
         public static Vector2 GetIntersectionPointCoordinates(Vector2 A1, Vector2 A2, Vector2 B1, Vector2 B2, out bool found)
         {
-            float tmp = (B2.x - B1.x) * (A2.y - A1.y) - (B2.y - B1.y) * (A2.x - A1.x);
+            float denominator = (B2.x - B1.x) * (A2.y - A1.y) - (B2.y - B1.y) * (A2.x - A1.x);
 
-            if (tmp == 0)
+            if (denominator == 0)
             {
                 found = false;
                 return Vector2.zero;
             }
 
-            float mu = ((A1.x - B1.x) * (A2.y - A1.y) - (A1.y - B1.y) * (A2.x - A1.x)) / tmp;
+            float mu = ((A1.x - B1.x) * (A2.y - A1.y) - (A1.y - B1.y) * (A2.x - A1.x)) / denominator;
 
             found = true;
 
@@ -66,7 +63,7 @@ namespace EvvoNex.Utils
 
         private static IEnumerator _checkScreenshotIsAlreadyDownloaded(string uuid, string url, Image image)
         {
-            Texture2D tex = new Texture2D(600, 200);
+            Texture2D tex = new Texture2D(Constants.SCREENSHOT_WIDTH, Constants.SCREENSHOT_HEIGHT);
 
             string imagePath = Application.persistentDataPath + "/screenshots/" + uuid + ".png";
 
@@ -108,9 +105,9 @@ namespace EvvoNex.Utils
                 } else {
                     www.LoadImageIntoTexture(tex);
 
-                    if (tex.width != 600 || tex.height != 200)
+                    if (tex.width != Constants.SCREENSHOT_WIDTH || tex.height != Constants.SCREENSHOT_HEIGHT)
                     {
-                        Debug.Log("Screenshot : " + url + " does not fit screenshot sprite size : width " + 600 + " Height " + 200);
+                        Debug.Log("Screenshot : " + url + " does not fit screenshot sprite size : width " + Constants.SCREENSHOT_WIDTH + " Height " + Constants.SCREENSHOT_HEIGHT);
                         www.Dispose();
                         yield break;
                     }
@@ -129,8 +126,7 @@ namespace EvvoNex.Utils
 
         private static void _applyTextureToImage(Image image, Texture2D tex)
         {
-            Sprite sprite = Sprite.Create(tex, new Rect(0, 0, 600, 200), new Vector2(0, 0));
-            image.sprite = sprite;
+            image.sprite = Sprite.Create(tex, new Rect(0, 0, Constants.SCREENSHOT_WIDTH, Constants.SCREENSHOT_HEIGHT), new Vector2(0, 0));
             image.color = new Color(1, 1, 1, 1);
         }
 
@@ -160,7 +156,7 @@ namespace EvvoNex.Utils
 
         public static void EditLevel(string uuid, LevelState levelState)
         {
-            switch ((LevelState) levelState)
+            switch (levelState)
             {
                 case LevelState.PUBLISHED:
                     ModalManager.Instance().NewModal(
@@ -171,7 +167,7 @@ namespace EvvoNex.Utils
                             Globals.loadLevel = CloneLevel(uuid);
                             PersistentCanvas.Instance.LoadScene("editor", 0.25f, 0.25f);
                         }), new ModalButton("No") },
-                        940, 570
+                        Constants.MODAL_DEFAULT_WIDTH, Constants.MODAL_DEFAULT_HEIGHT
                     );
                     break;
 
