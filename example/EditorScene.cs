@@ -36,13 +36,13 @@ public static partial class Host {
         editor.roof = Obj("Roof", world);
         editor.endFlag = Obj("EndFlag", world);
         editor.endFlag.tag = "End";
-        editor.endFlag.transform.position = new Vector3(50 * 0.512f, 0, 0);
+        editor.endFlag.transform.position = new Vector3(Constants.LEVEL_DEFAULT_LENGTH * Constants.SNAP_GRID_SIZE, 0, 0);
         editor.endFlag.AddComponent<SpriteRenderer>().sprite = Art("end_flag");
         editor.endFlag.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 2f);
         editor.runner = Obj("Runner", world);
         editor.runner.tag = "Player";
         // Where Runner.Reset puts a runner: on the ground.
-        editor.runner.transform.position = new Vector3(0, 0.15f, 0);
+        editor.runner.transform.position = new Vector3(0, Constants.GROUND_POSITION, 0);
         editor.runner.AddComponent<SpriteRenderer>().sprite = Art("runner");
         editor.runner.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 1f);
         editor.levelItems = Obj("LevelItems", world);

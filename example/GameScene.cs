@@ -159,7 +159,7 @@ public static partial class Host {
     static Runner RunnerObject() {
         GameObject go = Obj("Runner");
         go.tag = "Player";
-        go.transform.position = new Vector3(0, 0.15f, -3);
+        go.transform.position = new Vector3(0, Constants.GROUND_POSITION, -3);
         var sprite = go.AddComponent<SpriteRenderer>();
         sprite.sprite = Art("runner", 100, 100);
         go.AddComponent<Animator>();

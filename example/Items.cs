@@ -144,9 +144,9 @@ public static partial class Host {
                 var stego = go.AddComponent<StegoEditor>();
                 // Its walk bounds: four grid steps each side, on the ground line the handles keep (y 0).
                 stego.leftHandle = Handle("LeftHandle", go);
-                stego.leftHandle.transform.localPosition = new Vector2(-4 * 0.512f, 0);
+                stego.leftHandle.transform.localPosition = new Vector2(-4 * Constants.SNAP_GRID_SIZE, 0);
                 stego.rightHandle = Handle("RightHandle", go);
-                stego.rightHandle.transform.localPosition = new Vector2(4 * 0.512f, 0);
+                stego.rightHandle.transform.localPosition = new Vector2(4 * Constants.SNAP_GRID_SIZE, 0);
                 return go;
             default:
                 // The bonuses: invincible, chili, cape, magnet, each with its halo as first child.

@@ -48,7 +48,7 @@ public class DevTests {
         using var session = new Session();
         session.Launch();
         session.Server.Actions.Clear();
-        string shown = session.Launch("dev", api: "localhost:" + Session.FreePort());
+        session.Launch("dev", api: "localhost:" + Session.FreePort());
         session.Do("type CustomEnv localhost:" + session.Server.Port);
         session.Do("click SaveIP");
         session.Do("wait 1");
@@ -66,7 +66,7 @@ public class DevTests {
         session.Do("wait 1");
         Assert.Equal((int)ApiEnv.LOCAL, session.Prefs.GetProperty("environement").GetInt32());
         Assert.Equal(0, session.Prefs.GetProperty("sync_timestamp").GetInt32());
-        shown = session.Show();
+        string shown = session.Show();
         Assert.DoesNotContain("button: SaveIP", shown);
         // The list is rebuilt once, its old panels gone.
         Assert.Single(Lines(shown), "text: Jungle 2");

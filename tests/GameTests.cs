@@ -64,7 +64,7 @@ public class GameTests {
         Assert.Equal(300 + 300, player.Coins);
         // The posted ghost replays the run: at the finish time it stands at the flag (100 units of 0.512).
         var ghost = new GhostPlayer(score.Ghost);
-        Vector2Like at = default;
+        UnityEngine.Vector2 at = default;
         for (float t = 0.02f; t <= score.Time / 1000f; t += 0.02f) at = ghost.GetPosition(t);
         Assert.InRange(at.x, 50.8f, 52.5f);
         Assert.InRange(at.y, 0f, 0.3f);
@@ -96,11 +96,6 @@ public class GameTests {
         Assert.Equal(3399, session.Server.Scores.Last().Time);
         Assert.Equal(2, player.Stars["jungle-1"]);
         Assert.Equal(2L, session.Rows("SELECT stars FROM LevelStats WHERE uuid = 'jungle-1'").Single()[0]);
-    }
-
-    struct Vector2Like {
-        public float x, y;
-        public static implicit operator Vector2Like(UnityEngine.Vector2 v) => new Vector2Like { x = v.x, y = v.y };
     }
 
     [Fact]

@@ -157,8 +157,7 @@ namespace UnityEngine {
             return loaded[path] = o;
         }
         public static T[] LoadAll<T>(string path) where T : Object {
-            var found = factories.Keys.Where(k => k.StartsWith(path.TrimEnd('/') + "/") && !k.EndsWith("/")).Select(k => Load(k, typeof(T))).OfType<T>().ToArray();
-            return found;
+            return factories.Keys.Where(k => k.StartsWith(path.TrimEnd('/') + "/") && !k.EndsWith("/")).Select(k => Load(k, typeof(T))).OfType<T>().ToArray();
         }
     }
 
