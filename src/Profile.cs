@@ -160,10 +160,10 @@ public class Profile
         // Clamped to 0..max, and only the real change counts as earned. With max 100 and stamina
         // 70, adding 100 gives 100 and records 30. This updates Globals.profile, not this
         // instance.
-        int increment = Mathf.Clamp(Globals.profile.characters[character].stamina + number, 0, GameParameters.stamina_max_stock);
-        int realEarnedAmount = increment - Globals.profile.characters[character].stamina;
+        int newStamina = Mathf.Clamp(Globals.profile.characters[character].stamina + number, 0, GameParameters.stamina_max_stock);
+        int realEarnedAmount = newStamina - Globals.profile.characters[character].stamina;
         Globals.earnedStamina += realEarnedAmount;
-        Globals.profile.characters[character].stamina = increment;
+        Globals.profile.characters[character].stamina = newStamina;
     }
 
     public void GiftReceived(string bonus_name, int coins) 

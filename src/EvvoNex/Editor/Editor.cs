@@ -222,14 +222,14 @@ namespace EvvoNex.Editor
         /// </summary>
         private void DrawSelection(Vector3 to)
         {
-            float xOffset = 1f;
+            float selectionZ = 1f;
 
             _lineRenderer.positionCount = 5;
             Vector3[] positions = {
                 _selectionStartPosition,
-                new Vector3(_selectionStartPosition.x, to.y, xOffset),
-                new Vector3(to.x, to.y, xOffset),
-                new Vector3(to.x, _selectionStartPosition.y, xOffset),
+                new Vector3(_selectionStartPosition.x, to.y, selectionZ),
+                new Vector3(to.x, to.y, selectionZ),
+                new Vector3(to.x, _selectionStartPosition.y, selectionZ),
                 _selectionStartPosition
             };
             _lineRenderer.SetPositions(positions);
@@ -734,9 +734,9 @@ namespace EvvoNex.Editor
                     else if (!item.CompareTag("Sand") && !item.CompareTag("Line"))
                     {
                         // Keep items within the level bounds
-                        var newCameraPositionX = Mathf.Clamp(item.transform.position.x, leftWall.transform.position.x, endFlag.transform.position.x);
-                        var newCameraPositionY = Mathf.Clamp(item.transform.position.y, ground.transform.position.y + 1.5f, Constants.EDITOR_Y_MAX_POSITION);
-                        item.transform.position = new Vector3(newCameraPositionX, newCameraPositionY, item.transform.position.z);
+                        var clampedX = Mathf.Clamp(item.transform.position.x, leftWall.transform.position.x, endFlag.transform.position.x);
+                        var clampedY = Mathf.Clamp(item.transform.position.y, ground.transform.position.y + 1.5f, Constants.EDITOR_Y_MAX_POSITION);
+                        item.transform.position = new Vector3(clampedX, clampedY, item.transform.position.z);
 
                     }
                 }
